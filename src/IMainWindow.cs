@@ -1,6 +1,5 @@
 using System;
 using Peru;
-using Peru.Interop;
 using System.Windows;
 using System.Windows.Controls;
 using Photooptimizer.Interop.classes;

@@ -81,6 +81,15 @@ namespace Photooptimizer
                     case MainCommands.sharp:
                     case MainCommands.smooth:
                     case MainCommands.emboss:
+                    case MainCommands.sketch:
+                    case MainCommands.posterize:
+                    case MainCommands.sharpen:
+                    case MainCommands.sharpenadaptive:
+                    case MainCommands.bluradaptive:
+                    case MainCommands.blurmotion:
+                    case MainCommands.spread:
+                    case MainCommands.median:
+                    case MainCommands.threshold:
                         // Plain live actions. The handling after the switch starts them through
                         // handleStartLiveAction.
                         nNewMode = toolModes.tm_LiveAction;
@@ -101,7 +110,7 @@ namespace Photooptimizer
                         nNewMode = toolModes.tm_cut;
                         break;
 
-                    case MainCommands.x_free_rot:
+                    case MainCommands.alignhorizont:
                         nNewMode = toolModes.tm_freeRotate;
                         break;
 
@@ -317,15 +326,15 @@ namespace Photooptimizer
                         nNewMode = toolModes.tm_wave;
                         break;
 
-                    case MainCommands.s_bleaching:
+                    case MainCommands.bleaching_tooth:
                         nNewMode = toolModes.tm_Bleaching;
                         break;
 
-                    case MainCommands.s_cloneArea:
+                    case MainCommands.clonearea:
                         nNewMode = toolModes.tm_CloneArea;
                         break;
 
-                    case MainCommands.s_removeSpot:
+                    case MainCommands.removespot:
                         nNewMode = toolModes.tm_RemoveSpot;
                         break;
 
@@ -538,6 +547,11 @@ namespace Photooptimizer
             return bReturn;
         }
 
+        private void CloseAllToolMenuActions(bool bUpdateImages)
+        {
+            mainToolMenu.closeAllActions(bUpdateImages);
+        }
+
         /// <summary>
         /// Returns null until m_MenuItemData has been assigned, so callers must handle a missing
         /// binding.
@@ -646,7 +660,7 @@ public void ShowDialogProgress(bool bProgressVisible, bool bDarkenEffect)
 public void ShowMainProgress(
   bool bProgressVisible, 
   ProgressBarMode mode, 
-  bool bAllowDisableDarkenEffekt)
+  bool bAllowDisableDarkenEffekt = true)
 {
 	
 	// Layout is adjusted for the mode before the storyboards start.

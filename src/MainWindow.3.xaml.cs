@@ -1,7 +1,6 @@
 using Common;
 using Peru;
 using Photooptimizer.Controls;
-using Photooptimizer.drawings.classes;
 using Photooptimizer.export.classes;
 using Photooptimizer.Interop;
 using Photooptimizer.Interop.classes;
@@ -207,6 +206,9 @@ namespace Photooptimizer
                     case classes.MainCommands.clear_list:
                         HandleClearImageList();
                         break;
+                    case classes.MainCommands.remove_file:
+                        HandleRemoveFiles();
+                        break;
                     case classes.MainCommands.deleteallbackups:
                         HandleDeleteAllBackups();
                         break;
@@ -219,7 +221,7 @@ namespace Photooptimizer
                         HandleForceRefresh();
                         break;
 
-                    case classes.MainCommands.normalscreen:
+                    case classes.MainCommands.window:
                         normalscreenbutton_Click(null, null);
                         break;
 
@@ -241,7 +243,7 @@ namespace Photooptimizer
                         break;
 
                     // these are only forwarded from the MainWindow menu
-                    case classes.MainCommands.changelanguage:
+                    case classes.MainCommands.language:
                         OnChangeLanguage();
                         break;
 
@@ -304,7 +306,7 @@ namespace Photooptimizer
                     case classes.MainCommands.selectall:
                         handleSelectAllFiles();
                         break;
-                    case classes.MainCommands.unselectall:
+                    case classes.MainCommands.unselect:
                         handleUnselectAllFiles();
                         break;
 

@@ -684,6 +684,17 @@ namespace Photooptimizer
             }
             HandleDarkenEffect(false);
         }
+
+        public int GetUserToolRangeMin()
+        {
+            return m_nUserToolMin;
+        }
+
+        public int GetUserToolRangeMax()
+        {
+            return m_nUserToolMax;
+        }
+
         void updateUserToolControl()
         {
             PoApp.AppFeatures f = PoApp.Instance.Features;

@@ -1,16 +1,9 @@
-using Ash_Inet2.Interop.classes;
 using Ash_Lang2.Interop;
-using Ash_Lang2.Interop.Classes;
 using Peru;
-using Peru.Interop.classes;
-using Peru.Interop.ng.common;
-using Peru.Interop.ng.fileacccess;
 using Photooptimizer.classes;
 using Photooptimizer.Controls;
 using Photooptimizer.Dialogs;
 using Photooptimizer.Interop.classes;
-using Photooptimizer.priv;
-using Photooptimizer.properties;
 using Photooptimizer.ToolMenuPanels;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,6 @@
 using Common;
-using Common.Classes;
-using Common.Controls;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using Common.Stuff;
 using Peru;
 using Photooptimizer.classes;
 using Photooptimizer.classes.utils;
@@ -33,6 +30,8 @@ namespace Photooptimizer
     public partial class MainWindow : Window, IMainWindow, IFileListInfoProvider, IRotationActionHandler, INotifyPropertyChanged
     {
         private ILog log = LogfileManager.Instance.GetCurrentClassLogger();
+
+        public const int S_OK = 0;
 
         #region Classvariables
 
@@ -368,8 +367,7 @@ namespace Photooptimizer
         #region IFileListInfoProvider
         public IFileListBox FileListBox
         {
-            // Null if the list control does not implement IFileListBox.
-            get { return FilesListBox as IFileListBox; }
+            get { return m_fileListBox; }
         }
 
         #endregion //IFileListInfoProvider

@@ -714,6 +714,11 @@ namespace Photooptimizer
             HandleMainCommands(MainCommands.usertoolsedit, false);
         }
 
+        private void FeedbackButton_Click(object sender, EventArgs e)
+        {
+            AshInetHelper.ExecuteAshInetFeedbackFunction();
+        }
+
 
 
         #endregion
@@ -924,6 +929,15 @@ namespace Photooptimizer
            ), null);
 
 
+        }
+
+        /// <summary>
+        /// Loads the example folder into the file list, as the first start does.
+        /// </summary>
+        public void OpenSampleFolder()
+        {
+            string sExampleFolder = LoadString(Globals.REG_EXAMPLE_FOLDER, "");
+            if (m_fileListBox != null) m_fileListBox.AddFolder(sExampleFolder, m_bAllowedAddSubfolder);
         }
 
         private void BreakCallbacks()
@@ -1225,9 +1239,69 @@ namespace Photooptimizer
             }
         }
 
+        /// <summary>
+        /// Double-clicking the top splitter hides the second row (the file list) when it holds more
+        /// than 10% of the height, and otherwise restores the saved height of the first row.
+        /// </summary>
+        private void TopGridSplitter_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            m_bFileListAutoExpandedOnce = true;
+
+            double fRowHeight1 = FirstRow.Height.Value;
+            double fRowHeight2 = SecondRow.Height.Value;
+            double fSum = fRowHeight1 + fRowHeight2;
+
+            GridRowAnimation anim = new GridRowAnimation();
+            if ((fRowHeight2 / fSum) > 0.1)
+            {
+                m_LastFirstRowLength = FirstRow.Height;
+
+                // Animations have only to be set on one side
+                anim.HandleAnimation(FirstRow, new GridLength(fSum * 10, GridUnitType.Star), 0.2);
+            }
+            else
+            {
+                anim.HandleAnimation(FirstRow, m_LastFirstRowLength, 0.2);
+            }
+        }
+
 
 
         #region ShortCutsHandling
+
+        /// <summary>
+        /// Every registered shortcut ends here: the active editor gets it, a live action without an
+        /// editor takes it in popup mode, and the normal mode handles it otherwise.
+        /// </summary>
+        private void ShortCutsExecuted(object sender, ExecutedRoutedEventArgs e)
+        {
+            String sCommand = ((RoutedCommand)e.Command).Name;
+            switch (m_nToolMode)
+            {
+                case toolModes.tm_cut: m_CutEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_rotate: m_RotateEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_freeRotate: m_HorizontalAlignEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_perspective: m_PerspectiveEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_redEye: m_RedEyeEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_Bleaching: m_BleachingEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_CloneArea: m_CloneAreaEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_RemoveSpot: m_RemoveSpotEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_text: m_TextEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_watermarkWindow: m_WatermarkEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_imageEffectsWindow1: m_SingleImageEffectsEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_multiImageEffectsWindow: m_MultiImageEffectsEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_imageAgeWindow: m_ImageAgeEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_imageFrameWindow: m_ImageFrameEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_imageOverlayWindow: m_ImageOverlayEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_implode:
+                case toolModes.tm_swirl:
+                case toolModes.tm_shear:
+                case toolModes.tm_wave: m_ResizableImageEditor?.ExecuteShortCut(sCommand); break;
+                case toolModes.tm_LiveAction:
+                case toolModes.tm_LightCurves: ShortCutsExecutedPopupMode(sCommand); break;
+                default: ShortCutsExecutedNormalMode(sCommand); break;
+            }
+        }
 
         /// <summary>
         /// In popup mode only F1 works, and it shows help for the running live action instead of

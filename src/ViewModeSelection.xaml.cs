@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Photooptimizer.classes;
-using Photooptimizer.Interop.util;
 
 
 namespace Photooptimizer

@@ -6,7 +6,6 @@ using System.Windows.Media.Imaging;
 using System;
 using System.Windows.Media;
 using System.Reflection;
-using Photooptimizer.Interop.util;
 
 namespace Photooptimizer
 {

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Photooptimizer.classes;
 using System.Windows.Media.Imaging;
-using Photooptimizer.Interop.util;
 
 namespace Photooptimizer
 {

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Photooptimizer.Controls
 {
@@ -11,6 +12,9 @@ namespace Photooptimizer.Controls
   /// </summary>
   public partial class EffectsFolderItem : UserControl
   {
+    // Raised by the delete button with the item's Data as parameter; the dialog's list handles it.
+    public static readonly RoutedCommand ItemDeleteClicked = new RoutedCommand("ItemDeleteClicked", typeof(EffectsFolderItem));
+
     public EffectsFolderItemData Data
     {
       get;

@@ -5,15 +5,11 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Photooptimizer.ToolMenuPanels;
 using Photooptimizer.classes;
-using Ash_Inet2.Interop.classes;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using Photooptimizer.Interop.classes;
-using Ash_Inet2.Interop;
 using Ash_Lang2.Interop;
-using LangID2.Interop.classes;
 using Photooptimizer.Interop;
-using Ash_Inet2.Interop.classes.HttpCommunication;
 
 
 namespace Photooptimizer.Controls
@@ -503,7 +499,7 @@ namespace Photooptimizer.Controls
 			return retval;
 		}
 
-		public void closeAllActions(bool bUpdateImages)
+		public void closeAllActions(bool bUpdateImages = true)
 		{
 			lock (m_ListLock)
 			{

@@ -7,7 +7,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Input;
 using Ash_Lang2.Interop;
 using Photooptimizer.classes;
-using Peru.Interop;
 namespace Photooptimizer.Dialogs
 {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Ash_Lang2.Interop;
 using Photooptimizer.classes;
-using Peru.Interop;
 
 namespace Photooptimizer.Dialogs
 {

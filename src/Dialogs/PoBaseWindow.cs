@@ -1,5 +1,4 @@
 using Common;
-using Peru.Interop;
 using System.Windows;
 using System.Windows.Forms;
 

@@ -7,7 +7,6 @@ using Photooptimizer.Interop.classes;
 using Ash_Lang2.Interop;
 using Common.Logging.Classes;
 using Microsoft.Win32;
-using Ash_Inet2.Interop;
 using Photooptimizer.classes;
 using Photooptimizer.classes.utils;
 using Common.Logging.Interfaces;

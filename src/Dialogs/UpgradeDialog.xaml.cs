@@ -49,7 +49,7 @@ namespace Photooptimizer.Dialogs
 		/// </summary>
 		private void OnMoreButtonClick(object sender, EventArgs e)
 		{
-			IxveNoHelper.ExecuteIxveNoProcessUpgrades();                        
+			AshInetHelper.ExecuteAshInetProcessUpgrades();                        
 			DialogResult = false;
 			Close();            
 		}

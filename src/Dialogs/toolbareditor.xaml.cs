@@ -172,8 +172,8 @@ namespace Photooptimizer.Dialogs
             foreach (MainCommands mainCommands in array)
             {
                 // A command is offered only if all of its toolbarAllowedPrefix bits are set and
-                // the current features allow it.
-                if (((ulong)mainCommands & Globals.toolbarAllowedPrefix) == Globals.toolbarAllowedPrefix && Globals.isCommandAllowedToolbarEditor(mainCommands, appFeatures))
+                // the current features allow it; a name that shares the value of another is listed once.
+                if (((ulong)mainCommands & Globals.toolbarAllowedPrefix) == Globals.toolbarAllowedPrefix && Globals.isCommandAllowedToolbarEditor(mainCommands, appFeatures) && !listCommands.Contains(mainCommands))
                 {
                     listCommands.Add(mainCommands);
                 }

@@ -157,7 +157,7 @@ namespace Photooptimizer.ToolMenuPanels
                     MainWindow.Instance.StoreInt(Photooptimizer.classes.Globals.REG_REMOVESPOT_RADIUS, nRadius);
                     break;
 
-                case MainCommands.simple_bleaching:
+                case MainCommands.bleaching_tooth:
                     MainWindow.Instance.onEndBleachingAction(false, true);
                     break;
 
@@ -187,7 +187,7 @@ namespace Photooptimizer.ToolMenuPanels
                     MainWindow.Instance.onEndRemoveSpotAction(true, bUpdateImages);
                     break;
 
-                case MainCommands.simple_bleaching:
+                case MainCommands.bleaching_tooth:
                     MainWindow.Instance.onEndBleachingAction(true, bUpdateImages);
                     break;
 

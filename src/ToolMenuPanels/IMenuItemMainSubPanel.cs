@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows;
 using Peru;
-using Peru.Interop;
 using Photooptimizer.Interop.classes;
 using Photooptimizer.Controls;
 using Photooptimizer.classes;

@@ -208,7 +208,7 @@ namespace Photooptimizer.ToolMenuPanels
                 m_Timer = null;
             }
             m_LiveTextActionHandler = null;
-            MainWindow.Instance.onEndWatermarkAction(true, bUpdateImages);
+            MainWindow.Instance.onEndTextAction(true, bUpdateImages);
         }
 
         private void TextBoxResetButton_Click(object sender, EventArgs e)

@@ -76,6 +76,12 @@ namespace Photooptimizer.classes
                 case MainCommands.refresh:
                 case MainCommands.ashwebupload:
                 case MainCommands.delete:
+                //file list and window commands
+                case MainCommands.remove_file:
+                case MainCommands.selectall:
+                case MainCommands.unselect:
+                case MainCommands.window:
+                case MainCommands.fullscreen:
 
                 //the menuitem "Scan Image" is a special case! It should be allowed normally.
                 case MainCommands.nofilter_scan:

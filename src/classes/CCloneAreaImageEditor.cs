@@ -1,7 +1,6 @@
 using Common.Logging;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using local;
 using Peru;
 using System;
 using System.Collections.Generic;
@@ -11,12 +10,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using IMAIN;
 using IPL2;
 using Photooptimizer.Interop;
 using Photooptimizer.Interop.classes;
 using Photooptimizer.ToolMenuPanels;
-using Photooptimizer.serializables;
 
 namespace Photooptimizer.classes
 {

@@ -1,5 +1,4 @@
 using Photooptimizer.Interop.classes;
-using Photooptimizer.script;
 
 namespace Photooptimizer.classes
 {

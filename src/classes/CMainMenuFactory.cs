@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Ash_Lang2.Interop;
-using Photooptimizer.FormsAndControls.Controls;
-using Photooptimizer.FormsAndControls.Converters;
 using Photooptimizer.Interop.classes;
 
 namespace Photooptimizer.classes
@@ -196,7 +194,7 @@ namespace Photooptimizer.classes
 
                 // Service ids are shifted by Globals.ainetprefix so they can share the
                 // MainCommands range and the same click handler as the built-in commands.
-                MainCommands commandId = (MainCommands)((long)((int)nId + Globals.ainetprefix));
+                MainCommands commandId = (MainCommands)((ulong)(int)nId + Globals.ainetprefix);
                 MenuItem menuItem = new MenuItem();
                 menuItem.Header = caption;
                 menuItem.Tag = commandId;

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media.Imaging;
 using Photooptimizer.Controls;
 using Photooptimizer.Interop.classes;
-using Photooptimizer.binding;
 using Peru;
 
 namespace Photooptimizer.classes

@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using Ash_Inet2;
-using Photooptimizer.binding;
 using Photooptimizer.ToolMenuPanels;
 using Photooptimizer.Interop.classes;
 namespace Photooptimizer.classes

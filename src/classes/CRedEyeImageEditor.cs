@@ -12,7 +12,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Photooptimizer.ToolMenuPanels;
-using Peru.Interop;
 using System.Windows.Interop;
 using System.Windows.Shell;
 using System.Windows.Threading;

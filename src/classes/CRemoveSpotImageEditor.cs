@@ -1,6 +1,5 @@
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using Peru.Interop;
 using Photooptimizer.Interop.classes;
 using Photooptimizer.ToolMenuPanels;
 using System;

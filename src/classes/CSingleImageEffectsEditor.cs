@@ -5,10 +5,7 @@ using System.Windows.Media;
 using System.Windows.Controls;
 
 using Common.Logging.Interfaces;
-using Common.Utils;
 using Photooptimizer.Interop.classes;
-using Common.ExceptionHandling;
-using Pelmerel.Imaging.Structs;
 using System.Windows.Threading;
 
 namespace Photooptimizer.classes

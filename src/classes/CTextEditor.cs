@@ -14,7 +14,6 @@ namespace Photooptimizer.classes
 {
     using Common.Logging.Interfaces;
     using Photooptimizer.Interop.classes;
-    using Photooptimizer.Interop.GUI.Controls;
     using System;
     using System.Collections.Generic;
     using System.Windows;
@@ -507,8 +506,8 @@ namespace Photooptimizer.classes
 
             if (source != null)
             {
-                int nWidth = m_PictureView.getImageWidth();
-                int nHeight = m_PictureView.getImageHeight();
+                double nWidth = m_PictureView.getImageWidth();
+                double nHeight = m_PictureView.getImageHeight();
                 dc.DrawImage(source, new Rect(0, 0, nWidth, nHeight));
 
                 if (m_OverlayImage != null)

@@ -9,9 +9,7 @@ using System.Windows.Controls;
 using System.Linq;
 using Microsoft.Win32;
 
-using Common.Classes;
 using Common.Logging.Classes;
-using Ash_Inet2;
 using Ash_Lang2;
 using Peru;
 using Portal;

@@ -195,6 +195,12 @@ namespace Photooptimizer.classes
         public static readonly string REG_PRINTDIALOG_IMAGE_SPACING_ENABLED = "printdialog_image_spacing_enabled";
         public static readonly string REG_PRINTDIALOG_IMAGES_PER_PAGE = "printdialog_images_per_page";
         /// <summary>
+        /// Size, colour and font that a print header or footer starts with.
+        /// </summary>
+        public static readonly int HEADERTEXTSIZE_DEFAULT = 12;
+        public static readonly string HEADERTEXTCOLOR_DEFAULT = "#000000";
+        public static readonly string HEADERFONT_DEFAULT = "Arial";
+        /// <summary>
         /// The stored name is spelled as given in the string, and that spelling must be kept to
         /// read existing values.
         /// </summary>

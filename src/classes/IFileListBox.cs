@@ -16,7 +16,7 @@ namespace Photooptimizer.classes
 	{
 		int GetItemIndex(Peru.Uri file);
 		void SelectItems(List<Uri> items);
-        void SelectItem(int nIndex, bool bEnsureItemVisible);
+        void SelectItem(int nIndex, bool bEnsureItemVisible = true);
 		int GetItemCount();
 		int GetSelectedCount();
 		int GetActualItemIndex();

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
 using Peru;
-using Peru.Interop;
 using Uri = Peru.Uri;
 
 namespace Photooptimizer.classes

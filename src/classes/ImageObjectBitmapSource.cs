@@ -4,7 +4,6 @@ using Photooptimizer;
 using System.Windows.Media;
 using Photooptimizer.Interop.classes;
 using System.Windows;
-using Peru.Interop;
 using System.Runtime.InteropServices;
 using System.Reflection;
 

@@ -1,4 +1,3 @@
-using Peru.Interop.UserLang.classes;
 
 namespace Photooptimizer.classes
 {
@@ -198,5 +197,167 @@ namespace Photooptimizer.classes
 		mix_noise					= 0x10000002028,
 		mix_color					= 0x110000002040,
 		mn_filter_lutfiles			= 0x100000002041,
+
+		/// <summary>
+		/// Other spellings of the commands above; they share the value, so the translation and
+		/// licence tables that use these names also serve the commands the menus send.
+		/// </summary>
+		about					= helpabout,
+		autorotate				= alignhorizont,
+		bleaching				= bleaching_tooth,
+		blur_adaptive			= bluradaptive,
+		blur_local_motion		= blurmotion,
+		sharpen_adaptive		= sharpenadaptive,
+		shakeify				= spread,
+		deselect				= unselect,
+		mirror_horizontal		= mirror_h,
+		mirror_vertical			= mirror_v,
+		zoom_in					= zoom_plus,
+		zoom_out				= zoom_minus,
+		zoom_auto				= zoom_fit,
+		left					= move_left,
+		right					= move_right,
+		up						= move_up,
+		down					= move_down,
+		switch_view				= move_switch,
+		view_original			= vm_original,
+		view_result				= vm_modified,
+		view_tile_horizont		= vm_horizontal,
+		view_tile_vert			= vm_vertical,
+		mn_new					= mn_bas,
+		mn_correction_new		= mn_bas_colorcorr,
+		mn_rotate_mirror_new	= mn_bas_rotate,
+		mn_face_new				= mn_face,
+		mn_effects_new			= mn_eff,
+		mn_eff_new				= mn_eff_color,
+		mn_art_new				= mn_eff_artistic,
+		mn_noise_new			= mn_eff_noise,
+		mn_distort_new			= mn_eff_distort,
+		auto_contrast			= autocontrast,
+		grayScale				= greyscale,
+
+		/// <summary>
+		/// Ids that no dispatch test needs a prefix for; they reach the plain switch cases.
+		/// editCut is the parameter count that the cut command passes with its four edges.
+		/// </summary>
+		editCut					= 4,
+		INFO					= 0x4001,
+		autom					= 0x4002,
+		automat					= 0x4003,
+		ainet_handle_sendlog	= 0x4004,
+		autoexportfolder		= 0x4005,
+		suppressevents			= 0x4006,
+		helpsearch				= 0x4007,
+		helpidsupport			= 0x4008,
+		helpidupgrade			= 0x4009,
+		helpidpurchase			= 0x400A,
+		zoom_wheel_in			= 0x400B,
+		zoom_wheel_out			= 0x400C,
+		zoom_orig				= 0x400D,
+		unchange				= 0x400E,
+		despeckle				= 0x400F,
+		edge					= 0x4010,
+		blurss1					= 0x4011,
+		blurss2					= 0x4012,
+		monochrome				= 0x4013,
+		vignetting				= 0x4014,
+		sharp					= 0x4015,
+		smooth					= 0x4016,
+		export_websize			= 0x4017,
+		bl_free					= 0x4018,
+		bl_sharp				= 0x4019,
+		bl_smooth				= 0x401A,
+		contact					= 0x401B,
+		hp						= 0x401C,
+		oldversion				= 0x401D,
+		mainscreen_set_mode		= 0x401E,
+		mainscreen_set_modeagent	= 0x401F,
+		mainscreen_set_modeagentplus	= 0x4020,
+		mainscreen_set_modeaiphoto	= 0x4021,
+		mx_remove				= 0x4022,
+		filter_replicated		= 0x4023,
+		filter_undo				= 0x4024,
+		photobooth_action		= 0x4025,
+		photobooth_effect		= 0x4026,
+
+		/// <summary>
+		/// Further view modes, with the view-mode prefix.
+		/// </summary>
+		vm_cube					= 0x10000000004027,
+		vm_cubic				= 0x10000000004028,
+		vm_sphere				= 0x10000000004029,
+		vm_preview				= 0x1000000000402A,
+
+		/// <summary>
+		/// Image commands run directly by the image processor, batched when several are selected.
+		/// </summary>
+		brightness_incr			= 0x010010000000402B,
+		brightness_decr			= 0x010010000000402C,
+		contrast_incr			= 0x010010000000402D,
+		contrast_decr			= 0x010010000000402E,
+		autocolor				= 0x010010000000402F,
+		auto_saturation			= 0x0100100000004030,
+		no_redeye				= 0x0100100000004031,
+		autosaturation			= auto_saturation,
+
+		/// <summary>
+		/// Image commands that handleDoMainCommand lists by name; batched when several are selected.
+		/// </summary>
+		brightness				= 0x100000004032,
+		exposure				= 0x100000004033,
+		color_temperature		= 0x100000004034,
+		brightness_auto			= 0x100000004035,
+		color_temperature_auto	= 0x100000004036,
+		autofix					= 0x100000004037,
+		autosharpness			= 0x100000004038,
+
+		/// <summary>
+		/// Ids known only to the batch check, which is reached with the batch-allowed prefix.
+		/// </summary>
+		multiexport				= 0x100000004039,
+		addimagetoclipbord		= 0x10000000403A,
+		revert					= 0x10000000403B,
+		redo					= 0x10000000403C,
+		usertoolsadd			= 0x10000000403D,
+		usertoolsdelete			= 0x10000000403E,
+		showlog					= 0x10000000403F,
+		resetcounter			= 0x100000004040,
+		nofilter_scan			= 0x100000004041,
+		filter_31				= 0x100000004042,
+		filter_29_black			= 0x100000004043,
+		filter_29_grey			= 0x100000004044,
+		filter_29_white			= 0x100000004045,
+		filter_30_black			= 0x100000004046,
+		filter_30_grey			= 0x100000004047,
+		filter_30_white			= 0x100000004048,
+		nofilter_open			= 0x100000004049,
+		nofilter_undo			= 0x10000000404A,
+		nofilter_redo			= 0x10000000404B,
+		nofilter_checktransparency	= 0x10000000404C,
+		nofilter_cropdialog		= 0x10000000404D,
+		nofilter_signature		= 0x10000000404E,
+		nofilter_blendwatermark	= 0x10000000404F,
+		nofilter_advsharpening	= 0x100000004050,
+		nofilter_raw			= 0x100000004051,
+		nofilter_pan			= 0x100000004052,
+		nofilter_defaultcurves	= 0x100000004053,
+		nofilter_zoomin			= 0x100000004054,
+		nofilter_zoomout		= 0x100000004055,
+		nofilter_zoomfit		= 0x100000004056,
+		nofilter_zoom100		= 0x100000004057,
+		nofilter_toggletools	= 0x100000004058,
+		nofilter_togglemenu		= 0x100000004059,
+		nofilter_togglethumbs	= 0x10000000405A,
+		nofilter_togglestatus	= 0x10000000405B,
+		nofilter_goforward		= 0x10000000405C,
+		nofilter_goback			= 0x10000000405D,
+		nofilter_fullscreen		= 0x10000000405E,
+		nofilter_filelist		= 0x10000000405F,
+		nofilter_zoom1_1		= 0x100000004060,
+		nofilter_zoom1_2		= 0x100000004061,
+		nofilter_zoom1_5		= 0x100000004062,
+		nofilter_zoom2			= 0x100000004063,
+		nofilter_zoom3			= 0x100000004064,
+		nofilter_zoom4			= 0x100000004065,
 	}
 }

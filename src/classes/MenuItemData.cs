@@ -67,6 +67,9 @@ namespace Photooptimizer.classes
 
                 // allways enabled
                 case MainCommands.mn_filter_lutfiles:
+                case MainCommands.openfolder:
+                case MainCommands.openfile:
+                case MainCommands.language:
                 case MainCommands.effectsfolder:
                 case MainCommands.usertoolsedit:
                 case MainCommands.clear_list:
@@ -100,11 +103,17 @@ namespace Photooptimizer.classes
 
                 //enabled if at least one file is available
                 case MainCommands.optimizeall:
+                case MainCommands.selectall:
+                case MainCommands.unselect:
+                case MainCommands.arrangevertical:
+                case MainCommands.arrangehorizontal:
                     binding = new System.Windows.Data.Binding("AtLeastOneFileAvailable");
                     break;
 
                 //enabled if a single file is selected and more are available
                 case MainCommands.filter_undo:
+                case MainCommands.nextfile:
+                case MainCommands.prevfile:
                     binding = new System.Windows.Data.Binding("SingleFileSelectedMoreAvailable");
                     break;
 
@@ -112,6 +121,10 @@ namespace Photooptimizer.classes
                 case MainCommands.autooptimize:
                 case MainCommands.autofunctions:
                 case MainCommands.autolevel:
+                case MainCommands.autonormalize:
+                case MainCommands.autogamma:
+                case MainCommands.autocontrast:
+                case MainCommands.autosharpen:
                 case MainCommands.autoreducenoise:
                 case MainCommands.autodespeckle:
                 case MainCommands.ashwebupload:
@@ -121,6 +134,10 @@ namespace Photooptimizer.classes
                 case MainCommands.rotate_l: // fix CC#32406
                 case MainCommands.filter_replicated:
                 case MainCommands.invert:
+                case MainCommands.sepia:
+                case MainCommands.greyscale:
+                case MainCommands.mirror_h:
+                case MainCommands.mirror_v:
                 case MainCommands.filter_pelmerel:
                 case MainCommands.filter_user:
                 case MainCommands.mix_color:
@@ -167,6 +184,30 @@ namespace Photooptimizer.classes
                 case MainCommands.vm_cube:
                 case MainCommands.vm_vertical:
                 case MainCommands.vm_horizontal:
+                case MainCommands.vm_original:
+                case MainCommands.vm_modified:
+                case MainCommands.zoom_plus:
+                case MainCommands.zoom_minus:
+                case MainCommands.zoom_fit:
+                case MainCommands.wallpaper:
+                case MainCommands.savecompress:
+                case MainCommands.image_age:
+                case MainCommands.alignhorizont:
+                case MainCommands.perspective:
+                case MainCommands.color_correction:
+                case MainCommands.light_curves:
+                case MainCommands.sharpen:
+                case MainCommands.sharpenadaptive:
+                case MainCommands.bluradaptive:
+                case MainCommands.blurmotion:
+                case MainCommands.median:
+                case MainCommands.sketch:
+                case MainCommands.posterize:
+                case MainCommands.spread:
+                case MainCommands.threshold:
+                case MainCommands.bleaching_tooth:
+                case MainCommands.clonearea:
+                case MainCommands.removespot:
                     binding = new System.Windows.Data.Binding("SingleFileSelected");
                     break;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using Photooptimizer;
-using util;
 using System.Threading;
 
 namespace Photooptimizer.classes

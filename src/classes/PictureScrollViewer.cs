@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using Photooptimizer.Interop.classes;
 using Photooptimizer.Interop;
-using Peru.Interop;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;

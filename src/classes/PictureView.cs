@@ -135,7 +135,7 @@ namespace Photooptimizer.classes
             return m_ViewMode;
         }
 
-        public void handleMoveCommand(MainCommands command, bool bDoInavlidateVisual)
+        public void handleMoveCommand(MainCommands command, bool bDoInavlidateVisual = true)
         {
             switch (command)
             {

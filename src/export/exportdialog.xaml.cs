@@ -19,7 +19,6 @@ using Photooptimizer.classes.utils;
 
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using Common.Extensions;
 
 using Uri = Peru.Uri;
 
@@ -146,7 +145,7 @@ namespace Photooptimizer.export
 
         public static bool SupportsFile(Uri Newfilename)
         {
-            return (UriToFormat(Newfilename) != ExportFormat.none);
+            return (UriToFormat(Newfilename) != ExportFormat.None);
         }
 
         /// <summary>
@@ -159,7 +158,7 @@ namespace Photooptimizer.export
             {
                 return;
             }
-            FileSizeLabel.Content = classes.utils.common.DataSizeToString1Digit(nValue);
+            FileSizeLabel.Content = common.DataSizeToString1Digit(nValue);
         }
 
         /// <summary>
@@ -273,7 +272,7 @@ namespace Photooptimizer.export
         {
             ExportedFileName = null;
             // export of current image was selected, dialog was called not from output tab / main window
-            if ((m_data.Mode == ExportDialogMode.SingeExtension) && (m_DesiredExportFilename == null))
+            if ((m_data.Mode == ExportDialogMode.SingleExtension) && (m_DesiredExportFilename == null))
             {
                 return false;
             }
@@ -580,7 +579,7 @@ namespace Photooptimizer.export
 
         void HelpButton_Click(object sender, MouseButtonEventArgs e)
         {
-            if (m_data.Mode == ExportDialogMode.SingeExtension)
+            if (m_data.Mode == ExportDialogMode.SingleExtension)
             {
                 MainWindow.Instance.ShowHelp(Globals.HelpIDExportDialogSingleExtension);
             }
@@ -601,7 +600,7 @@ namespace Photooptimizer.export
 
             // In single-extension mode the file is written to the name given at construction,
             // without an overwrite or read-only check here.
-            if (m_data.Mode == ExportDialogMode.SingeExtension)
+            if (m_data.Mode == ExportDialogMode.SingleExtension)
             {
                 // for single extension mode save directly, destination filename is ready
                 SaveAndExit(m_DesiredExportFilename);

@@ -14,6 +14,11 @@ namespace Photooptimizer.export.classes
         /// min. zwei Erweiterungen untersützt
         /// </summary>
         MultipleExtensions,
+
+        /// <summary>
+        /// nur speichern, ohne Formatauswahl
+        /// </summary>
+        OnlySave,
     }
 
     /// <summary>

@@ -21,11 +21,11 @@ namespace Photooptimizer.printing.classes
     internal class ImageResizer
     {
         public static readonly DependencyProperty MaxImageWidthProperty =
-            DependencyProperty.RegisterAttached("MaxImageWidth", typeof(Double), typeof(ImageControl),
+            DependencyProperty.RegisterAttached("MaxImageWidth", typeof(Double), typeof(ImageResizer),
             new PropertyMetadata(-1.0, new PropertyChangedCallback(OnDependencyChanged)));
 
         public static readonly DependencyProperty MaxImageHeightProperty =
-            DependencyProperty.RegisterAttached("MaxImageHeight", typeof(Double), typeof(ImageControl),
+            DependencyProperty.RegisterAttached("MaxImageHeight", typeof(Double), typeof(ImageResizer),
             new PropertyMetadata(-1.0, new PropertyChangedCallback(OnDependencyChanged)));
 
         public static void OnDependencyChanged(DependencyObject d,

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Peru;
-using Ash_Inet2.Interop;
 using Photooptimizer.Interop.classes;
 using System.Windows.Documents;
 using System.Globalization;

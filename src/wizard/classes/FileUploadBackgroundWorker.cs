@@ -7,7 +7,6 @@ using Common.Logging.Interfaces;
 using Portal;
 using Photooptimizer.classes;
 using Photooptimizer.classes.utils;
-using Photooptimizer.classes.profiles;
 using Photooptimizer.wizard.classes;
 using Peru;
 using Ash_Lang2.Interop;
