@@ -56,6 +56,7 @@ namespace Photooptimizer
                     case MainCommands.auto_saturation:
                     case MainCommands.invert:
                     case MainCommands.grayScale:
+                    case MainCommands.sepia:
                     case MainCommands.no_redeye:
                         nNewMode = toolModes.tm_unchanged;
                         break;
@@ -75,7 +76,6 @@ namespace Photooptimizer
                     case MainCommands.blueshift:
                     case MainCommands.charcoal:
                     case MainCommands.monochrome:
-                    case MainCommands.sepia:
                     case MainCommands.oilpaint:
                     case MainCommands.vignetting:
                     case MainCommands.sharp:

@@ -719,6 +719,11 @@ namespace Photooptimizer
             AshInetHelper.ExecuteAshInetFeedbackFunction();
         }
 
+        private void storeButton_Click(object sender, EventArgs e)
+        {
+            HandleMainCommands(MainCommands.store, false);
+        }
+
 
 
         #endregion

@@ -22,6 +22,8 @@ namespace Photooptimizer.Controls
       slider.Minimum = min;
       slider.Maximum = max;
       slider.Value = value;
+      // Hidden until configured: a panel shows only the sliders its parameters fill.
+      Visibility = Visibility.Visible;
     }
 
     public double Value

@@ -129,9 +129,14 @@ namespace Photooptimizer.Controls
 				closeAction(true);
 				return;
 			}
-			// Opened before the command runs, so a declined confirmation can close it again.
+			// Opened before the command runs, so a declined confirmation can close it again. An entry
+			// with a panel only starts its tool, as the toolbar does; running it would batch it when
+			// several pictures are selected.
 			openSubMenu(true);
-			MainWindow.Instance.HandleMainCommands(m_MainCommand);
+			if (m_bHasSub)
+				MainWindow.Instance.HandleCheckMode(m_MainCommand);
+			else
+				MainWindow.Instance.HandleMainCommands(m_MainCommand);
 		}
 
 		#region panel handlers

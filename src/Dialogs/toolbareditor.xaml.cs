@@ -341,7 +341,7 @@ namespace Photooptimizer.Dialogs
 			UserToolCtrl.ItemsPanel.Children.Clear();
 			foreach (ToolbarItem userTools in UserToolsList)
 			{
-				menuItemSmall menuItemSmall = new menuItemSmall();
+				menuItemSmall menuItemSmall = new menuItemSmall(false);
 				menuItemSmall.MainCommand = userTools.MainCommand;
 				if (num > 0)
 				{
@@ -352,7 +352,7 @@ namespace Photooptimizer.Dialogs
 			}
 			for (; m_nUserToolMin - num > 0; num++)
 			{
-				menuItemSmall menuItemSmall2 = new menuItemSmall();
+				menuItemSmall menuItemSmall2 = new menuItemSmall(false);
 				menuItemSmall2.MainCommand = MainCommands.usertoolsnone;
 				if (num > 0)
 				{

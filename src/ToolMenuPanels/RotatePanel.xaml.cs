@@ -1,10 +1,13 @@
 using Ash_Lang2.Interop;
 using Photooptimizer.classes;
+using Photooptimizer.Controls;
 using Photooptimizer.Interop.classes;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace Photooptimizer.ToolMenuPanels
 {
@@ -22,6 +25,9 @@ namespace Photooptimizer.ToolMenuPanels
         {
             InitializeComponent();
             AngleSlider.SliderValueChanged += AngleSlider_ValueChanged;
+            // The icon is set through the dependency property; the ImageSource setter only keeps it.
+            foreach (RotationSwitch rotationSwitch in new RotationSwitch[] { rotationSwitchMode0, rotationSwitchMode1, rotationSwitchMode2, rotationSwitchMode3, rotationSwitchMode4 })
+                rotationSwitch.SetValue(RotationSwitch.SourceProperty, new BitmapImage(new Uri("/Resources/rotate_mode_" + rotationSwitch.Tag + ".png", UriKind.Relative)));
         }
 
         public int initPanel()
@@ -43,16 +49,15 @@ namespace Photooptimizer.ToolMenuPanels
             m_bBlocked = true;
             m_LiveRotationActionHandler = liveRotationActionHandler;
             TextBlock.Text = Lang._("Photooptimizer.RotatePanel.Explanation", "Drag the point on the picture or move the slider to set the angle.");
-            radioButtonMode0.Content = Lang._("Photooptimizer.RotatePanel.Mode0", "Shrink to fit, fill the corners with the colour");
-            radioButtonMode1.Content = Lang._("Photooptimizer.RotatePanel.Mode1", "Shrink to fit, fill the corners from the picture");
-            radioButtonMode2.Content = Lang._("Photooptimizer.RotatePanel.Mode2", "Keep the size, fill the corners with the colour");
-            radioButtonMode3.Content = Lang._("Photooptimizer.RotatePanel.Mode3", "Keep the size, fill the corners from the picture");
-            radioButtonMode4.Content = Lang._("Photooptimizer.RotatePanel.Mode4", "Enlarge so that no corner shows");
+            rotationSwitchMode0.ToolTip = Lang._("Photooptimizer.RotatePanel.Mode0", "Shrink to fit, fill the corners with the colour");
+            rotationSwitchMode1.ToolTip = Lang._("Photooptimizer.RotatePanel.Mode1", "Shrink to fit, fill the corners from the picture");
+            rotationSwitchMode2.ToolTip = Lang._("Photooptimizer.RotatePanel.Mode2", "Keep the size, fill the corners with the colour");
+            rotationSwitchMode3.ToolTip = Lang._("Photooptimizer.RotatePanel.Mode3", "Keep the size, fill the corners from the picture");
+            rotationSwitchMode4.ToolTip = Lang._("Photooptimizer.RotatePanel.Mode4", "Enlarge so that no corner shows");
             AngleSlider.setControlValues(Lang._("Photooptimizer.Param.Angle", "Angle"), 0, -180, 180);
 
             m_nMode = MainWindow.Instance.LoadInt(Globals.REG_ROTATE_MODE, 2);
-            foreach (RadioButton radioButton in new RadioButton[] { radioButtonMode0, radioButtonMode1, radioButtonMode2, radioButtonMode3, radioButtonMode4 })
-                radioButton.IsChecked = int.Parse(radioButton.Tag.ToString()) == m_nMode;
+            SelectSwitch();
 
             // Packed ARGB as in System.Drawing.Color.ToArgb; -1 is opaque white, the editor's default.
             int nColor = MainWindow.Instance.LoadInt(Globals.REG_ROTATE_BGCOLOR, -1);
@@ -80,9 +85,16 @@ namespace Photooptimizer.ToolMenuPanels
                 m_LiveRotationActionHandler.UpdateFreeRotation_RotateAction(AngleSlider.Value);
         }
 
-        private void radioButton_Click(object sender, RoutedEventArgs e)
+        private void SelectSwitch()
         {
-            m_nMode = int.Parse(((RadioButton)sender).Tag.ToString());
+            foreach (RotationSwitch rotationSwitch in new RotationSwitch[] { rotationSwitchMode0, rotationSwitchMode1, rotationSwitchMode2, rotationSwitchMode3, rotationSwitchMode4 })
+                rotationSwitch.Selected = int.Parse(rotationSwitch.Tag.ToString()) == m_nMode;
+        }
+
+        private void rotationSwitch_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            m_nMode = int.Parse(((RotationSwitch)sender).Tag.ToString());
+            SelectSwitch();
             if (m_LiveRotationActionHandler != null)
                 m_LiveRotationActionHandler.UpdateFreeRotation_ModeAction(m_nMode);
         }

@@ -95,6 +95,7 @@ namespace Photooptimizer.ToolMenuPanels
             // The colour is unpacked from the same packed ARGB int that ToArgb produces when it is
             // saved on Apply.
             m_data.FontColor = System.Drawing.Color.FromArgb((Byte)((nFontColor >> 24) & 0xFF), (Byte)((nFontColor >> 16) & 0xFF), (Byte)((nFontColor >> 8) & 0xFF), (Byte)(nFontColor & 0xFF));
+            colorPicker.SelectedColor = Color.FromArgb(m_data.FontColor.A, m_data.FontColor.R, m_data.FontColor.G, m_data.FontColor.B);
             // Get opacity
             m_data.Opacity = MainWindow.Instance.LoadInt(Globals.REG_WATERMARK_OPACITY, 50); 
             // Get font style
@@ -209,6 +210,12 @@ namespace Photooptimizer.ToolMenuPanels
             }
             m_LiveTextActionHandler = null;
             MainWindow.Instance.onEndTextAction(true, bUpdateImages);
+        }
+
+        private void colorPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)
+        {
+            Color color = e.NewValue ?? Colors.Black;
+            m_data.FontColor = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
         }
 
         private void TextBoxResetButton_Click(object sender, EventArgs e)

@@ -142,6 +142,7 @@ namespace Photooptimizer.ToolMenuPanels
             // >> on a negative int copies the sign bit. Example: 0x80FF0000 gives A=128, R=255,
             // G=0, B=0.
             m_data.FontColor = System.Drawing.Color.FromArgb((byte)((nFontColor >> 24) & 0xFF), (byte)((nFontColor >> 16) & 0xFF), (byte)((nFontColor >> 8) & 0xFF), (byte)(nFontColor & 0xFF));
+            colorPicker.SelectedColor = System.Windows.Media.Color.FromArgb(m_data.FontColor.A, m_data.FontColor.R, m_data.FontColor.G, m_data.FontColor.B);
 
             m_data.Opacity = MainWindow.Instance.LoadInt(Globals.REG_WATERMARK_OPACITY, 50);
             int nFontStyle = MainWindow.Instance.LoadInt(Globals.REG_WATERMARK_FONTSTYLE, 0);
@@ -399,6 +400,12 @@ namespace Photooptimizer.ToolMenuPanels
             m_nState = (radioButtonImage.IsChecked == true) ? watermarkMode.image_path : watermarkMode.text;
             UpdateEnable();
             handleUpdateImage(false);
+        }
+
+        private void colorPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
+        {
+            System.Windows.Media.Color color = e.NewValue ?? System.Windows.Media.Colors.Black;
+            m_data.FontColor = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
         }
 
         private void TextBoxResetButton_Click(object sender, EventArgs e)

@@ -50,6 +50,8 @@ namespace Photooptimizer.classes
             switch(m_Command)
             {
                 //file commands
+                case MainCommands.openfolder:
+                case MainCommands.openfile:
                 case MainCommands.exitprogram:
                 case MainCommands.multiexport:
                 case MainCommands.language:
@@ -69,6 +71,7 @@ namespace Photooptimizer.classes
                 case MainCommands.usertoolsdelete:
                 //service commands
                 case MainCommands.helpcontents:
+                case MainCommands.helpabout:
                 case MainCommands.showlog:
                 case MainCommands.resetcounter:
                 case MainCommands.deleteallbackups:

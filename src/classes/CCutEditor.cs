@@ -98,10 +98,9 @@ namespace Photooptimizer.classes
                 right  = Math.Max(m_aEditMarks[0].pt.X, m_aEditMarks[7].pt.X);
                 bottom = Math.Max(m_aEditMarks[0].pt.Y, m_aEditMarks[7].pt.Y);
 
-                // Only a rectangle that differs from the full image is sent. The last test
-                // compares top, not bottom, with the image height.
+                // Only a rectangle that differs from the full image is sent.
                 if (Math.Abs(left - 0.0) > 1e-5 || Math.Abs(top - 0.0) > 1e-5 ||
-                    Math.Abs(right - m_PictureView.getImageWidth()) > 1e-5 || Math.Abs(top - m_PictureView.getImageHeight()) > 1e-5) {
+                    Math.Abs(right - m_PictureView.getImageWidth()) > 1e-5 || Math.Abs(bottom - m_PictureView.getImageHeight()) > 1e-5) {
 
                     if(Math.Abs(left - right) > 5.0 && Math.Abs(top - bottom) > 5.0)
                     {

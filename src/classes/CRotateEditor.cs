@@ -209,6 +209,7 @@ namespace Photooptimizer.classes
             {
                 double num = Math.Atan2(position.Y - this.m_ZeroPointVector.Y, position.X - this.m_ZeroPointVector.X);
                 this.updateRotationAngle(num / 3.1415926535897931 * 180.0);
+                this.m_RotationActionHandler.HandleUpdateRotationAngle(this.m_fRotationDeg);
                 return;
             }
             // Hover is only checked while not rotating, so the marker stays highlighted throughout

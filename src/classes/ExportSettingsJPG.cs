@@ -73,8 +73,8 @@ namespace Photooptimizer.classes
             return getValidChromaOption(sValue);
         }
         /// <summary>
-        /// Only an exact, case-sensitive match of the stored factors finds a key. Anything else
-        /// returns the full default caption rather than a bare key.
+        /// Only an exact, case-sensitive match of the stored factors finds a caption. Anything else
+        /// returns the default caption.
         /// </summary>
         public string RegistryValueToChromaOptionString(string sValue)
         {
@@ -82,7 +82,7 @@ namespace Photooptimizer.classes
             {
                 if(chromaValue.Value.SettingsValue.CompareTo(sValue) == 0)
                 {
-                    return chromaValue.Key;
+                    return chromaValue.Key + (chromaValue.Value.InfoText.Length > 0 ? " " + chromaValue.Value.InfoText : "");
                 }
             }
             return m_DefaultChromaOption;

@@ -203,9 +203,8 @@ namespace Photooptimizer.classes
 
         public string DefaultPreset
         {
-            // This is a fixed, untranslated name. It is compared against InfoText, which comes
-            // from Lang.
-            get { return "Outdoor"; }
+            // The caption of the Outdoor entry, so it matches InfoText in every language.
+            get { return Lang._("Photooptimizer.webp.preset.outdoor", "Outdoor"); }
         }
         public int DefaultPresetId
         {

@@ -145,7 +145,7 @@ namespace Photooptimizer.export
 
         public static bool SupportsFile(Uri Newfilename)
         {
-            return (UriToFormat(Newfilename) != ExportFormat.None);
+            return ExportFormatToExtension(UriToFormat(Newfilename)) == Newfilename.FileExtension.ToLower();
         }
 
         /// <summary>
