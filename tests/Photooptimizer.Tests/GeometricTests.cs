@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using Photooptimizer.classes;
 using Xunit;
@@ -7,16 +8,25 @@ namespace Photooptimizer.Tests
     public class GeometricTests
     {
         [Fact]
-        public void VectorIntersectsLine_FindsTheCrossingAndRejectsParallelAndMissingSegments()
+        public void HorizonAngle_IsTheUnsignedAngleBetweenTheVectors()
         {
-            Point hit = new Point();
-            Assert.True(Geometric.VectorIntersectsLine(new Point(0, 0), new Point(10, 0), new Point(5, -5), new Vector(0, 10), ref hit));
-            Assert.Equal(new Point(5, 0), hit);
+            Assert.Equal(Math.PI / 2, Geometric.VectorGetDifferenceAngle(new Vector(1, 0), new Vector(0, 3)), 9);
+            Assert.Equal(Math.PI, Geometric.VectorGetDifferenceAngle(new Vector(2, 0), new Vector(-1, 0)), 9);
+            // equal directions whose rounded cosine exceeds 1 still give 0, not NaN
+            Assert.Equal(0, Geometric.VectorGetDifferenceAngle(new Vector(1, 5), new Vector(1, 5)));
+            Assert.Equal(Math.PI, Geometric.VectorGetDifferenceAngle(new Vector(0, 0), new Vector(1, 0)));
+        }
 
-            Assert.False(Geometric.VectorIntersectsLine(new Point(0, 0), new Point(10, 0), new Point(0, 5), new Vector(10, 0), ref hit));
-            Assert.Equal(new Point(0, 0), hit);
-
-            Assert.False(Geometric.VectorIntersectsLine(new Point(0, 0), new Point(10, 0), new Point(15, -5), new Vector(0, 10), ref hit));
+        [Fact]
+        public void EditorHitTests_CountTheEdge()
+        {
+            // handles of the rotate, horizon, perspective and clone-area editors
+            Assert.True(Geometric.PointIsNear(new Point(0, 0), new Point(3, 4), 5));
+            Assert.False(Geometric.PointIsNear(new Point(0, 0), new Point(3, 4.01), 5));
+            // isPointOnPicture
+            Assert.True(Geometric.IsPointInRect(new Point(0, 100), 0, 0, 200, 100));
+            Assert.False(Geometric.IsPointInRect(new Point(-0.5, 50), 0, 0, 200, 100));
+            Assert.False(Geometric.IsPointInRect(new Point(100, 100.5), 0, 0, 200, 100));
         }
     }
 }
