@@ -179,17 +179,6 @@ namespace Common
         }
     }
 
-    /// <summary>Base class that raises PropertyChanged for a named property.</summary>
-    public abstract class NotifyPropertyChanger : INotifyPropertyChanged
-    {
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void NotifyPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-    }
-
     /// <summary>One page of a DefaultWizard.</summary>
     public interface IWizardPage
     {

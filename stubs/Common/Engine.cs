@@ -401,6 +401,8 @@ namespace Photooptimizer.Interop.classes
         private DateTime m_FileTime;
         private int m_nStoreMetadata, m_nUseOriginalDate, m_nQuality;
         private int m_nCircleToolSteps, m_nRedEyeIds;
+        // size of the file's picture per pixel of a scaled-down preview, for GetRealWidth/GetRealHeight
+        private double m_fRealScale = 1.0;
 
         internal PO_ImageProcessorObject(Peru.Uri uri, int nMaxSize)
         {
@@ -410,6 +412,14 @@ namespace Photooptimizer.Interop.classes
             try
             {
                 m_Original = m_Current = EnginePicture.Load(sPath, nMaxSize);
+                if (nMaxSize > 0)
+                {
+                    using (FileStream stream = File.OpenRead(sPath))
+                    {
+                        BitmapFrame frame = BitmapDecoder.Create(stream, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None).Frames[0];
+                        m_fRealScale = (double)Math.Max(frame.PixelWidth, frame.PixelHeight) / Math.Max(m_Original.W, m_Original.H);
+                    }
+                }
                 m_FileTime = File.GetLastWriteTime(sPath);
                 if (IsJpeg(Path.GetExtension(sPath)))
                 {
@@ -430,6 +440,7 @@ namespace Photooptimizer.Interop.classes
             {
                 m_Uri = parent.m_Uri;
                 m_Original = parent.m_Original.Fit(nMaxSize);
+                m_fRealScale = parent.m_fRealScale * Math.Max(parent.m_Original.W, parent.m_Original.H) / Math.Max(m_Original.W, m_Original.H);
                 m_Current = parent.m_Current.Fit(nMaxSize);
                 m_JpegMetadata = parent.m_JpegMetadata;
                 m_FileTime = parent.m_FileTime;
@@ -446,8 +457,8 @@ namespace Photooptimizer.Interop.classes
         public string GetLoadingErrorId() { return ""; }
         public int GetWidth() { lock (m_Lock) return m_Current == null ? 0 : m_Current.W; }
         public int GetHeight() { lock (m_Lock) return m_Current == null ? 0 : m_Current.H; }
-        public int GetRealWidth() { return GetWidth(); }
-        public int GetRealHeight() { return GetHeight(); }
+        public int GetRealWidth() { return (int)Math.Round(GetWidth() * m_fRealScale); }
+        public int GetRealHeight() { return (int)Math.Round(GetHeight() * m_fRealScale); }
 
         /// <summary>Picture 0 is the original, 5 the watermark overlay, 3000+/5000+ (frames, overlays) transparent, every other id the current picture.</summary>
         public bool PutImageInBuffer(int nPictureId, IntPtr buffer, int nBufferSize, int nWidth, int nHeight)
@@ -834,11 +845,10 @@ namespace Photooptimizer.Interop.classes
     }
 
     /// <summary>A print job for the Windows photo printing wizard (WIA).</summary>
-    public class PO_WIAPRintObject : IDisposable
+    public class PO_WIAPRintObject
     {
         private readonly List<string> m_aFiles = new List<string>();
 
-        public void Dispose() { }
         public void AddImage(Peru.Uri uri) { lock (m_aFiles) m_aFiles.Add(Peru.Pathes.UriToNativePath(uri)); }
 
         public void DoPrint(Window parent)

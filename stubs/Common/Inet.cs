@@ -10,7 +10,7 @@ namespace Ash_Inet
 {
     public static class Ash_Inet2
     {
-        public enum AinetResult { AINET_RESULT_OK, AINET_RESULT_FAILED, AINET_RESULT_WILL_CLOSE_APP }
+        public enum AinetResult { AINET_RESULT_FAILED, AINET_RESULT_WILL_CLOSE_APP }
         public enum AinetMenuID { AID_UNKNOWN }
         public enum AinetMenuType { AINET_MENU_TOOLBAR, AINET_MENU_MYPELMEREL, AINET_MENU_HELP }
 

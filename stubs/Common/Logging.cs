@@ -40,7 +40,7 @@ namespace Common.Logging.Classes
         public string LogFile { get; private set; }
 
         /// <summary>The folder used when no other is given: the program's folder in the local application data.</summary>
-        public static string DefaultLogFolder
+        private static string DefaultLogFolder
         {
             get
             {

@@ -34,7 +34,7 @@ namespace Common.Mailer
     /// </summary>
     public class Mailer
     {
-        public const string OutboxFolderVariable = "MAILER_OUTBOX_FOLDER";
+        private const string OutboxFolderVariable = "MAILER_OUTBOX_FOLDER";
 
         private readonly List<string> m_Recipients = new List<string>();
         private readonly List<string> m_Attachments = new List<string>();

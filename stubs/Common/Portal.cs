@@ -2,14 +2,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 
 namespace Portal
 {
     public class Album
     {
-        public Album(string id, string name) { Id = id; Name = name; }
-
         public string Id { get; private set; }
         public string Name { get; private set; }
     }
@@ -27,12 +24,11 @@ namespace Portal
     public class Portal
     {
         private readonly Dictionary<global::Portal.Types.Param, string> m_params = new Dictionary<global::Portal.Types.Param, string>();
-        private AlbumList m_albums;
 
         /// <summary>Raised while a file is copied; setting Result to false stops the copy.</summary>
         public event EventHandler<global::Portal.Types.PortalCallbackEventArgs> Callback;
 
-        public static string Root
+        private static string Root
         {
             get
             {
@@ -54,25 +50,6 @@ namespace Portal
 
         public void ClearCache()
         {
-            m_albums = null;
-        }
-
-        public AlbumList GetAlbumList()
-        {
-            if (m_albums == null)
-            {
-                m_albums = new AlbumList();
-                m_albums.AddRange(Directory.GetDirectories(Root).Select(d => new Album(Path.GetFileName(d), Path.GetFileName(d))));
-            }
-            return m_albums;
-        }
-
-        public Album GetOrCreateAlbum(string name)
-        {
-            string id = string.Concat(name.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
-            Directory.CreateDirectory(Path.Combine(Root, id));
-            m_albums = null;
-            return new Album(id, name);
         }
 
         /// <summary>Copies the file (a path or file URI) into the album's folder (the root for no album); returns the copy's path, or null if a callback stopped it.</summary>

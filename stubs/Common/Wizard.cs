@@ -51,10 +51,7 @@ namespace Common.Wizard
 
         public PageButtonCaptionOverride(PageButtonTypeEnum button)
         {
-            Button = button;
         }
-
-        public PageButtonTypeEnum Button { get; }
     }
 
     /// <summary>
