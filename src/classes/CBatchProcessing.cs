@@ -80,6 +80,7 @@ namespace Photooptimizer.classes
                 case MainCommands.ashwebupload:
                 case MainCommands.delete:
                 //file list and window commands
+                case MainCommands.optimizeall:
                 case MainCommands.remove_file:
                 case MainCommands.selectall:
                 case MainCommands.unselect:
