@@ -124,11 +124,11 @@ namespace Photooptimizer.Interop.classes
 
         public void BreakCallbacks() { m_bBreakCallbacks = true; }
 
-        /// <summary>Tells the main window that the live picture is ready (WM_USER_PROGRESS, 100 %, image changed).</summary>
-        internal void PostLiveUpdate()
+        /// <summary>Tells the main window that the live picture is ready (WM_USER_PROGRESS, 100 %, nImageChanges: 1 shown as it is, 2 size may have changed).</summary>
+        internal void PostLiveUpdate(int nImageChanges)
         {
             if (m_hWnd != IntPtr.Zero && !m_bBreakCallbacks)
-                PostMessage(m_hWnd, 0x796, (IntPtr)1, (IntPtr)100);
+                PostMessage(m_hWnd, 0x796, (IntPtr)nImageChanges, (IntPtr)100);
         }
 
         [DllImport("user32.dll")]
@@ -391,6 +391,7 @@ namespace Photooptimizer.Interop.classes
         // ... and of the live actions whose panels need their own slider layout
         private const ulong SHEAR = 0x1000010000000828, WAVE = 0x1000010000000844, IMAGE_FRAME = 0x1000000000001018, IMAGE_OVERLAY = 0x1000000000000112;
         private const ulong BLEACHING_TOOTH = 0x1000010000001010, CLONEAREA = 0x1000010000001011, REMOVESPOT = 0x1000010000001012;
+        private const ulong SWIRL = 0x1000010000000808, IMPLODE = 0x1000110000000002;
 
         private readonly object m_Lock = new object();
         private readonly Stack<EnginePicture> m_aUndo = new Stack<EnginePicture>();
@@ -401,6 +402,7 @@ namespace Photooptimizer.Interop.classes
         private DateTime m_FileTime;
         private int m_nStoreMetadata, m_nUseOriginalDate, m_nQuality;
         private int m_nCircleToolSteps, m_nRedEyeIds;
+        private ulong m_nLiveCommand;
         // size of the file's picture per pixel of a scaled-down preview, for GetRealWidth/GetRealHeight
         private double m_fRealScale = 1.0;
 
@@ -521,7 +523,7 @@ namespace Photooptimizer.Interop.classes
         #endregion
 
         #region live actions and tools (the picture stays as it is)
-        public int InitLiveAction(ulong command, uint nProcessId, int nFlags) { return 0; }
+        public int InitLiveAction(ulong command, uint nProcessId, int nFlags) { m_nLiveCommand = command; return 0; }
 
         public PO_CommandParamInfoObject getLiveActionParamInfos(ulong command)
         {
@@ -538,7 +540,8 @@ namespace Photooptimizer.Interop.classes
 
         private int LiveUpdate()
         {
-            PoApp.Instance.PostLiveUpdate();
+            // shear, wave, swirl and implode are drawn by the program's resizable editor, which fetches the picture anew only when told the size may have changed
+            PoApp.Instance.PostLiveUpdate(m_nLiveCommand == SHEAR || m_nLiveCommand == WAVE || m_nLiveCommand == SWIRL || m_nLiveCommand == IMPLODE ? 2 : 1);
             return 0;
         }
 
