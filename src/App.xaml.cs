@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using Ash_Inet;
 using Ash_Lang2;
 using Common;
 using Common.Logging.Classes;
@@ -11,8 +10,8 @@ using Common.Logging.Interfaces;
 namespace Photooptimizer
 {
     /// <summary>
-    /// Starts the program: opens the log, hands the language to the online component, keeps the
-    /// picture named on the command line and shows MainWindow (StartupUri). An unhandled exception
+    /// Starts the program: keeps the picture named on the command line and shows MainWindow
+    /// (StartupUri). An unhandled exception
     /// is written to a crash file (*.crash) in the log folder, which the problem report sends along.
     /// </summary>
     public partial class App : AshApplication
@@ -25,11 +24,7 @@ namespace Photooptimizer
             if (e.Args.Length > 0)
                 m_sOpenFileCommand = e.Args[0];
 
-            LogFolderOverridePath = AshInetManager.GetLogPath();
-            InitializeLogManager();
             AppDomain.CurrentDomain.UnhandledException += (s, args) => writeCrashLog(args.ExceptionObject as Exception);
-
-            Ash_Inet2.ainet_SetProductLang(AshLangManager.CurrentLanguage.FullID);
 
             base.OnStartup(e);
         }

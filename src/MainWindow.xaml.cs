@@ -367,7 +367,8 @@ namespace Photooptimizer
         #region IFileListInfoProvider
         public IFileListBox FileListBox
         {
-            get { return m_fileListBox; }
+            // Null if the list control does not implement IFileListBox.
+            get { return FilesListBox as IFileListBox; }
         }
 
         #endregion //IFileListInfoProvider

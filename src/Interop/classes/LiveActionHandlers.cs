@@ -5,7 +5,6 @@ namespace Photooptimizer.Interop.classes
     /// </summary>
     public interface ILiveCuttingActionHandler
     {
-        void GetCuttingPoints(ref double x1, ref double x2, ref double y1, ref double y2, ref bool bHasCutting);
         void UpdateCuttingAction(int nAspectRatioMode);
         void Reset(int nAspectRatioMode, double fBorder);
     }
