@@ -11,6 +11,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Microsoft.Win32;
+using SkiaSharp;
 
 namespace Photooptimizer.Interop.classes
 {
@@ -65,6 +66,8 @@ namespace Photooptimizer.Interop.classes
 
         private PoApp()
         {
+            // the install-time setting: the sample folder is the user's Pictures folder
+            m_aSettings["user/exampleFolder"] = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
             if (File.Exists(m_sSettingsFile))
             {
                 foreach (string sLine in File.ReadAllLines(m_sSettingsFile))
@@ -135,7 +138,12 @@ namespace Photooptimizer.Interop.classes
         private static extern bool PostMessage(IntPtr hWnd, int nMsg, IntPtr wParam, IntPtr lParam);
 
         public void UpdateContextMenuEntries(string sText) { }
-        public void ShowHelp(string sLanguageId, string sHelpTopic) { }
+
+        /// <summary>The help viewer is a host that can't be had: says which topic, in which language, would open.</summary>
+        public void ShowHelp(string sLanguageId, string sHelpTopic)
+        {
+            MessageBox.Show("The help topic '" + sHelpTopic + "' (language " + sLanguageId + ") needs the help viewer, which is not available in this build.", "Help");
+        }
         #endregion
 
         #region backups of saved originals ("<ticks>_<name>.pobackup" in the database folder)
@@ -177,7 +185,7 @@ namespace Photooptimizer.Interop.classes
         public Peru.Uri GetDatabaseFolder(PO_ImageProcessorObject ipo) { return Peru.Pathes.NativePathToUri(DatabaseFolder); }
         public long GetDataBaseSize(PO_ImageProcessorObject ipo) { return Backups().Sum(s => new FileInfo(s).Length); }
 
-        /// <summary>0 moved, -10 same folder, -60 the open picture has unsaved changes.</summary>
+        /// <summary>0 moved, -10 same folder, -20 the drive lacks the backups' size plus a tenth, -30 the folder could not be made or the backups moved, -60 the open picture has unsaved changes.</summary>
         public int HandleChangeDatabaseFolder(PO_ImageProcessorObject ipo, bool bResetToDefault, Peru.Uri newFolder)
         {
             string sNew = bResetToDefault ? s_sDefaultDatabaseFolder : Peru.Pathes.UriToNativePath(newFolder);
@@ -186,9 +194,23 @@ namespace Photooptimizer.Interop.classes
                 return -10;
             if (ipo != null && ipo.HasUnsavedChanges())
                 return -60;
-            Directory.CreateDirectory(sNew);
-            foreach (string sFile in Backups())
-                File.Move(sFile, Path.Combine(sNew, Path.GetFileName(sFile)));
+            long nSize = GetDataBaseSize(ipo);
+            string sRoot = Path.GetPathRoot(Path.GetFullPath(sNew));
+            try
+            {
+                if (!sRoot.StartsWith(@"\\") && new DriveInfo(sRoot).AvailableFreeSpace < nSize + nSize / 10)
+                    return -20;
+                Directory.CreateDirectory(sNew);
+                // copied first, so that on a failure the old folder still holds every backup, as the dialog then says
+                foreach (string sFile in Backups())
+                    File.Copy(sFile, Path.Combine(sNew, Path.GetFileName(sFile)));
+                foreach (string sFile in Backups())
+                    File.Delete(sFile);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return -30;
+            }
             StoreSystemString("databasefolder", sNew);
             return 0;
         }
@@ -602,7 +624,7 @@ namespace Photooptimizer.Interop.classes
         #endregion
 
         #region save and export
-        /// <summary>Encodes by extension; null when no WPF encoder writes it (WebP, HEIF, icons).</summary>
+        /// <summary>Encodes by extension (WebP through SkiaSharp); null when nothing writes it (HEIF, icons).</summary>
         private byte[] Encode(EnginePicture picture, string sExtension, int nQuality, bool bMetadata, bool bRemoveAlpha, bool bInterlace)
         {
             BitmapEncoder encoder;
@@ -614,6 +636,7 @@ namespace Photooptimizer.Interop.classes
                 case ".bmp": case ".dib": encoder = new BmpBitmapEncoder(); break;
                 case ".gif": encoder = new GifBitmapEncoder(); break;
                 case ".jxr": case ".wdp": case ".hdp": encoder = new WmpBitmapEncoder(); break;
+                case ".webp": return EncodeWebp(picture, nQuality);
                 default: return null;
             }
             BitmapSource bitmap = picture.ToBitmap();
@@ -625,6 +648,26 @@ namespace Photooptimizer.Interop.classes
                 encoder.Save(stream);
                 return stream.ToArray();
             }
+        }
+
+        /// <summary>WPF has no WebP encoder; nQuality -1 is lossless (at libwebp's default effort, 75).</summary>
+        private static byte[] EncodeWebp(EnginePicture picture, int nQuality)
+        {
+            using (SKBitmap bitmap = new SKBitmap(new SKImageInfo(picture.W, picture.H, SKColorType.Bgra8888, SKAlphaType.Unpremul)))
+            {
+                Marshal.Copy(picture.Px, 0, bitmap.GetPixels(), picture.Px.Length);
+                using (SKPixmap pixmap = bitmap.PeekPixels())
+                using (SKData data = pixmap.Encode(new SKWebpEncoderOptions(nQuality < 0 ? SKWebpEncoderCompression.Lossless : SKWebpEncoderCompression.Lossy, nQuality < 0 ? 75 : nQuality)))
+                    return data.ToArray();
+            }
+        }
+
+        /// <summary>WPF reads WebP only where Windows has a WebP codec.</summary>
+        private static EnginePicture DecodeWebp(byte[] aData)
+        {
+            using (SKCodec codec = SKCodec.Create(new SKMemoryStream(aData)))
+            using (SKBitmap bitmap = SKBitmap.Decode(codec, new SKImageInfo(codec.Info.Width, codec.Info.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul)))
+                return new EnginePicture(bitmap.Width, bitmap.Height, bitmap.Bytes);
         }
 
         /// <summary>0 written, -1 not written (no encoder for the format, or the file could not be written).</summary>
@@ -712,7 +755,15 @@ namespace Photooptimizer.Interop.classes
             return nFormat == 2 ? ".png" : nFormat == 3 ? ".webp" : ".jpg";
         }
 
-        /// <summary>Writes the picture in the format the settings name (1 JPEG, 2 PNG, 3 WebP, which has no WPF encoder: -1), to "filename" or a temporary file; "destfilename" names it.</summary>
+        /// <summary>The quality the settings give their format: jpg_quality, or webp_quality with -1 for WebP lossless.</summary>
+        private int Quality(PO_CommandParametersObject settings)
+        {
+            if (FormatExtension(settings) != ".webp")
+                return settings.GetInt("jpg_quality", m_nQuality);
+            return settings.GetInt("webp_lossless", 0) != 0 ? -1 : settings.GetInt("webp_quality", m_nQuality);
+        }
+
+        /// <summary>Writes the picture in the format the settings name (1 JPEG, 2 PNG, 3 WebP), to "filename" or, under the picture's own name, into a fresh temporary folder; "destfilename" names it.</summary>
         public PO_CommandParametersObject ExportImage(PO_CommandParametersObject settings)
         {
             PO_CommandParametersObject result = new PO_CommandParametersObject();
@@ -723,9 +774,10 @@ namespace Photooptimizer.Interop.classes
             }
             string sExtension = FormatExtension(settings);
             string sPath = settings.GetInt("storetotempfile", 0) != 0
-                ? Path.Combine(Path.GetTempPath(), "po_" + Guid.NewGuid().ToString("N") + sExtension)
+                ? Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "po_" + Guid.NewGuid().ToString("N"))).FullName,
+                    Peru.Pathes.GetFileNameWithoutExtension(new Peru.Uri(settings.GetString("metasourceuri", ""))) + sExtension)
                 : Peru.Pathes.UriToNativePath(new Peru.Uri(settings.GetString("filename", "")));
-            result.SetResultValue(Save(sPath, sExtension, settings.GetInt("jpg_quality", m_nQuality), settings.GetInt("removeMetaData", 0) == 0,
+            result.SetResultValue(Save(sPath, sExtension, Quality(settings), settings.GetInt("removeMetaData", 0) == 0,
                 settings.GetInt("png_removealpha", 0) != 0, settings.GetInt("png_interlaced", 0) != 0, false));
             result.AddString("destfilename", Peru.Pathes.NativePathToUri(sPath).ToString());
             return result;
@@ -748,7 +800,8 @@ namespace Photooptimizer.Interop.classes
             EnginePicture picture;
             lock (m_Lock)
                 picture = m_Current;
-            byte[] aData = Encode(picture, FormatExtension(settings), settings.GetInt("jpg_quality", m_nQuality), false,
+            string sExtension = FormatExtension(settings);
+            byte[] aData = Encode(picture, sExtension, Quality(settings), false,
                 settings.GetInt("png_removealpha", 0) != 0, settings.GetInt("png_interlaced", 0) != 0);
             if (aData == null)
             {
@@ -756,6 +809,8 @@ namespace Photooptimizer.Interop.classes
                 return null;
             }
             nFileSize = aData.Length;
+            if (sExtension == ".webp")
+                return DecodeWebp(aData).ToBitmap();
             using (MemoryStream stream = new MemoryStream(aData))
                 return EnginePicture.Load(stream, 0).ToBitmap();
         }
