@@ -10,6 +10,7 @@ namespace Photooptimizer.Controls
   {
     public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(double), typeof(UnitSliderControl),
       new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
+    public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(double), typeof(UnitSliderControl), new PropertyMetadata(10.0));
 
     // Set while Value is copied to the slider, so that the slider clamping it does not write the clamped value back.
     private bool m_bUpdatingSlider;
@@ -23,6 +24,12 @@ namespace Photooptimizer.Controls
     {
       get { return (double)GetValue(ValueProperty); }
       set { SetValue(ValueProperty, value); }
+    }
+
+    public double Maximum
+    {
+      get { return (double)GetValue(MaximumProperty); }
+      set { SetValue(MaximumProperty, value); }
     }
 
     private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -317,12 +317,12 @@ namespace Photooptimizer.printing
 
         private void imageSizeWidthButton_Click(Object sender, EventArgs e)
         {
-            m_data.ImageSizeWidth = PrintingPageData.DefaultMargin;
+            m_data.ImageSizeWidth = m_data.ImagesWidthDefault;
         }
 
         private void imageSizeHeightButton_Click(Object sender, EventArgs e)
         {
-            m_data.ImageSizeHeight = PrintingPageData.DefaultMargin;
+            m_data.ImageSizeHeight = m_data.ImageHeightDefault;
         }
 
         /// <summary>

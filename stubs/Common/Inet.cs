@@ -17,9 +17,10 @@ namespace Ash_Inet
         private static readonly List<string> s_reportFiles = new List<string>();
         private static string s_productLang = "en-us";
 
-        /// <summary>No online item (upgrades included) can be processed without the online service.</summary>
+        /// <summary>No online item (upgrades included) can be processed without the online service: says so and fails.</summary>
         public static AinetResult ainet_ProcessMenuItem(IntPtr hwnd, int itemId)
         {
+            AshInetManager.ShowOffline("Online item " + itemId);
             return AinetResult.AINET_RESULT_FAILED;
         }
 
@@ -113,7 +114,7 @@ namespace Ash_Inet
             return string.Empty;
         }
 
-        private static void ShowOffline(string target)
+        internal static void ShowOffline(string target)
         {
             MessageBox.Show("'" + target + "' needs the online service, which is not available in this build.", "Online service");
         }

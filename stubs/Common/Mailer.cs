@@ -28,7 +28,7 @@ namespace Common.Mailer
     }
 
     /// <summary>
-    /// Builds one mail. Send writes it as a .eml file, naming its attachments, into the folder that the
+    /// Builds one mail. Send writes it as a MIME .eml file that holds its attachments into the folder that the
     /// environment variable MAILER_OUTBOX_FOLDER names (default: the program's "Outbox" folder in the
     /// local application data).
     /// </summary>
@@ -70,17 +70,25 @@ namespace Common.Mailer
                     return MapiError.MAPI_E_ATTACHMENT_NOT_FOUND;
             }
 
+            string boundary = "=_" + Guid.NewGuid().ToString("N");
             StringBuilder mail = new StringBuilder();
             mail.Append("To: ").Append(string.Join(", ", m_Recipients)).Append("\r\n");
             mail.Append("Subject: ").Append(m_Subject).Append("\r\n");
             mail.Append("Date: ").Append(DateTime.UtcNow.ToString("r")).Append("\r\n");
-            foreach (string attachment in m_Attachments)
-                mail.Append("X-Attachment: ").Append(attachment).Append("\r\n");
-            mail.Append("\r\n");
-            mail.Append((m_Note ?? "").Replace("\r\n", "\n").Replace("\n", "\r\n"));
+            mail.Append("MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"").Append(boundary).Append("\"\r\n\r\n");
+            mail.Append("--").Append(boundary).Append("\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\n");
+            mail.Append((m_Note ?? "").Replace("\r\n", "\n").Replace("\n", "\r\n")).Append("\r\n");
 
             try
             {
+                foreach (string attachment in m_Attachments)
+                {
+                    string name = Path.GetFileName(attachment);
+                    mail.Append("--").Append(boundary).Append("\r\nContent-Type: application/octet-stream; name=\"").Append(name);
+                    mail.Append("\"\r\nContent-Transfer-Encoding: base64\r\nContent-Disposition: attachment; filename=\"").Append(name).Append("\"\r\n\r\n");
+                    mail.Append(Convert.ToBase64String(File.ReadAllBytes(attachment), Base64FormattingOptions.InsertLineBreaks)).Append("\r\n");
+                }
+                mail.Append("--").Append(boundary).Append("--\r\n");
                 string folder = Environment.GetEnvironmentVariable(OutboxFolderVariable);
                 if (string.IsNullOrEmpty(folder))
                 {
@@ -89,7 +97,7 @@ namespace Common.Mailer
                 }
                 Directory.CreateDirectory(folder);
                 string file = Path.Combine(folder, "mail_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".eml");
-                File.WriteAllText(file, mail.ToString(), Encoding.UTF8);
+                File.WriteAllText(file, mail.ToString(), new UTF8Encoding(false));
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
             {

@@ -1,4 +1,4 @@
-// Stand-in for the outside library Portal (web album upload): albums are folders under a local root (environment setting PORTAL_ROOT, default %TEMP%\Portal), uploads are file copies.
+// Stand-in for the outside library Portal (web album upload): albums are folders under a local root (environment setting PORTAL_ROOT, default %TEMP%\Portal), uploads are file copies, answered with a web link under PORTAL_URL (default http://localhost/Portal/).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,11 +30,22 @@ namespace Portal
 
         private static string Root
         {
-            get
-            {
-                string root = Environment.GetEnvironmentVariable("PORTAL_ROOT");
-                return string.IsNullOrEmpty(root) ? Path.Combine(Path.GetTempPath(), "Portal") : root;
-            }
+            get { return Setting("PORTAL_ROOT", Path.Combine(Path.GetTempPath(), "Portal")); }
+        }
+
+        private static string Setting(string name, string fallback)
+        {
+            string value = Environment.GetEnvironmentVariable(name);
+            return string.IsNullOrEmpty(value) ? fallback : value;
+        }
+
+        /// <summary>The web link to an uploaded copy: PORTAL_URL (default http://localhost/Portal/), then the album (if any) and the file name.</summary>
+        protected static string Link(string albumId, string fileName)
+        {
+            string url = Setting("PORTAL_URL", "http://localhost/Portal/").TrimEnd('/') + "/";
+            if (!string.IsNullOrEmpty(albumId))
+                url += System.Uri.EscapeDataString(albumId) + "/";
+            return url + System.Uri.EscapeDataString(fileName);
         }
 
         public void SetParam(global::Portal.Types.Param param, string value)
@@ -112,13 +123,13 @@ namespace Portal.Classes
 
 namespace Portal.Ashupload
 {
-    /// <summary>Has no albums: photos go into the root; the answer is 200 with the copy's file URI, or 499 (client closed) if stopped.</summary>
+    /// <summary>Has no albums: photos go into the root; the answer is 200 with the copy's web link, or 499 (client closed) if stopped.</summary>
     public class Ashupload : global::Portal.Portal
     {
         public global::Portal.Classes.HttpResponse UploadPhoto(string fileUriString)
         {
             string path = UploadFile(fileUriString, "");
-            return path == null ? new global::Portal.Classes.HttpResponse(499, "upload stopped") : new global::Portal.Classes.HttpResponse(200, new System.Uri(path).AbsoluteUri);
+            return path == null ? new global::Portal.Classes.HttpResponse(499, "upload stopped") : new global::Portal.Classes.HttpResponse(200, Link("", Path.GetFileName(path)));
         }
     }
 }

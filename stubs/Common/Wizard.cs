@@ -62,6 +62,7 @@ namespace Common.Wizard
     public class DefaultWizard : UserControl, IWizard
     {
         private const string DefaultNextCaption = "Next";
+        private const string DefaultFinishCaption = "Finish";
         private readonly ContentControl m_PageHost = new ContentControl();
         private readonly ContentControl m_NavigationHost = new ContentControl();
         private INavigationControl m_Navigation;
@@ -86,7 +87,7 @@ namespace Common.Wizard
             };
         }
 
-        /// <summary>Caption of the Next button on the last page.</summary>
+        /// <summary>Caption of the Next button on the last page (default "Finish").</summary>
         public string LastPageNextButtonCaption { get; set; }
 
         public event HelpClickHandler HelpClick;
@@ -188,7 +189,7 @@ namespace Common.Wizard
             IWizardPage page = m_CurrentPage;
             if (m_Navigation == null || page == null) return;
             bool bNext = true, bCancel = true;
-            string nextCaption = page.Next == null ? LastPageNextButtonCaption : null;
+            string nextCaption = page.Next == null ? LastPageNextButtonCaption ?? DefaultFinishCaption : null;
             foreach (PropertyInfo property in page.GetType().GetProperties())
             {
                 foreach (PageButtonEnableOverride attr in property.GetCustomAttributes(typeof(PageButtonEnableOverride), true))

@@ -71,13 +71,13 @@ namespace Photooptimizer.export.classes
         }
 
         /// <summary>
-        /// The format chooser is hidden in OnlySave mode; every other mode shows it.
+        /// The format chooser is hidden in SingleExtension mode, where the file name fixes the format.
         /// </summary>
         public Visibility FormatSelectionGridVisible
         {
             get
             {
-                if (m_DialogMode == ExportDialogMode.OnlySave)
+                if (m_DialogMode == ExportDialogMode.SingleExtension)
                 {
                     return Visibility.Collapsed;
                 }

@@ -14,11 +14,6 @@ namespace Photooptimizer.export.classes
         /// min. zwei Erweiterungen untersützt
         /// </summary>
         MultipleExtensions,
-
-        /// <summary>
-        /// nur speichern, ohne Formatauswahl
-        /// </summary>
-        OnlySave,
     }
 
     /// <summary>
