@@ -359,6 +359,53 @@ namespace Photooptimizer.Interop.classes
             return new EnginePicture(W, H, aResult);
         }
 
+        /// <summary>
+        /// nWidth x nHeight picture whose pixel centres map (by map) to points of this one, sampled bilinearly;
+        /// points outside are mirrored back in, or take the fill colour when bMirror is false.
+        /// </summary>
+        public EnginePicture Warp(int nWidth, int nHeight, Func<double, double, Point> map, bool bMirror, Color fill)
+        {
+            EnginePicture result = new EnginePicture(nWidth, nHeight, null);
+            byte[] aFill = { fill.B, fill.G, fill.R, fill.A };
+            for (int y = 0; y < nHeight; y++)
+                for (int x = 0; x < nWidth; x++)
+                {
+                    Point point = map(x + 0.5, y + 0.5);
+                    int nTarget = (y * nWidth + x) * 4;
+                    if (!bMirror && (point.X < 0 || point.Y < 0 || point.X > W || point.Y > H))
+                    {
+                        Buffer.BlockCopy(aFill, 0, result.Px, nTarget, 4);
+                        continue;
+                    }
+                    int x0 = (int)Math.Floor(point.X - 0.5), y0 = (int)Math.Floor(point.Y - 0.5);
+                    double fx = point.X - 0.5 - x0, fy = point.Y - 0.5 - y0;
+                    int nLeft = Reflect(x0, W), nRight = Reflect(x0 + 1, W), nTop = Reflect(y0, H) * W, nBottom = Reflect(y0 + 1, H) * W;
+                    for (int i = 0; i < 4; i++)
+                        result.Px[nTarget + i] = (byte)(((1 - fx) * Px[(nTop + nLeft) * 4 + i] + fx * Px[(nTop + nRight) * 4 + i]) * (1 - fy)
+                            + ((1 - fx) * Px[(nBottom + nLeft) * 4 + i] + fx * Px[(nBottom + nRight) * 4 + i]) * fy + 0.5);
+                }
+            return result;
+        }
+
+        private static int Reflect(int n, int nSize)
+        {
+            n = (n % (2 * nSize) + 2 * nSize) % (2 * nSize);
+            return n < nSize ? n : 2 * nSize - 1 - n;
+        }
+
+        /// <summary>The nWidth x nHeight part whose top-left pixel is (nLeft, nTop).</summary>
+        public EnginePicture Crop(int nLeft, int nTop, int nWidth, int nHeight) { return Warp(nWidth, nHeight, (x, y) => new Point(x + nLeft, y + nTop), true, Colors.Black); }
+
+        /// <summary>
+        /// Turns by fDegrees (clockwise on screen) about the centre and scales by fScale; output pixel (x, y)
+        /// lies at (x + fLeft, y + fTop) from the turned picture's centre.
+        /// </summary>
+        public EnginePicture Turn(double fDegrees, double fScale, double fLeft, double fTop, int nWidth, int nHeight, bool bMirror, Color fill)
+        {
+            double fCos = Math.Cos(fDegrees * Math.PI / 180) / fScale, fSin = Math.Sin(fDegrees * Math.PI / 180) / fScale;
+            return Warp(nWidth, nHeight, (x, y) => new Point(fCos * (x + fLeft) + fSin * (y + fTop) + W / 2.0, fCos * (y + fTop) - fSin * (x + fLeft) + H / 2.0), bMirror, fill);
+        }
+
         /// <summary>Writes the picture (null = transparent) as exactly nWidth x nHeight BGRA pixels into the buffer.</summary>
         public static bool Put(EnginePicture picture, IntPtr buffer, int nBufferSize, int nWidth, int nHeight)
         {
@@ -388,6 +435,7 @@ namespace Photooptimizer.Interop.classes
         // MainCommands values (src/classes/MainCommands.cs) of the commands done for real
         private const ulong MIRROR_H = 0x1100100000000040, MIRROR_V = 0x1100100000000041, ROTATE_L = 0x1100100000000042, ROTATE_R = 0x1100100000000044;
         private const ulong GREYSCALE = 0x1100100000000102, INVERT = 0x1100100000000104, UNDO = 0x1100100000000124, UNDO_ALL = 0x1100100000000422;
+        private const ulong CUT = 0x1000000000000800, RESIZE = 0x1000000000000810, ROTATE = 0x1000000000000480, ALIGN_HORIZON = 0x1000000000000082, PERSPECTIVE = 0x1000000000000084;
         // ... and of the live actions whose panels need their own slider layout
         private const ulong SHEAR = 0x1000010000000828, WAVE = 0x1000010000000844, IMAGE_FRAME = 0x1000000000001018, IMAGE_OVERLAY = 0x1000000000000112;
         private const ulong BLEACHING_TOOTH = 0x1000010000001010, CLONEAREA = 0x1000010000001011, REMOVESPOT = 0x1000010000001012;
@@ -402,6 +450,8 @@ namespace Photooptimizer.Interop.classes
         private DateTime m_FileTime;
         private int m_nStoreMetadata, m_nUseOriginalDate, m_nQuality;
         private int m_nCircleToolSteps, m_nRedEyeIds;
+        // the red-eye editor's scan rectangle (picture 3 is that part), empty outside a scan
+        private Int32Rect m_RedEyeScan;
         private ulong m_nLiveCommand;
         // size of the file's picture per pixel of a scaled-down preview, for GetRealWidth/GetRealHeight
         private double m_fRealScale = 1.0;
@@ -462,12 +512,13 @@ namespace Photooptimizer.Interop.classes
         public int GetRealWidth() { return (int)Math.Round(GetWidth() * m_fRealScale); }
         public int GetRealHeight() { return (int)Math.Round(GetHeight() * m_fRealScale); }
 
-        /// <summary>Picture 0 is the original, 5 the watermark overlay, 3000+/5000+ (frames, overlays) transparent, every other id the current picture.</summary>
+        /// <summary>Picture 0 is the original, 3 the red-eye scan rectangle's part, 5 the watermark overlay, 3000+/5000+ (frames, overlays) transparent, every other id the current picture.</summary>
         public bool PutImageInBuffer(int nPictureId, IntPtr buffer, int nBufferSize, int nWidth, int nHeight)
         {
             EnginePicture picture;
             lock (m_Lock)
-                picture = nPictureId == 0 ? m_Original : nPictureId == 5 ? m_Overlay : nPictureId >= 3000 && nPictureId < 7000 ? null : m_Current;
+                picture = nPictureId == 0 ? m_Original : nPictureId == 5 ? m_Overlay : nPictureId >= 3000 && nPictureId < 7000 ? null
+                    : nPictureId == 3 && !m_RedEyeScan.IsEmpty ? m_Current.Crop(m_RedEyeScan.X, m_RedEyeScan.Y, m_RedEyeScan.Width, m_RedEyeScan.Height) : m_Current;
             return EnginePicture.Put(picture, buffer, nBufferSize, nWidth, nHeight);
         }
 
@@ -505,18 +556,76 @@ namespace Photooptimizer.Interop.classes
                     default:
                         return 0;
                 }
-                if (command != UNDO && command != UNDO_ALL)
-                    m_aUndo.Push(m_Current);
-                int nResult = result.W != m_Current.W || result.H != m_Current.H ? 2 : 1;
-                m_Current = result;
-                m_bUnsaved = true;
-                return nResult;
+                return Change(result, command != UNDO && command != UNDO_ALL);
             }
         }
 
+        /// <summary>Under m_Lock: makes result the current picture, the old one pushed for undo when bUndo; answers as DoCommand.</summary>
+        private int Change(EnginePicture result, bool bUndo)
+        {
+            if (bUndo)
+                m_aUndo.Push(m_Current);
+            int nResult = result.W != m_Current.W || result.H != m_Current.H ? 2 : 1;
+            m_Current = result;
+            m_bUnsaved = true;
+            return nResult;
+        }
+
         public int DoAICOptimization() { return 0; }
-        public int DoCommand_4i_8f(ulong command, int count, int i1, int i2, int i3, int i4, double x1, double y1, double x2, double y2, double x3, double y3, double x4, double y4) { return 0; }
-        public int DoCommand_6i(ulong command, int nParamCount, int n1, int n2, int n3, int n4, int n5, int n6) { return 0; }
+
+        /// <summary>
+        /// Perspective (CPerspectiveEditor): the corners, in parts of the size and in the editor's order top-left,
+        /// bottom-left, bottom-right, top-right, are stretched onto the whole picture; i2 is the border mode
+        /// (PerspectivePanel: black, white, mirror) for what lies outside the picture.
+        /// </summary>
+        public int DoCommand_4i_8f(ulong command, int count, int i1, int i2, int i3, int i4, double x1, double y1, double x2, double y2, double x3, double y3, double x4, double y4)
+        {
+            lock (m_Lock)
+            {
+                EnginePicture picture = m_Current;
+                if (picture == null || command != PERSPECTIVE)
+                    return 0;
+                // unit square onto the corners (Heckbert): (0,0) top-left, (1,0) top-right, (1,1) bottom-right, (0,1) bottom-left
+                double fSumX = x1 - x4 + x3 - x2, fSumY = y1 - y4 + y3 - y2, fDet = (x4 - x3) * (y2 - y3) - (x2 - x3) * (y4 - y3);
+                double g = (fSumX * (y2 - y3) - fSumY * (x2 - x3)) / fDet, h = ((x4 - x3) * fSumY - (y4 - y3) * fSumX) / fDet;
+                return Change(picture.Warp(picture.W, picture.H, (x, y) =>
+                {
+                    double u = x / picture.W, v = y / picture.H, q = g * u + h * v + 1;
+                    return new Point(((x4 - x1 + g * x4) * u + (x2 - x1 + h * x2) * v + x1) * picture.W / q, ((y4 - y1 + g * y4) * u + (y2 - y1 + h * y2) * v + y1) * picture.H / q);
+                }, i2 == 2, i2 == 1 ? Colors.White : Colors.Black), true);
+            }
+        }
+
+        /// <summary>
+        /// Crop (CCutEditor: left, right, top, bottom x100, right and bottom inclusive), resize (ResizePanel: width,
+        /// height), free rotation (CRotateEditor: mode, degrees x1000, fill R, G, B) and straightening
+        /// (CHorizontalAlignEditor: degrees x10000, crop left, right, top, bottom x100 in the turned picture).
+        /// </summary>
+        public int DoCommand_6i(ulong command, int nParamCount, int n1, int n2, int n3, int n4, int n5, int n6)
+        {
+            lock (m_Lock)
+            {
+                EnginePicture picture = m_Current;
+                if (picture == null)
+                    return 0;
+                switch (command)
+                {
+                    case CUT: return Change(picture.Crop(n1 / 100, n3 / 100, n2 / 100 - n1 / 100 + 1, n4 / 100 - n3 / 100 + 1), true);
+                    case RESIZE: return Change(picture.Warp(n1, n2, (x, y) => new Point(x * picture.W / n1, y * picture.H / n2), true, Colors.Black), true);
+                    case ALIGN_HORIZON: return Change(picture.Turn(n1 / 10000.0, 1, n2 / 100.0 - picture.W / 2.0, n4 / 100.0 - picture.H / 2.0, (int)Math.Round((n3 - n2) / 100.0), (int)Math.Round((n5 - n4) / 100.0), true, Colors.Black), true);
+                    case ROTATE:
+                        // modes (RotatePanel): 0 and 1 shrink the turned picture's bounds into the size, 2 and 3 keep the size,
+                        // 4 enlarges until no corner shows; 1 and 3 fill the corners from the picture, 0 and 2 with the colour
+                        double fCos = Math.Abs(Math.Cos(n2 / 1000.0 * Math.PI / 180)), fSin = Math.Abs(Math.Sin(n2 / 1000.0 * Math.PI / 180));
+                        double fBoundsW = fCos * picture.W + fSin * picture.H, fBoundsH = fSin * picture.W + fCos * picture.H, fGrow = Math.Max(fBoundsW / picture.W, fBoundsH / picture.H);
+                        double fScale = n1 < 2 ? 1 / fGrow : n1 == 4 ? fGrow : 1;
+                        int nWidth = n1 < 2 ? (int)Math.Round(fBoundsW * fScale) : picture.W, nHeight = n1 < 2 ? (int)Math.Round(fBoundsH * fScale) : picture.H;
+                        return Change(picture.Turn(n2 / 1000.0, fScale, -nWidth / 2.0, -nHeight / 2.0, nWidth, nHeight, n1 % 2 == 1 || n1 == 4, Color.FromRgb((byte)n3, (byte)n4, (byte)n5)), true);
+                    default:
+                        return 0;
+                }
+            }
+        }
 
         /// <summary>Result 0; the title is the effect file's name.</summary>
         public PO_ResultInfoObject ImageEffect_Apply(string sEffectUri) { return new PO_ResultInfoObject(new[] { 0 }, new[] { Path.GetFileNameWithoutExtension(sEffectUri ?? "") }); }
@@ -561,10 +670,10 @@ namespace Photooptimizer.Interop.classes
         public void CircleTool_UndoLastStep(ulong toolKey) { m_nCircleToolSteps = Math.Max(0, m_nCircleToolSteps - 1); }
         public int CircleTool_GetMarkerCount(ulong toolKey) { return m_nCircleToolSteps; }
 
-        public void RedEyeInit() { }
-        public void RedEyeEndInit(bool bApply) { }
+        public void RedEyeInit() { lock (m_Lock) m_RedEyeScan = Int32Rect.Empty; }
+        public void RedEyeEndInit(bool bApply) { lock (m_Lock) m_RedEyeScan = Int32Rect.Empty; }
         public int RedEyeAddCircleInformation(double x, double y, double fRadius) { return m_nRedEyeIds++; }
-        public int RedEyeDoScan(int x1, int y1, int x2, int y2) { return 0; }
+        public int RedEyeDoScan(int x1, int y1, int x2, int y2) { lock (m_Lock) m_RedEyeScan = new Int32Rect(x1, y1, x2 - x1 + 1, y2 - y1 + 1); return 0; }
         public bool RedEyeGetCircleInformation(int nIndex, ref double x, ref double y, ref double fRadius, ref bool bIsCircle) { return false; }
         public int RedEyeRemoveIndex(int nIndex) { return 0; }
 
