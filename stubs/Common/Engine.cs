@@ -1,4 +1,4 @@
-// Stands in for the native image engine's interop classes (PoApp, PO_*): WPF imaging codecs, rotate/mirror/greyscale/invert/undo done for real, every other command a successful no-op, settings in a small file.
+// Stands in for the native image engine's interop classes (PoApp, PO_*): WPF imaging codecs (WebP through SkiaSharp); rotate/mirror/greyscale/invert/undo, crop, resize, free rotation, straighten and perspective done for real; other commands a successful no-op; settings in a small file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
