@@ -114,12 +114,10 @@ namespace Photooptimizer
                 return 0;
             }
 
-            // This uses reference equality on the uri, while IsSelectedFolderURI uses Equals, so
-            // an equal but distinct uri already selected returns early yet would not be found
-            // here.
+            // Compared by value, as IsSelectedFolderURI does, so an equal but distinct uri is found.
             foreach(SpecialPlacesData data in Grid.Items)
             {
-                if(data.itemUri == uri)
+                if(data.itemUri.Equals(uri))
                 {
                     Grid.SelectedItem = data;
                     break;

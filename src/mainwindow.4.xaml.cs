@@ -282,6 +282,9 @@ namespace Photooptimizer
             initscreenbuttonmode();
 
             UpdateUsability();
+            // The engine fills the places list and selects the remembered folder in it.
+            specialPlaces.Init();
+            PoApp.Instance.FillPlacesList(specialPlaces, Peru.Pathes.NativePathToUri(LoadString(Globals.REG_LASTFOLDER, "")));
 
             Photooptimizer.Dialogs.SettingsDialog.LogSettings();
         }

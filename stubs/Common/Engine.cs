@@ -257,6 +257,25 @@ namespace Photooptimizer.Interop.classes
         public PO_ImageProcessorObject POSAPP_LoadEditImageForLutEffects(Peru.Uri uri, int nMaxSize) { return new PO_ImageProcessorObject(uri, nMaxSize); }
         public PO_WIAPRintObject POS_Create_WIAPrinter() { return new PO_WIAPRintObject(); }
         #endregion
+
+        #region places list
+        /// <summary>Fills the list with the user's Desktop, Pictures and Documents folders and the ready drives, each with a folder icon, and selects the remembered folder.</summary>
+        public void FillPlacesList(IPlacesListActionHandler handler, Peru.Uri rememberedFolder)
+        {
+            // a 16x16 folder: its tab on the top left above the body
+            EnginePicture folder = new EnginePicture(16, 16, null);
+            for (int y = 2; y < 14; y++)
+                for (int x = 1; x < 15; x++)
+                    if (y > 3 || x < 7)
+                        Buffer.BlockCopy(new byte[] { 0x40, 0xC0, 0xF0, 0xFF }, 0, folder.Px, (y * 16 + x) * 4, 4);
+            PO_ImageObject icon = new PO_ImageObject(folder);
+            handler.RemoveAllEntries();
+            foreach (string sPath in new[] { Environment.SpecialFolder.Desktop, Environment.SpecialFolder.MyPictures, Environment.SpecialFolder.MyDocuments }
+                .Select(f => Environment.GetFolderPath(f)).Where(Directory.Exists).Concat(DriveInfo.GetDrives().Where(d => d.IsReady).Select(d => d.Name)))
+                handler.AddEntry(Peru.Pathes.NativePathToUri(sPath), icon, Path.GetFileName(sPath).Length > 0 ? Path.GetFileName(sPath) : sPath);
+            handler.SelectEntry(rememberedFolder);
+        }
+        #endregion
     }
 
     /// <summary>An immutable 32-bit BGRA picture (top-down, stride W*4).</summary>
@@ -816,7 +835,7 @@ namespace Photooptimizer.Interop.classes
         internal void SetResultValue(int nResult) { m_nResult = nResult; }
     }
 
-    /// <summary>A standalone picture (nothing in the program creates one).</summary>
+    /// <summary>A standalone picture (the icons of the places list).</summary>
     public class PO_ImageObject : IDisposable
     {
         private readonly EnginePicture m_Picture;
@@ -827,6 +846,14 @@ namespace Photooptimizer.Interop.classes
         public int GetWidth() { return m_Picture.W; }
         public int GetHeight() { return m_Picture.H; }
         public bool PutImageInBuffer(IntPtr buffer, int nBufferSize, int nWidth, int nHeight) { return EnginePicture.Put(m_Picture, buffer, nBufferSize, nWidth, nHeight); }
+    }
+
+    /// <summary>The engine's callback for a list of places (SpecialPlaces); declared here, beside the engine, so that PoApp can fill it.</summary>
+    public interface IPlacesListActionHandler
+    {
+        int RemoveAllEntries();
+        int AddEntry(Peru.Uri itemUri, PO_ImageObject icon, string sText);
+        int SelectEntry(Peru.Uri uri);
     }
 
     public class PO_ResultInfoObject : IDisposable

@@ -58,16 +58,4 @@ namespace Photooptimizer.Interop.classes
     {
         int UpdateImageOverlayAction(bool bInvalidateVisual, int nOverlayNumber);
     }
-
-    /// <summary>
-    /// A list of places, each with an icon and a text, one of them selected (SpecialPlaces).
-    /// </summary>
-    public interface IPlacesListActionHandler
-    {
-        int RemoveAllEntries();
-        int DoLayout();
-        int Invalidate();
-        int AddEntry(Peru.Uri itemUri, PO_ImageObject icon, string sText);
-        int SelectEntry(Peru.Uri uri);
-    }
 }
