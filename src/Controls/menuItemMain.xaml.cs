@@ -139,6 +139,25 @@ namespace Photooptimizer.Controls
 				MainWindow.Instance.HandleMainCommands(m_MainCommand);
 		}
 
+		private void header_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+		{
+			// Handled, so the list does not select the entry and end the one that is open.
+			e.Handled = true;
+		}
+
+		private void header_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+		{
+			FavoriteList.Load();
+			favoriteMenuItem.Header = FavoriteList.m_FavoriteList.Contains(m_MainCommand)
+				? Lang._("Photooptimizer.ToolMenu.Favorites.Remove", "Remove from favorites")
+				: Lang._("Photooptimizer.ToolMenu.Favorites.Add", "Add to favorites");
+		}
+
+		private void favoriteMenuItem_Click(object sender, RoutedEventArgs e)
+		{
+			MainWindow.Instance.mainToolMenu.toggleFavorite(m_MainCommand);
+		}
+
 		#region panel handlers
 
 		public void startPanelHandler()

@@ -45,6 +45,7 @@ namespace Photooptimizer.Controls
 		private object m_ListLock = new object();
 		private List<MenuEntry>[] m_aToolMenus = new List<MenuEntry>[7];
 		private List<MenuEntry>[] m_aMixActions = new List<MenuEntry>[3];
+		private MainCommands m_ActualMenu;
 
 		public toolMenu()
 		{
@@ -381,6 +382,7 @@ namespace Photooptimizer.Controls
 		public void fillActualToolMenu(MainCommands mainCommands)
 		{
 			log.Info("display ToolMenu: " + mainCommands.ToString());
+			m_ActualMenu = mainCommands;
 			PoApp.AppFeatures features = PoApp.Instance.Features;
 
 			lock (m_ListLock)
@@ -473,9 +475,23 @@ namespace Photooptimizer.Controls
 
 				if (bFavotriteEmpty)
 				{
-					// display here some more Text in "FavoriteList"
+					FavoriteDiscriptionLabel.Text = Lang._("Photooptimizer.ToolMenu.Favorites.Hint", "No favorites yet. Right-click a tool in another tab and choose \"Add to favorites\".");
 					FavoriteDiscriptionLabel.Visibility = Visibility.Visible;
 				}
+			}
+		}
+
+		/// <summary>
+		/// Adds the command to the favorites or removes it, and shows the change when the Favorites
+		/// tab is showing.
+		/// </summary>
+		public void toggleFavorite(MainCommands command)
+		{
+			FavoriteList.Toggle(command);
+			if (m_ActualMenu == MainCommands.mn_favorites)
+			{
+				closeAllActions(true);
+				fillActualToolMenu(m_ActualMenu);
 			}
 		}
 

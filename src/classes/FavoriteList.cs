@@ -17,6 +17,8 @@ namespace Photooptimizer.classes
 
         public static List<MainCommands> m_FavoriteList = new List<MainCommands>();
 
+        private static readonly string FileName = Globals.CorrectFolderName(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)) + @"Pelmerel\" + Globals.FavoritesFileName;
+
         /// <summary>
         /// Replaces the list with the file's contents; a missing or unreadable file gives an empty
         /// list.
@@ -24,7 +26,7 @@ namespace Photooptimizer.classes
         public static void Load()
         {
             m_FavoriteList = new List<MainCommands>();
-            string sFile = Globals.CorrectFolderName(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)) + @"Pelmerel\" + Globals.FavoritesFileName;
+            string sFile = FileName;
             if (!File.Exists(sFile))
                 return;
             try
@@ -32,6 +34,28 @@ namespace Photooptimizer.classes
                 using (FileStream stream = File.OpenRead(sFile))
                 {
                     m_FavoriteList = (List<MainCommands>)new XmlSerializer(typeof(List<MainCommands>)).Deserialize(stream);
+                }
+            }
+            catch (Exception e)
+            {
+                log.Exception(e);
+            }
+        }
+
+        /// <summary>
+        /// Adds the command to the file's list, or removes it when it is there, and writes the file.
+        /// </summary>
+        public static void Toggle(MainCommands command)
+        {
+            Load();
+            if (!m_FavoriteList.Remove(command))
+                m_FavoriteList.Add(command);
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(FileName));
+                using (FileStream stream = File.Create(FileName))
+                {
+                    new XmlSerializer(typeof(List<MainCommands>)).Serialize(stream, m_FavoriteList);
                 }
             }
             catch (Exception e)
