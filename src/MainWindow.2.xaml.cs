@@ -655,7 +655,7 @@ public void ShowDialogProgress(bool bProgressVisible, bool bDarkenEffect)
 
 /// <summary>
 /// Shows or hides the main progress display. Darkening is turned on only when progress starts while
-/// several images are selected; hiding never turns it on.
+/// several images are selected; hiding lifts it unless the caller manages it (bAllowDisableDarkenEffekt false).
 /// </summary>
 public void ShowMainProgress(
   bool bProgressVisible, 
@@ -669,6 +669,10 @@ public void ShowMainProgress(
     {
       HandleDarkenEffect(true);
 	  
+    }
+    else if (!bProgressVisible && bAllowDisableDarkenEffekt && m_bBlockClosing)
+    {
+      HandleDarkenEffect(false);
     }
   
 

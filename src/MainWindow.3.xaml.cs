@@ -560,13 +560,13 @@ namespace Photooptimizer
                 {
 
 
-                    // The last argument reports whether the normal-screen button is visible, which
-                    // is how the menu learns the app is in full-screen mode.
+                    // The last argument reports whether the normal-screen button is hidden, which
+                    // is how the menu learns the app is in window mode.
                     m_MenuItemData.UpdateEnable(m_fileListBox.GetSelectedItemUris().Count(),
                     m_fileListBox.GetItemCount(),
                     HasChanges(), HasUnsavedChanges(),
                     m_ActualImageProcessor != null,
-                     normalscreenbutton.Visibility == Visibility.Visible
+                     normalscreenbutton.Visibility != Visibility.Visible
                      );
                 }
                 else
@@ -650,14 +650,15 @@ namespace Photooptimizer
 
                     if (mainmenu2 != null)
                     {
-                        // The submenu is opened only if it is not already open. The direct command
-                        // runs only in that case, and both paths return without the common
+                        // The submenu is opened only if it is not already open. A direct command, or
+                        // one whose entry has no panel (print, delete, ...), runs only in that case,
+                        // as a click on the entry runs it; both paths return without the common
                         // handling below.
                         if (!mainmenu2.getState())
                         {
                             mainToolMenu.closeAllActions();
                             mainmenu2.openSubMenu(true);
-                            if (((ulong)command & classes.Globals.directCommandprefix) == classes.Globals.directCommandprefix)
+                            if (((ulong)command & classes.Globals.directCommandprefix) == classes.Globals.directCommandprefix || !mainmenu2.HasSub)
                             {
                                 doCommand(command);
                             }

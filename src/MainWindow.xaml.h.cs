@@ -922,7 +922,7 @@ namespace Photooptimizer
                            if (!bFound && m_bIsfirstStart)
                            {
                                string sExampleFolder = LoadString(Globals.REG_EXAMPLE_FOLDER, "");
-                               if (m_fileListBox != null) m_fileListBox.AddFolder(sExampleFolder, m_bAllowedAddSubfolder);
+                               if (m_fileListBox != null) AddFolderToList(sExampleFolder);
                            }
                        }
                        catch (Exception e2)
@@ -942,7 +942,7 @@ namespace Photooptimizer
         public void OpenSampleFolder()
         {
             string sExampleFolder = LoadString(Globals.REG_EXAMPLE_FOLDER, "");
-            if (m_fileListBox != null) m_fileListBox.AddFolder(sExampleFolder, m_bAllowedAddSubfolder);
+            if (m_fileListBox != null) AddFolderToList(sExampleFolder);
         }
 
         private void BreakCallbacks()

@@ -799,6 +799,16 @@ namespace Photooptimizer
             m_fileListBox.AddFiles(aFiles);
         }
 
+        // A folder fills the list in the background, so the list is expanded before, as AddFilesToList does.
+        private void AddFolderToList(string sFolder)
+        {
+            if (!m_bFileListAutoExpandedOnce)
+            {
+                TopGridSplitter_MouseDoubleClick(null, null);
+            }
+            m_fileListBox.AddFolder(sFolder, m_bAllowedAddSubfolder);
+        }
+
 
 
         private void HandleClearImageList()
@@ -967,8 +977,7 @@ namespace Photooptimizer
 
                     if (m_fileListBox != null)
                     {
-                        // Whether subfolders are included follows m_bAllowedAddSubfolder.
-                        m_fileListBox.AddFolder(sFolder, m_bAllowedAddSubfolder);
+                        AddFolderToList(sFolder);
                     }
                     StoreString(Globals.REG_LASTFOLDER, sFolder);
                 }

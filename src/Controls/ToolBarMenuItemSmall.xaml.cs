@@ -58,8 +58,8 @@ namespace Photooptimizer.Controls {
 				strIconName = "/Resources/menu_" + m_MainCommand + "_hover.png";
 				hovericon.Source = new BitmapImage(new Uri(strIconName, UriKind.Relative));
 				// MainWindow.Instance is not available at design time, so binding is skipped
-				// there.
-				if (!DesignerProperties.GetIsInDesignMode(this) && m_bEnableEvents) {
+				// there; none (the value while the constructor runs) has no binding.
+				if (!DesignerProperties.GetIsInDesignMode(this) && m_bEnableEvents && m_MainCommand != MainCommands.none) {
 					SetBinding(UserControl.IsEnabledProperty, MainWindow.Instance.getBindingFromCommand(m_MainCommand));
 				}
 			}

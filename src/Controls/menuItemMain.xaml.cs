@@ -50,6 +50,7 @@ namespace Photooptimizer.Controls
 			Text = caption;
 			m_MainCommand = command;
 			m_bHasSub = bHasSubMenu;
+			SetBinding(IsEnabledProperty, MainWindow.Instance.getBindingFromCommand(command));
 			lockSymbol.Visibility = bIsLocked ? Visibility.Visible : Visibility.Collapsed;
 			label.Opacity = bIsLocked ? 0.5 : 1.0;
 		}

@@ -84,6 +84,8 @@ namespace Photooptimizer.classes
                 case MainCommands.remove_file:
                 case MainCommands.selectall:
                 case MainCommands.unselect:
+                case MainCommands.arrangehorizontal:
+                case MainCommands.arrangevertical:
                 case MainCommands.window:
                 case MainCommands.fullscreen:
 

@@ -853,8 +853,8 @@ namespace Photooptimizer.classes
 
         /// <summary>
         /// Returns the index just before the first selected item. When item 0 is selected, it
-        /// returns the first unselected item instead. It returns -1 for an empty list, or when
-        /// nothing is selected and no later item is selected.
+        /// returns 0, where the first unselected item lands once the selection is removed, or -1
+        /// when nothing is unselected. It returns -1 for an empty list, or when nothing is selected.
         /// </summary>
         public int GetBestFitUnselectedItemId()
         {
@@ -864,7 +864,7 @@ namespace Photooptimizer.classes
                     return -1;
 
                 if (((PreviewItem)m_ListBox.Items[0]).Selected == true)
-                    return this.GetFirstUnselectedItemId();
+                    return this.GetFirstUnselectedItemId() < 0 ? -1 : 0;
 
                 for (int j = 1; j < m_ListBox.Items.Count; j++)
                 {

@@ -41,7 +41,7 @@ namespace Photooptimizer.classes
 
 		autooptimize		= 0x100000000024,
 
-		effectsfolder		= 0x028,
+		effectsfolder		= 0x100000000028,
 
 		mirror_h			= 0x1100100000000040,
 		mirror_v			= 0x1100100000000041,
@@ -86,8 +86,8 @@ namespace Photooptimizer.classes
 		filter_pelmerel		= 0x1000100000000188,
 		filter_user			= 0x1000100000000200,
 
-		arrangevertical		= 0x0201,
-		arrangehorizontal	= 0x0202,
+		arrangevertical		= 0x100000000201,
+		arrangehorizontal	= 0x100000000202,
 		saveas				= 0x1000000000000400,
 		openfolder			= 0x1000100000000401,
 		openfile			= 0x1000100000000402,

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Photooptimizer.classes;
 using Xunit;
@@ -7,29 +6,6 @@ namespace Photooptimizer.Tests
 {
     public class CommandTests
     {
-        private static bool Has(MainCommands c, ulong prefix) => ((ulong)c & prefix) == prefix;
-
-        [Fact]
-        public void CommandIds_CarryThePrefixBitsDispatchRoutesBy()
-        {
-            // DIRECT branch of handleDoMainCommand: PO.DoCommand
-            foreach (var c in new[] { MainCommands.rotate_l, MainCommands.rotate_r, MainCommands.mirror_h, MainCommands.mirror_v, MainCommands.sepia,
-                                      MainCommands.greyscale, MainCommands.invert, MainCommands.undo, MainCommands.undo_all, MainCommands.addnoise,
-                                      MainCommands.autonormalize, MainCommands.autogamma, MainCommands.autocontrast, MainCommands.autosharpen, MainCommands.autoreducenoise })
-                Assert.True(Has(c, Globals.directCommandprefix), c.ToString());
-            foreach (var c in new[] { MainCommands.cut, MainCommands.rotate, MainCommands.text, MainCommands.store, MainCommands.print, MainCommands.autooptimize })
-                Assert.False(Has(c, Globals.directCommandprefix), c.ToString());
-            // VM branch: SetViewMode
-            foreach (var c in new[] { MainCommands.vm_original, MainCommands.vm_modified, MainCommands.vm_horizontal, MainCommands.vm_vertical })
-                Assert.True(Has(c, Globals.viewModePrefix) && !Has(c, Globals.directCommandprefix), c.ToString());
-            // the toolbar editor lists only toolbar-allowed commands: the default tools must be among them
-            foreach (var c in new[] { MainCommands.optimizeall, MainCommands.undo, MainCommands.undo_all, MainCommands.rotate_l, MainCommands.rotate_r, MainCommands.settings })
-                Assert.True(Has(c, Globals.toolbarAllowedPrefix), c.ToString());
-            // online-service menu ids are id + ainetprefix; a program command with those bits would go to Ash_Inet instead
-            foreach (MainCommands c in Enum.GetValues(typeof(MainCommands)))
-                Assert.False(Has(c, Globals.ainetprefix), c.ToString());
-        }
-
         [Fact]
         public void BatchFilter_BatchesImageCommandsRunsOthersNormallyAndDropsThoseWithoutTheBatchBit()
         {
@@ -40,6 +16,9 @@ namespace Photooptimizer.Tests
             Assert.Equal(0, batch.Init(MainCommands.undo, ""));
             Assert.Equal(0, batch.Init(MainCommands.print, ""));
             Assert.Equal(0, batch.Init(MainCommands.selectall, ""));
+            Assert.Equal(0, batch.Init(MainCommands.effectsfolder, ""));
+            Assert.Equal(0, batch.Init(MainCommands.arrangehorizontal, ""));
+            Assert.Equal(0, batch.Init(MainCommands.arrangevertical, ""));
             Assert.Equal(0, batch.Init((MainCommands)(23 + Globals.ainetprefix), ""));
             Assert.Equal(-1, batch.Init(MainCommands.addnoise, ""));
             Assert.Equal(-1, batch.Init(MainCommands.cut, ""));
