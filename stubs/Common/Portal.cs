@@ -39,13 +39,10 @@ namespace Portal
             return string.IsNullOrEmpty(value) ? fallback : value;
         }
 
-        /// <summary>The web link to an uploaded copy: PORTAL_URL (default http://localhost/Portal/), then the album (if any) and the file name.</summary>
-        protected static string Link(string albumId, string fileName)
+        /// <summary>The web link to an uploaded copy in the root: PORTAL_URL (default http://localhost/Portal/), then the file name.</summary>
+        protected static string Link(string fileName)
         {
-            string url = Setting("PORTAL_URL", "http://localhost/Portal/").TrimEnd('/') + "/";
-            if (!string.IsNullOrEmpty(albumId))
-                url += System.Uri.EscapeDataString(albumId) + "/";
-            return url + System.Uri.EscapeDataString(fileName);
+            return Setting("PORTAL_URL", "http://localhost/Portal/").TrimEnd('/') + "/" + System.Uri.EscapeDataString(fileName);
         }
 
         public void SetParam(global::Portal.Types.Param param, string value)
@@ -129,7 +126,7 @@ namespace Portal.Ashupload
         public global::Portal.Classes.HttpResponse UploadPhoto(string fileUriString)
         {
             string path = UploadFile(fileUriString, "");
-            return path == null ? new global::Portal.Classes.HttpResponse(499, "upload stopped") : new global::Portal.Classes.HttpResponse(200, Link("", Path.GetFileName(path)));
+            return path == null ? new global::Portal.Classes.HttpResponse(499, "upload stopped") : new global::Portal.Classes.HttpResponse(200, Link(Path.GetFileName(path)));
         }
     }
 }
