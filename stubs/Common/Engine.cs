@@ -201,10 +201,11 @@ namespace Photooptimizer.Interop.classes
                 if (!sRoot.StartsWith(@"\\") && new DriveInfo(sRoot).AvailableFreeSpace < nSize + nSize / 10)
                     return -20;
                 Directory.CreateDirectory(sNew);
+                string[] aBackups = Backups();
                 // copied first, so that on a failure the old folder still holds every backup, as the dialog then says
-                foreach (string sFile in Backups())
+                foreach (string sFile in aBackups)
                     File.Copy(sFile, Path.Combine(sNew, Path.GetFileName(sFile)));
-                foreach (string sFile in Backups())
+                foreach (string sFile in aBackups)
                     File.Delete(sFile);
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
