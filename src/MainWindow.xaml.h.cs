@@ -1242,6 +1242,7 @@ namespace Photooptimizer
                 fullscreenbutton.Visibility = Visibility.Visible;
                 normalscreenbutton.Visibility = Visibility.Hidden;
             }
+            HandleUpdateEnable();
         }
 
         /// <summary>

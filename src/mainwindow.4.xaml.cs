@@ -807,7 +807,8 @@ namespace Photooptimizer
         {
             if (!m_bFileListAutoExpandedOnce)
             {
-                TopGridSplitter_MouseDoubleClick(null, null);
+                m_bFileListAutoExpandedOnce = true;
+                new Common.GridRowAnimation().HandleAnimation(FirstRow, m_LastFirstRowLength, 0.2);
             }
             m_fileListBox.AddFolder(sFolder, m_bAllowedAddSubfolder);
         }

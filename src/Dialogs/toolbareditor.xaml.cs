@@ -261,8 +261,7 @@ namespace Photooptimizer.Dialogs
 		{
 			if (e.Data.GetDataPresent("pos_listBoxItem_drag"))
 			{
-				// Refuses listbox drags over the preview slots. Drop still accepts them if the
-				// drop event fires anyway.
+				// Only the cursor on entering: DragOver sets the effects again, and Drop takes the tool.
 				e.Effects = DragDropEffects.None;
 			}
 		}
@@ -271,9 +270,18 @@ namespace Photooptimizer.Dialogs
 		{
 			if (e.Data.GetDataPresent("pos_listBoxItem_drag") && (e.Data.GetData("pos_listBoxItem_drag") is listBoxItem listBoxItem) && listBoxItem.MainCommand != 0)
 			{
-				menuItemSmall menuItemSmall = sender as menuItemSmall;
-				menuItemSmall.MainCommand = listBoxItem.MainCommand;
-				UpdateItemContextMenu(menuItemSmall);
+				// The tool goes into UserToolsList at the slot it was dropped on (OK saves that list);
+				// dropped on an empty slot it is added as the add button does.
+				int nSlot = UserToolCtrl.ItemsPanel.Children.IndexOf(sender as menuItemSmall);
+				if (nSlot < UserToolsList.Count)
+				{
+					UserToolsList[nSlot] = new ToolbarItem(listBoxItem.MainCommand);
+					SetPreviewEditor();
+					FillToolList();
+					UpdateNavigateControls();
+				}
+				else
+					addUserToolCommand(listBoxItem.MainCommand);
 			}
 			Cursor = Cursors.Arrow;
 		}

@@ -269,7 +269,8 @@ namespace Photooptimizer.classes
         {
             MenuItem item = sender as MenuItem;
 
-            if (item == null)
+            // Click bubbles: a parent item sees its entries' clicks and runs only its own.
+            if (item == null || e.OriginalSource != item)
                 return;
 
             MainCommands name = (MainCommands)item.Tag;

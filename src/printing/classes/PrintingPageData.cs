@@ -191,14 +191,15 @@ namespace Photooptimizer.printing.classes
         }
 
         /// <summary>
-        /// Paper sizes are in millimetres.
+        /// A4 in millimetres, Letter (8.5 x 11 inches) in tenths of an inch, so ten units of the
+        /// paper make one unit of the settings (cm or inch).
         /// </summary>
         private Size getPaper()
         {
             if (RegionInfo.CurrentRegion.IsMetric == true)
                 return PrintingPageData.Paper_A4;
             else
-                return PrintingPageData.Paper_Letter;
+                return new Size(85.0, 110.0);
         }
 
         public double ImageSpacerMaximum
@@ -253,9 +254,8 @@ namespace Photooptimizer.printing.classes
             {
                 if (this.IsImageSpacingEnabled)
                 {
-                    // Multiplying by 10 converts cm to mm before dividing by the paper size in mm.
-                    // For example, 2 cm on A4 gives 20 / 297, about 0.067 of the height. With
-                    // inches this is the same conversion, so the factor is not in true proportion.
+                    // Multiplying by 10 converts cm to mm (inches to tenths) before dividing by the
+                    // paper size. For example, 2 cm on A4 gives 20 / 297, about 0.067 of the height.
                     return (this.ImageSpacing * 10) / this.getPaper().Height;
                 }
                 else

@@ -120,7 +120,7 @@ namespace Photooptimizer.printing.classes
                         paginator.Status += new PrintRasterizedPaginator.PrintStatusEventHandler(delegate(Object sender, Int32 currentPage, Int32 maxPages)
                         {
                             if (progress != null)
-                                progress.SetProgress(currentPage, maxPages);
+                                progress.SetProgress(currentPage + 1, maxPages);
                         });
                        dlg.PrintDocument(paginator, "");
                     }
