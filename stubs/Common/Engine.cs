@@ -53,7 +53,7 @@ namespace Photooptimizer.Interop.classes
             ("BMP", new[] { ".bmp", ".dib" }, true),
             ("GIF", new[] { ".gif" }, true),
             ("JPEG XR", new[] { ".jxr", ".wdp", ".hdp" }, true),
-            ("WebP", new[] { ".webp" }, false),
+            ("WebP", new[] { ".webp" }, true),
             ("HEIF", new[] { ".heic", ".heif" }, false),
             ("Icon", new[] { ".ico" }, false),
         };
@@ -554,13 +554,14 @@ namespace Photooptimizer.Interop.classes
         public int GetRealWidth() { return (int)Math.Round(GetWidth() * m_fRealScale); }
         public int GetRealHeight() { return (int)Math.Round(GetHeight() * m_fRealScale); }
 
-        /// <summary>Picture 0 is the original, 3 the red-eye scan rectangle's part, 5 the watermark overlay, 3000+/5000+ (frames, overlays) transparent, every other id the current picture.</summary>
+        /// <summary>Picture 0 is the original, 3 the red-eye scan rectangle's part, 4 the current picture turned 45° into the square asked for with its corners mirrored (CRotateEditor), 5 the watermark overlay, 3000+/5000+ (frames, overlays) transparent, every other id the current picture.</summary>
         public bool PutImageInBuffer(int nPictureId, IntPtr buffer, int nBufferSize, int nWidth, int nHeight)
         {
             EnginePicture picture;
             lock (m_Lock)
                 picture = nPictureId == 0 ? m_Original : nPictureId == 5 ? m_Overlay : nPictureId >= 3000 && nPictureId < 7000 ? null
-                    : nPictureId == 3 && !m_RedEyeScan.IsEmpty ? m_Current.Crop(m_RedEyeScan.X, m_RedEyeScan.Y, m_RedEyeScan.Width, m_RedEyeScan.Height) : m_Current;
+                    : nPictureId == 3 && !m_RedEyeScan.IsEmpty ? m_Current.Crop(m_RedEyeScan.X, m_RedEyeScan.Y, m_RedEyeScan.Width, m_RedEyeScan.Height)
+                    : nPictureId == 4 ? m_Current.Turn(45, nWidth / ((m_Current.W + m_Current.H) * Math.Sqrt(0.5)), -nWidth / 2.0, -nHeight / 2.0, nWidth, nHeight, true, Colors.Black) : m_Current;
             return EnginePicture.Put(picture, buffer, nBufferSize, nWidth, nHeight);
         }
 
@@ -617,8 +618,9 @@ namespace Photooptimizer.Interop.classes
 
         /// <summary>
         /// Perspective (CPerspectiveEditor): the corners, in parts of the size and in the editor's order top-left,
-        /// bottom-left, bottom-right, top-right, are stretched onto the whole picture; i2 is the border mode
-        /// (PerspectivePanel: black, white, mirror) for what lies outside the picture.
+        /// bottom-left, bottom-right, top-right, are stretched onto the whole picture; i1 is 1 when the border is
+        /// extended, i2 the border mode (PerspectivePanel: black, white, mirror) for what lies outside the picture.
+        /// With i1 0 the corners are first pulled in about the centre of their bounding box until none lies outside.
         /// </summary>
         public int DoCommand_4i_8f(ulong command, int count, int i1, int i2, int i3, int i4, double x1, double y1, double x2, double y2, double x3, double y3, double x4, double y4)
         {
@@ -627,6 +629,14 @@ namespace Photooptimizer.Interop.classes
                 EnginePicture picture = m_Current;
                 if (picture == null || command != PERSPECTIVE)
                     return 0;
+                if (i1 == 0)
+                {
+                    double[] aX = { x1, x2, x3, x4 }, aY = { y1, y2, y3, y4 };
+                    double cx = (aX.Min() + aX.Max()) / 2, cy = (aY.Min() + aY.Max()) / 2;
+                    double t = aX.Select(x => Inside(x, cx)).Concat(aY.Select(y => Inside(y, cy))).Min();
+                    x1 = cx + (x1 - cx) * t; x2 = cx + (x2 - cx) * t; x3 = cx + (x3 - cx) * t; x4 = cx + (x4 - cx) * t;
+                    y1 = cy + (y1 - cy) * t; y2 = cy + (y2 - cy) * t; y3 = cy + (y3 - cy) * t; y4 = cy + (y4 - cy) * t;
+                }
                 // unit square onto the corners (Heckbert): (0,0) top-left, (1,0) top-right, (1,1) bottom-right, (0,1) bottom-left
                 double fSumX = x1 - x4 + x3 - x2, fSumY = y1 - y4 + y3 - y2, fDet = (x4 - x3) * (y2 - y3) - (x2 - x3) * (y4 - y3);
                 double g = (fSumX * (y2 - y3) - fSumY * (x2 - x3)) / fDet, h = ((x4 - x3) * fSumY - (y4 - y3) * fSumX) / fDet;
@@ -637,6 +647,9 @@ namespace Photooptimizer.Interop.classes
                 }, i2 == 2, i2 == 1 ? Colors.White : Colors.Black), true);
             }
         }
+
+        /// <summary>The part (at most 1) of the way from c to v that stays inside 0..1.</summary>
+        private static double Inside(double v, double c) { return v > 1 ? (1 - c) / (v - c) : v < 0 ? c / (c - v) : 1; }
 
         /// <summary>
         /// Crop (CCutEditor: left, right, top, bottom x100, right and bottom inclusive), resize (ResizePanel: width,
