@@ -67,13 +67,12 @@ namespace Photooptimizer.Controls
       }
     }
     /// <summary>
-    /// Reads and writes only the field, without SetValue, so assigning here leaves the shown icon
-    /// unchanged.
+    /// Reads and writes the dependency property, so assigning here updates the shown icon.
     /// </summary>
     public BitmapSource ImageSource
     {
-      get { return m_ImageObject; }
-      set { m_ImageObject = value; }
+      get { return (BitmapSource)GetValue(SourceProperty); }
+      set { m_ImageObject = value; SetValue(SourceProperty, value); }
     }
 
     private void UserControl_MouseEnter(object sender, MouseEventArgs e)
