@@ -89,8 +89,8 @@ namespace Photooptimizer
                             if (m_ActualImageProcessor != null)
                             {
                                 // Only a successful DoCommand sets e.Result. If it throws, or the
-                                // processor was cleared, Result stays null and the unboxing cast
-                                // in the completion handler throws.
+                                // processor was cleared, Result stays null and the completion
+                                // handler treats it as 0.
                                 e.Result = m_ActualImageProcessor.DoCommand((ulong)command);
                             }
                         }
@@ -105,7 +105,7 @@ namespace Photooptimizer
                         // Result codes: a negative value shows the error dialog, above 0 refreshes
                         // the images, above 1 passes the third flag to updateImages, and above 7
                         // turns the file watchers back on for the selected file.
-                        int result = (int)e.Result;
+                        int result = e.Result is int ? (int)e.Result : 0;
                         HandleShowError(result);
                         updateImages(result > 0, true, result > 1);
                         handleResetViewMode();
@@ -480,9 +480,10 @@ namespace Photooptimizer
                 }
                 catch (Exception ex)
                 {
-                    // On an exception, m_bBlockInputs stays set, because only the completion
-                    // handler or the explicit paths above clear it.
+                    // On an exception, m_bBlockInputs is cleared here, because no completion
+                    // handler may follow to clear it.
                     log.Exception(ex);
+                    m_bBlockInputs = false;
                     ShowMainProgress(false, classes.ProgressBarMode.none);
                 }
             }
