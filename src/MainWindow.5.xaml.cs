@@ -450,6 +450,7 @@ namespace Photooptimizer
                 return;
             }
 
+            var previousSelectedUris = m_LastSelectedUris;
             m_LastSelectedUris = m_fileListBox.GetSelectedItemUris();
 
             bool bChangeToMultipleSelection = (m_LastSelectedUris.Count > 1);
@@ -481,9 +482,9 @@ namespace Photooptimizer
             {
                 deleteActualImageObject(true);
                 List<BitmapSource> maplist = m_fileListBox.GetSelectedItemImages();
-                // The preview grid is rebuilt only when the number of selected images differs, so
-                // a new selection of equal count keeps the old thumbnails.
-                if (multiPictureViewer.Count() != maplist.Count)
+                // The preview grid is rebuilt when the number of selected images or the selected
+                // files differ from the previous selection.
+                if (multiPictureViewer.Count() != maplist.Count || previousSelectedUris == null || !previousSelectedUris.SequenceEqual(m_LastSelectedUris))
                 {
                     clearImages();
                     List<Uri> selectedUris = m_fileListBox.GetSelectedItemUris();
