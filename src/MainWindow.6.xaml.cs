@@ -603,6 +603,7 @@ namespace Photooptimizer
         {
           log.Exception(ex);
           ShowMainProgress(false, ProgressBarMode.none, true);
+          m_bBlockInputs = false;
         }
       }
       else if (nPreCheckResult == -1)
