@@ -1127,20 +1127,20 @@ namespace Photooptimizer
 
                 simulateWorker.RunWorkerCompleted += delegate (object s, RunWorkerCompletedEventArgs e)
                 {
-                    // e.Result stays null if the processor became null or the work threw. The cast
-                    // to int then throws.
-                    int nRes = (int)e.Result;
+                    // e.Result stays null if the processor became null or the work threw. No
+                    // feedback is shown then.
+                    int? nRes = e.Result as int?;
 					
                     bool bIsShown = updateImages(false, true, false);
                     handleResetViewMode();
 
                     if (LoadInt(Globals.REG_SHOW_SINGLEFEEDBACK, Globals.SHOWPROCESSINGFEEDBACK_DEFAULT) == 1
-                        & bIsShown)
+                        & bIsShown && nRes.HasValue)
                     {
                         HandleDarkenEffect(true);
                         try
                         {
-                            FeedbackDialog dialog = new FeedbackDialog(nRes, false);
+                            FeedbackDialog dialog = new FeedbackDialog(nRes.Value, false);
                             dialog.HandleShowModal();
                         }
                         catch (Exception e1)
