@@ -520,9 +520,10 @@ namespace Photooptimizer.ToolMenuPanels
                 {
                     if (m_aItems[i].IsExactFolder(sDir))//root folder is not used any more
                     {
+                        var itemToRemove = m_aItems[i];
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
-                            m_aItems.RemoveAt(i);
+                            m_aItems.Remove(itemToRemove);
                         }));
                         break;
                     }
@@ -575,9 +576,10 @@ namespace Photooptimizer.ToolMenuPanels
             {
                 if (m_aItems[i].IsExactFolder(sPath))//root folder is not used any more
                 {
+                    var itemToRemove = m_aItems[i];
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        m_aItems.RemoveAt(i);
+                        m_aItems.Remove(itemToRemove);
                     }));
                     break;
                 }
