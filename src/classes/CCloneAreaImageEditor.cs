@@ -240,7 +240,7 @@ namespace Photooptimizer.classes
 
             // The first release on the picture places the target, derives the source, and pushes
             // both spots to the engine.
-            if (!m_bPointsInitialized)
+            if (!m_bPointsInitialized && isPointOnPicture(MouseUpPoint))
             {
                 m_DstPoint = MouseUpPoint;
                 CalcInitialSrcPoint();
