@@ -174,7 +174,11 @@ namespace Photooptimizer.classes
 
         private void updateHorizontalVectors(Point secondPoint)
         {
-            // If both points coincide, the length is 0 and the components become NaN.
+            // If both points coincide, the length is 0, so the last direction is kept.
+            if (secondPoint == m_FirstPointOnHorizont)
+            {
+                return;
+            }
             m_HorizontVector = secondPoint - m_FirstPointOnHorizont;
             m_HorizontVector /= m_HorizontVector.Length;
 
@@ -225,9 +229,9 @@ namespace Photooptimizer.classes
             }
             m_CuttingPts.Clear();
 
-            // Without a second point, only the grid is drawn. The crop stays empty, so
-            // CalcRotatedCuttingArea refuses.
-            if (!IsPtValid(m_SecondPointOnHorizont))
+            // Without a second point, or with both points coinciding, only the grid is drawn. The
+            // crop stays empty, so CalcRotatedCuttingArea refuses.
+            if (!IsPtValid(m_SecondPointOnHorizont) || m_SecondPointOnHorizont == m_FirstPointOnHorizont)
             {
                 return;
             }
