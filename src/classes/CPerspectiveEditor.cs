@@ -52,6 +52,7 @@ namespace Photooptimizer.classes
 			CreatePointsCircle(4);
 			m_PictureView.doInvalidateVisual();
 
+			PerspectivePanel.PropertyChanged -= PerspectivePanel_PropertyChanged;
 			PerspectivePanel.PropertyChanged += PerspectivePanel_PropertyChanged;
 		}
 
@@ -66,6 +67,7 @@ namespace Photooptimizer.classes
 
 		public int EndInit(bool bBreak)
 		{
+			PerspectivePanel.PropertyChanged -= PerspectivePanel_PropertyChanged;
 
 			if (!bBreak)
 			{
