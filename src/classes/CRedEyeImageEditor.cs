@@ -294,15 +294,17 @@ namespace Photooptimizer.classes
                         double fMidPtY = 0;
                         double fRadius = 0;
                         bool bIsCircle = false;
+                        List<CircleInfo> aFound = new List<CircleInfo>();
                         for (int i = 0; i < numCircleInformations; i++)
                         {
                             bool bFound = m_PictureView.ImageProcessorObject().RedEyeGetCircleInformation(i, ref fMidPtX, ref fMidPtY, ref fRadius, ref bIsCircle);
                             // Auto-detected entries use the loop index as their id, and bIsCircle
                             // decides whether the entry counts as used; bFound is not checked.
-                            m_aRedEyes.Add(new CircleInfo(i, fMidPtX, fMidPtY, fRadius, true, bIsCircle));
+                            aFound.Add(new CircleInfo(i, fMidPtX, fMidPtY, fRadius, true, bIsCircle));
                         }
+                        System.Windows.Application.Current.Dispatcher.Invoke((Action)(() => m_aRedEyes.AddRange(aFound)));
                     }
-                    UpdateImages();
+                    System.Windows.Application.Current.Dispatcher.Invoke((Action)UpdateImages);
                 }
                 catch (Exception Ex)
                 {
@@ -387,8 +389,8 @@ namespace Photooptimizer.classes
 
                         if (!bSmallArea)
                         {
-                            // Old results are cleared before a new scan fills the list from the
-                            // worker thread.
+                            // Old results are cleared before a new scan fills the list on the
+                            // UI thread.
                             m_aRedEyes.Clear();
                             m_PictureView.HandleZoomRectangle(new Point((double)m_nStartX, (double)m_nStartY), new Point((double)m_nEndX, (double)m_nEndY), 0.95);
                             // The progress dialog is closed in the completion handler.
