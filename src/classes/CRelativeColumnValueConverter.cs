@@ -45,7 +45,7 @@ namespace Photooptimizer.classes
                 // those fail to parse and fall back to 0.5.
                 String sValue = gridLength.ToString();
                 double dValue = 0.5;
-                if (!double.TryParse(sValue, out dValue))
+                if (!double.TryParse(sValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dValue))
                     dValue = 0.5;
                 return dValue;
             }
