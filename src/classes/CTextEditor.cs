@@ -122,18 +122,18 @@ namespace Photooptimizer.classes
                     MainWindow.Instance.HandleMainCommands(MainCommands.refresh, false);
                     break;
                 case "Right":
-                    // Arrow keys move the whole rectangle by one pixel, offset from the last-mark
-                    // snapshot.
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X + 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
+                    // Arrow keys move the whole rectangle by one pixel, offset from a snapshot of
+                    // the current marks.
+                    MoveByArrowKey(new Point(m_aEditMarks[0].pt.X + 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
                     break;
                 case "Left":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X - 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
+                    MoveByArrowKey(new Point(m_aEditMarks[0].pt.X - 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
                     break;
                 case "Up":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y - 1), new Vector(0, 1));
+                    MoveByArrowKey(new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y - 1), new Vector(0, 1));
                     break;
                 case "Down":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y + 1), new Vector(0, 1));
+                    MoveByArrowKey(new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y + 1), new Vector(0, 1));
                     break;
                 case "Plus":
                     break;
@@ -150,6 +150,20 @@ namespace Photooptimizer.classes
                 case "B":
                     break;
             }
+        }
+
+        /// <summary>Moves the rectangle from its current marks to the given top-left point.</summary>
+        /// <param name="endPt">The end pt.</param>
+        /// <param name="direction">The direction.</param>
+        private void MoveByArrowKey(Point endPt, Vector direction)
+        {
+            for (int i = 0; i < m_nEditMarkCount; i++)
+                m_aLastMarkPoints[i] = m_aEditMarks[i].pt;
+
+            MoveEditMark(m_aEditMarks[0].pt, endPt, direction);
+
+            // Marks the snapshot as unused, as after a drag.
+            m_aLastMarkPoints[0].X = -1;
         }
 
         /// <summary>Inits this instance.</summary>
