@@ -103,16 +103,16 @@ namespace Photooptimizer.classes
                     MainWindow.Instance.HandleMainCommands(MainCommands.refresh, false);
                     break;
                 case "Right":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X + 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
+                    MoveEditMarkByKey(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X + 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
                     break;
                 case "Left":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X - 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
+                    MoveEditMarkByKey(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X - 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
                     break;
                 case "Up":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y - 1), new Vector(0, 1));
+                    MoveEditMarkByKey(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y - 1), new Vector(0, 1));
                     break;
                 case "Down":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y + 1), new Vector(0, 1));
+                    MoveEditMarkByKey(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y + 1), new Vector(0, 1));
                     break;
                 case "Delete":
                     break;
@@ -577,6 +577,18 @@ namespace Photooptimizer.classes
 
             m_aEditMarks[8].pt = new Point(m_aEditMarks[1].pt.X, m_aEditMarks[3].pt.Y);
         }
+        /// <summary>
+        /// Captures the current handles and moves the frame from them, then clears the capture
+        /// marker, as the end of a drag does.
+        /// </summary>
+        private void MoveEditMarkByKey(Point startPt, Point endPt, Vector direction)
+        {
+            for (int i = 0; i < m_nEditMarkCount; i++)
+                m_aLastMarkPoints[i] = m_aEditMarks[i].pt;
+            MoveEditMark(startPt, endPt, direction);
+            m_aLastMarkPoints[0].X = -1;
+        }
+
         /// <summary>
         /// Translates all handles by the mouse offset from their captured positions. Then the frame
         /// is pushed back inside the image as a whole, so its size never changes.
