@@ -926,6 +926,7 @@ namespace Photooptimizer.classes
             {
                 // Each wheel notch changes the zoom by 20%, but in and out are not exact inverses:
                 // 1.2 * 0.8 = 0.96.
+                m_nDelta = bZoomOut ? -1 : 1;
                 HandleZoomDeltaOnMousePos(bZoomOut ? 0.8 : 1.2, e);
             }
             else
