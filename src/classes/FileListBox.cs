@@ -69,12 +69,8 @@ namespace Photooptimizer.classes
             m_ListBox.AddHandler(System.Windows.Controls.ListBoxItem.UnselectedEvent, new System.Windows.RoutedEventHandler(this.ListBoxItemUnSelected), true);
             try
             {
-                // The comparer is disposed when this using block ends, yet the static field keeps
-                // the reference, and the finalizer disposes it again.
-                using (Peru.StringComparer comparer = Peru.StringComparer.CreateStringComparer(3))
-                {
-                    numericBasedStringComparer = comparer;
-                }
+                // The static field keeps the comparer, and the finalizer disposes it.
+                numericBasedStringComparer = Peru.StringComparer.CreateStringComparer(3);
             }
             catch(Exception e)
             {
@@ -505,20 +501,25 @@ namespace Photooptimizer.classes
                         return;
                 }
             }
+            PreviewItem deletedItem = null;
             lock (m_ListBoxItemsLock)
             {
                 foreach (PreviewItem item in this.listBoxItems)
                 {
                     if (item.uri.Equals(deletedUri))
                     {
-                        m_ListBox.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
-                        {
-                            fileListDictionary.Remove(item.uri);
-                            listBoxItems.Remove(item);
-                        }));
+                        deletedItem = item;
                         break;
                     }
                 }
+            }
+            if (deletedItem != null)
+            {
+                m_ListBox.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    fileListDictionary.Remove(deletedItem.uri);
+                    listBoxItems.Remove(deletedItem);
+                }));
             }
         }
 
@@ -697,8 +698,13 @@ namespace Photooptimizer.classes
                         // is set before the check below.
                         m_ListBox.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                         {
-                            // The dictionary key keeps the old uri, so a later add of the old name
-                            // is still treated as a duplicate.
+                            // The dictionary key is moved from the old uri to the new one.
+                            int nOldIndex;
+                            if (fileListDictionary.TryGetValue(item.uri, out nOldIndex))
+                            {
+                                fileListDictionary.Remove(item.uri);
+                                fileListDictionary[newUri] = nOldIndex;
+                            }
                             item.uri = newUri;
                             bFound = true;
                         }));
