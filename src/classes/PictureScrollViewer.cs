@@ -50,9 +50,13 @@ namespace Photooptimizer.classes
             // The back buffer can have padded rows, so its size is stride times height rather than
             // width times 4; for example, a stride of 400 and a height of 300 give 120000 bytes.
             int BufferLength = bmp.BackBufferStride * bmp.PixelHeight;
+            bmp.Lock();
             if (imgObj.PutImageInBuffer(bmp.BackBuffer, BufferLength, width, height) == false)
             {
+                bmp.Unlock();
                 return null;}
+            bmp.AddDirtyRect(new Int32Rect(0, 0, width, height));
+            bmp.Unlock();
 
             // A frozen bitmap can be used from threads other than the one that created it and no
             // longer raises change notifications.
