@@ -875,6 +875,7 @@ namespace Photooptimizer.classes
             {
                 // Each wheel notch zooms by a factor of 1.2 in, or 0.8 out, keeping the point
                 // under the cursor in place.
+                m_nDelta++;
                 HandleZoomDeltaOnMousePos(bIsDown ? 0.8 : 1.2, e);
             }
             else
