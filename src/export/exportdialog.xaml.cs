@@ -34,9 +34,10 @@ namespace Photooptimizer.export
         private DispatcherTimer m_Timer;
 
         private int m_nUpdateIntervall = 250; // running time for calculate new preview image
+        private bool m_bPreviewRunning = false;
 
         // filesizes
-        private long[] m_ActualMetaDataSizes = new long[5];
+        private long[] m_ActualMetaDataSizes = new long[] { -1, -1, -1, -1, -1 };
         private long[] m_nActualFileSizes = new long[5];
 
         // filenames
@@ -449,6 +450,19 @@ namespace Photooptimizer.export
             if (m_ImageProcessorObject == null)
                 return;
 
+            // a calculation is still running, try again once it has finished
+            if (m_bPreviewRunning)
+            {
+                if (m_Timer != null)
+                {
+                    m_Timer.Stop();
+                    m_Timer.Start();
+                }
+                return;
+            }
+            m_bPreviewRunning = true;
+            int nFormat = (int)m_data.SelectedFormat;
+
             // The metadata choice is read once here and used by both the worker and the display
             // code below, so both see the same value even if the checkbox changes during the wait.
             bool bRemoveMeta = m_data.removeMetaDataChecked;
@@ -467,7 +481,7 @@ namespace Photooptimizer.export
                         // A negative entry means the metadata size for this format has not been
                         // estimated yet. Once stored, it is reused for later previews of the same
                         // format.
-                        if (m_ActualMetaDataSizes[(int)m_data.SelectedFormat] < 0)
+                        if (m_ActualMetaDataSizes[nFormat] < 0)
                         {
                             using (PO_CommandParametersObject metadataCalclatingSettings = CreateExportSettings(true, false, null))
                             {
@@ -477,15 +491,15 @@ namespace Photooptimizer.export
                     }
                     // The image is recalculated only when the cached size was reset to -1 by a
                     // setting change, a default reset or the dialog load.
-                    if (m_nActualFileSizes[(int)m_data.SelectedFormat] < 0)
+                    if (m_nActualFileSizes[nFormat] < 0)
                     {
                         using (PO_CommandParametersObject previewCalculatingSettings = CreateExportSettings(false, false, null))
                         {
-                            long nActualSize = m_nActualFileSizes[(int)m_data.SelectedFormat];
+                            long nActualSize = m_nActualFileSizes[nFormat];
                             m_ImageObject = m_ImageProcessorObject.Exporttool_tryGetResultImage(previewCalculatingSettings, ref nActualSize);
                             // The processor reports the encoded size through the ref argument. A
                             // negative result stays in the cache, so the next tick tries again.
-                            m_nActualFileSizes[(int)m_data.SelectedFormat] = nActualSize;
+                            m_nActualFileSizes[nFormat] = nActualSize;
                         }
                     }
                 }
@@ -511,21 +525,22 @@ namespace Photooptimizer.export
                 if (Application.Current != null)
                     ((Common.AshApplication)Application.Current).DoEvents();
             }
+            m_bPreviewRunning = false;
             Storyboard hideIndicatorStoryboard = (Storyboard)Resources["HideProgressIndicator"];
             BeginStoryboard(hideIndicatorStoryboard);
 
             // A negative value from either call means the conversion failed. The label is cleared,
             // the preview is left unchanged, and the negative value is shown as the error code.
-            if ((m_nActualFileSizes[(int)m_data.SelectedFormat] < 0) || (nResultMetaSize < 0))
+            if ((m_nActualFileSizes[nFormat] < 0) || (nResultMetaSize < 0))
             {
                 // Keine Daten erhalten
                 // resultdaten vorhalten
                 FileSizeLabel.Content = "";
                 string sError = Ash_Lang2.Interop.Lang._("Photooptimizer.ExportDialog.ErrorConverting.Message", "Could not convert the image.\n\nError code: %ERRORCODE%");
-                if (m_nActualFileSizes[(int)m_data.SelectedFormat] < 0)
+                if (m_nActualFileSizes[nFormat] < 0)
                 {
                     // fehler beim pictureabruf
-                    sError = sError.Replace("%ERRORCODE%", m_nActualFileSizes[(int)m_data.SelectedFormat].ToString());
+                    sError = sError.Replace("%ERRORCODE%", m_nActualFileSizes[nFormat].ToString());
                 }
                 else
                 {
@@ -542,19 +557,19 @@ namespace Photooptimizer.export
             if((!bRemoveMeta) && (nResultMetaSize > 0))
             {
                 // we got a value for metadata, cache added extra, because we do not know if done in final export
-                m_ActualMetaDataSizes[(int)m_data.SelectedFormat] = nResultMetaSize;
-                m_ActualMetaDataSizes[(int)m_data.SelectedFormat] += (1024 * 1024);
+                m_ActualMetaDataSizes[nFormat] = nResultMetaSize;
+                m_ActualMetaDataSizes[nFormat] += (1024 * 1024);
                 
             }
             // Ergebnisgrössen anzeigen
             // anzeigelabel setzen
-            if ((!bRemoveMeta) && (m_ActualMetaDataSizes[(int)m_data.SelectedFormat] > 0))
+            if ((!bRemoveMeta) && (m_ActualMetaDataSizes[nFormat] > 0))
             {
-                UpdateFileSizeLabel(m_nActualFileSizes[(int)m_data.SelectedFormat] + m_ActualMetaDataSizes[(int)m_data.SelectedFormat]);
+                UpdateFileSizeLabel(m_nActualFileSizes[nFormat] + m_ActualMetaDataSizes[nFormat]);
             }
             else
             {
-                UpdateFileSizeLabel(m_nActualFileSizes[(int)m_data.SelectedFormat]);
+                UpdateFileSizeLabel(m_nActualFileSizes[nFormat]);
             }
             picturePreview.setModifiedImage(m_ImageObject);
             picturePreview.InvalidateVisual();
@@ -595,7 +610,6 @@ namespace Photooptimizer.export
             if (m_Timer != null)
             {
                 m_Timer.Stop();
-                m_Timer = null;
             }
 
             // In single-extension mode the file is written to the name given at construction,
@@ -654,6 +668,11 @@ namespace Photooptimizer.export
                     // save and destroy window
                     SaveAndExit(newfileuri);
                 }
+            }
+            // dialog stays open, resume preview updates
+            if (m_Timer != null)
+            {
+                m_Timer.Start();
             }
         }
 
