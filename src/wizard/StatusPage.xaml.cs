@@ -75,11 +75,12 @@ namespace Photooptimizer.wizard
             if (e.Error != null)
             {
                 log.Error(e.Error.ToString());
+                new POMessagebox(Lang._("Photooptimizer.MoveDatabase.Error.Title", "Error"), e.Error.Message, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
             }
 
-            // The finish dialog appears only when the run was neither cancelled nor aborted, and
-            // only when data.Result is non-zero.
-            if (!e.Cancelled && !data.IsAborted)
+            // The finish dialog appears only when the run neither failed nor was cancelled or aborted,
+            // and only when data.Result is non-zero.
+            if (e.Error == null && !e.Cancelled && !data.IsAborted)
             {
                 if (data.Result != 0)
                 {
