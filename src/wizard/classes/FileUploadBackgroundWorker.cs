@@ -105,11 +105,16 @@ namespace Photooptimizer.wizard.classes
             int index = 0;
             int oldIndex = 0;
             double currentFileSize = 0;
+            bool uploadsFinished = false;
             // Progress counts bytes across all files. When index advances, the finished file's
             // size is added to the running total. For example, with sizes 300 and 500 and 120
             // bytes sent of the second file, the reported value is 420 of 800.
             portal.Callback += delegate(object s, Portal.Types.PortalCallbackEventArgs e2)
             {
+                if (uploadsFinished)
+                {
+                    return;
+                }
                 if (index != oldIndex)
                 {
                     currentFileSize += fileSizes[oldIndex];
@@ -153,6 +158,7 @@ namespace Photooptimizer.wizard.classes
                 // file being sent.
                 index++;
             }
+            uploadsFinished = true;
         }
     }
 }
