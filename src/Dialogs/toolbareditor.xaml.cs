@@ -422,7 +422,7 @@ namespace Photooptimizer.Dialogs
 		/// indices must be 0 or more, which UpdateNavigateControls makes sure of by enabling the
 		/// button only then.
 		/// </summary>
-		private void moveSwitch_MouseDown(object sender, MouseButtonEventArgs e)
+		private void switchButton_MouseDown(object sender, MouseButtonEventArgs e)
 		{
 			ToolbarItem toolbarItem = UserToolsList[m_nUserSelectIndex];
 			ToolbarItem toolbarItem2 = ToolsList[m_nAllToolSelectIndex];
@@ -498,7 +498,7 @@ namespace Photooptimizer.Dialogs
 			UpdateNavigateControls();
 		}
 
-		private void userToollist_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		private void userItemList_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			m_nUserSelectIndex = userItemList.SelectedIndex;
 			UpdateNavigateControls();
