@@ -185,9 +185,8 @@ namespace Photooptimizer.Dialogs
             foreach (var mainCommands in listCommands)
             {
                 ToolbarItem item = new ToolbarItem(mainCommands);
-                // Despite its name, this returns true when the command is NOT in the user list, so
-                // only tools that are not yet used get added.
-                if (ContainsInUserTollList(item))
+                // Only tools that are not yet on the user toolbar get added.
+                if (IsNotInUserToolList(item))
                 {
                     ToolsList.Insert(idx, item);
                     idx++;
@@ -197,7 +196,7 @@ namespace Photooptimizer.Dialogs
         }
 
 
-        private bool ContainsInUserTollList(ToolbarItem item)
+        private bool IsNotInUserToolList(ToolbarItem item)
 		{
 			foreach (ToolbarItem userTools in UserToolsList)
 			{
