@@ -232,10 +232,10 @@ namespace Photooptimizer.Dialogs
 		private void StartDrag(MouseEventArgs e)
 		{
 			Cursor = Cursors.Hand;
-			listBoxItem sender = new listBoxItem();
-			sender.MainCommand = m_MouseDownMainCommand;
-			DataObject data = new DataObject("pos_listBoxItem_drag", sender);
-			DragDrop.DoDragDrop(sender, data, DragDropEffects.Move);
+			listBoxItem dragItem = new listBoxItem();
+			dragItem.MainCommand = m_MouseDownMainCommand;
+			DataObject data = new DataObject("pos_listBoxItem_drag", dragItem);
+			DragDrop.DoDragDrop(dragItem, data, DragDropEffects.Move);
 		}
 
 		private void Itemlist_PreviewMouseMove(object sender, MouseEventArgs e)
@@ -359,13 +359,13 @@ namespace Photooptimizer.Dialogs
 			}
 			for (; m_nUserToolMin - num > 0; num++)
 			{
-				menuItemSmall menuItemSmall2 = new menuItemSmall(false);
-				menuItemSmall2.MainCommand = MainCommands.usertoolsnone;
+				menuItemSmall emptySlotItem = new menuItemSmall(false);
+				emptySlotItem.MainCommand = MainCommands.usertoolsnone;
 				if (num > 0)
 				{
-					menuItemSmall2.Margin = new Thickness(2.0, 0.0, 0.0, 0.0);
+					emptySlotItem.Margin = new Thickness(2.0, 0.0, 0.0, 0.0);
 				}
-				UserToolCtrl.ItemsPanel.Children.Add(menuItemSmall2);
+				UserToolCtrl.ItemsPanel.Children.Add(emptySlotItem);
 			}
 			UpdateLayout();
 		}
@@ -423,14 +423,14 @@ namespace Photooptimizer.Dialogs
 		/// </summary>
 		private void switchButton_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			ToolbarItem toolbarItem = UserToolsList[m_nUserSelectIndex];
-			ToolbarItem toolbarItem2 = ToolsList[m_nAllToolSelectIndex];
+			ToolbarItem userToolItem = UserToolsList[m_nUserSelectIndex];
+			ToolbarItem availableToolItem = ToolsList[m_nAllToolSelectIndex];
 			int nUserSelectIndex = m_nUserSelectIndex;
 			_ = m_nAllToolSelectIndex;
-			if (!(toolbarItem == null) && !(toolbarItem2 == null))
+			if (!(userToolItem == null) && !(availableToolItem == null))
 			{
-				UserToolsList.Remove(toolbarItem);
-				UserToolsList.Insert(nUserSelectIndex, toolbarItem2);
+				UserToolsList.Remove(userToolItem);
+				UserToolsList.Insert(nUserSelectIndex, availableToolItem);
 				SetPreviewEditor();
 				FillToolList();
 				userItemList.SelectedIndex = nUserSelectIndex;
@@ -439,7 +439,7 @@ namespace Photooptimizer.Dialogs
 				// becomes selected and is scrolled into view.
 				foreach (var item in Itemlist.ItemsSource)
 				{
-					if (((ToolbarItem)item).MainCommand == toolbarItem.MainCommand)
+					if (((ToolbarItem)item).MainCommand == userToolItem.MainCommand)
 					{
 						break;
 					}
