@@ -242,7 +242,7 @@ namespace Photooptimizer.Dialogs
 		{
 			// X < 0 marks "no press recorded". Dragging starts only after the pointer has moved
 			// past the system drag threshold from where the press began.
-			if (!(m_MouseDownPoint.X < 0.0) && m_MouseDownMainCommand != 0)
+			if (!(m_MouseDownPoint.X < 0.0) && m_MouseDownMainCommand != MainCommands.none)
 			{
 				Point position = e.GetPosition(null);
 				if ((position - m_MouseDownPoint).Length > SystemParameters.MinimumHorizontalDragDistance)
@@ -267,7 +267,7 @@ namespace Photooptimizer.Dialogs
 
 		private void menuItemSmall_Drop(object sender, DragEventArgs e)
 		{
-			if (e.Data.GetDataPresent("pos_listBoxItem_drag") && (e.Data.GetData("pos_listBoxItem_drag") is listBoxItem listBoxItem) && listBoxItem.MainCommand != 0)
+			if (e.Data.GetDataPresent("pos_listBoxItem_drag") && (e.Data.GetData("pos_listBoxItem_drag") is listBoxItem listBoxItem) && listBoxItem.MainCommand != MainCommands.none)
 			{
 				// The tool goes into UserToolsList at the slot it was dropped on (OK saves that list);
 				// dropped on an empty slot it is added as the add button does.
@@ -489,7 +489,7 @@ namespace Photooptimizer.Dialogs
 		{
 			// Records the selected tool as the drag source when the selection comes from the
 			// keyboard or from code rather than from a mouse press.
-			if (e.AddedItems.Count > 0 && m_MouseDownMainCommand == 0 && e.AddedItems[0] is ToolbarItem toolbarItem)
+			if (e.AddedItems.Count > 0 && m_MouseDownMainCommand == MainCommands.none && e.AddedItems[0] is ToolbarItem toolbarItem)
 			{
 				m_MouseDownMainCommand = toolbarItem.MainCommand;
 			}
