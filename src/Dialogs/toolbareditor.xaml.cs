@@ -68,9 +68,7 @@ namespace Photooptimizer.Dialogs
 
 			userItemList.ItemsSource = UserToolsList;
 
-			string str = Lang._("Photooptimizer.Toolbareditor.UserSelection", "Own selection (%MAXCOUNT% maximum)");
-
-			userToolTitle.Content = str.Replace("%MAXCOUNT%", m_nUserToolMax.ToString());
+			userToolTitle.Content = Lang._("Photooptimizer.Toolbareditor.UserSelection", "Own selection (%MAXCOUNT% maximum)").Replace("%MAXCOUNT%", m_nUserToolMax.ToString());
 		}
 
 		/// <summary>
@@ -394,15 +392,13 @@ namespace Photooptimizer.Dialogs
 
                 string title    = Lang._("Photooptimizer.ToolbarEditor.ReachMaxCount.Title", "Maximum reached");
                 string message  = Lang._("Photooptimizer.ToolbarEditor.ReachMaxCount.Message", "The toolbar is full. Please delete an entry to add a new tool.");
-                POMessagebox mb = new POMessagebox(title, message, POMessagebox.MessageImage.Information, POMessagebox.MessageButton.OK, "");
-                mb.HandleShowModal();
+                new POMessagebox(title, message, POMessagebox.MessageImage.Information, POMessagebox.MessageButton.OK, "").HandleShowModal();
             }
 		}
 
 		private void userItemList_OnCommandDrop(object sender, ToolbarListView.CommandDropRoutedEventArgs e)
 		{
-			MainCommands mainCommand = e.MainCommand;
-			addUserToolCommand(mainCommand);
+			addUserToolCommand(e.MainCommand);
 		}
 
 		/// <summary>
