@@ -21,8 +21,8 @@ namespace Photooptimizer.Controls
             // coordinates to anchor the popup.
             Point p = MainWindow.Instance.PointFromScreen(this.PointToScreen(new Point(0, ActualHeight / 2)));
             // True when the button sits in the lower half of the window.
-            bool c = p.Y > MainWindow.Instance.Height / 2;
-            OptimizeSelectionWindow.HandleShowModal(p, c);
+            bool bInLowerHalf = p.Y > MainWindow.Instance.Height / 2;
+            OptimizeSelectionWindow.HandleShowModal(p, bInLowerHalf);
         }
     }
 }
