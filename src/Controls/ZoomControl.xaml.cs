@@ -11,14 +11,14 @@ namespace Photooptimizer.Controls
         private IZoomControlListener m_ZoomControlListener;
         private double m_fOffset;
         private bool m_bBlocked;
-        private bool m_bBlocked2;
+        private bool m_bNotifyingListener;
 
         public ZoomControl()
         {
             InitializeComponent();
             m_fOffset = 0;
             m_bBlocked = false;
-            m_bBlocked2 = false;
+            m_bNotifyingListener = false;
         }
 
         public void Init(IZoomControlListener zoomControlListener)
@@ -93,9 +93,9 @@ namespace Photooptimizer.Controls
                 return;
             // Stops SetValue from writing back into the slider while the listener reacts to this
             // change.
-            m_bBlocked2 = true;
+            m_bNotifyingListener = true;
             m_ZoomControlListener.SetZoomExternal(calcZoomFactor(zoomSlider.Value));
-            m_bBlocked2 = false;
+            m_bNotifyingListener = false;
         }
 
         public void ZoomToFit()
@@ -105,7 +105,7 @@ namespace Photooptimizer.Controls
 
         public void SetValue(double fValue)
         {
-            if (m_bBlocked2)
+            if (m_bNotifyingListener)
                 return;
             double v = calcSliderValue(fValue);
             // A value pushed in from outside must not echo back to the listener as a new zoom
