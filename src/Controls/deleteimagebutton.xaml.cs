@@ -88,9 +88,9 @@ namespace Photooptimizer.Controls
     /// </summary>
     private void UserControl_MouseDown(object sender, MouseButtonEventArgs e)
     {
-      DeleteImageButton func = sender as DeleteImageButton;
-      if (func == null) return;
-      PreviewItem item = func.DataContext as PreviewItem;
+      DeleteImageButton button = sender as DeleteImageButton;
+      if (button == null) return;
+      PreviewItem item = button.DataContext as PreviewItem;
       if (item == null) return;
       MainWindow.Instance.HandleRemoveFile(item.uri);
     }
