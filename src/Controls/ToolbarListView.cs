@@ -101,12 +101,12 @@ namespace Photooptimizer.Controls
             {
                 // Default container template with just a ContentPresenter, so items carry no
                 // ListViewItem chrome unless the caller supplies a style.
-                Style template = new Style();
+                Style containerStyle = new Style();
                 ControlTemplate controlTemplate = new ControlTemplate(typeof(ToolbarListViewItem));
                 controlTemplate.VisualTree = new FrameworkElementFactory(typeof(ContentPresenter));
                 Setter setter = new Setter(ItemsControl.TemplateProperty, controlTemplate);
-                template.Setters.Add(setter);
-                this.ItemContainerStyle = template;
+                containerStyle.Setters.Add(setter);
+                this.ItemContainerStyle = containerStyle;
             }
 
             // reset drag and drop variables
@@ -495,24 +495,24 @@ namespace Photooptimizer.Controls
                 {
                     // display a position indicator to the user
                     int hoveredIndex = this.GetIndexOfItem(hoveredItem);
-                    ToolbarListViewItem.ItemDropPositions oldPosition = ToolbarListViewItem.ItemDropPositions.None;
+                    ToolbarListViewItem.ItemDropPositions dropPosition = ToolbarListViewItem.ItemDropPositions.None;
                     // Items above the dragged item get a Before marker, items below get After;
                     // when either index is unknown the marker is cleared.
                     if (this.m_draggedItemIndex >= 0 && hoveredIndex >= 0)
                     {
                         if (hoveredIndex < this.m_draggedItemIndex)
                         {
-                            oldPosition = ToolbarListViewItem.ItemDropPositions.Before;
+                            dropPosition = ToolbarListViewItem.ItemDropPositions.Before;
                         }
                         else if (hoveredIndex > this.m_draggedItemIndex)
                         {
-                            oldPosition = ToolbarListViewItem.ItemDropPositions.After;
+                            dropPosition = ToolbarListViewItem.ItemDropPositions.After;
                         }
                     }
 
-                    if (oldPosition != hoveredItem.ItemDropPosition)
+                    if (dropPosition != hoveredItem.ItemDropPosition)
                     {
-                        hoveredItem.ItemDropPosition = oldPosition;
+                        hoveredItem.ItemDropPosition = dropPosition;
                     }
                 }
             }
