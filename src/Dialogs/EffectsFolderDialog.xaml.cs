@@ -172,9 +172,9 @@ namespace Photooptimizer.Dialogs
             // dialog adds silently.
             if (FolderItems.Count >= EffectFoldersValueStore.MaxFolderCount)
             {
-                string pathCompleteMessage = Lang._("Photooptimizer.EffectFolder.MaxCountFolderWatchedreached", "Maximum count of watched folders reached.");
+                string sErrorMessage = Lang._("Photooptimizer.EffectFolder.MaxCountFolderWatchedreached", "Maximum count of watched folders reached.");
 
-                new POMessagebox(Lang._("Photooptimizer.MoveDatabase.Error.Title", "Error"), pathCompleteMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
+                new POMessagebox(Lang._("Photooptimizer.MoveDatabase.Error.Title", "Error"), sErrorMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
                 return;
             }
 
@@ -203,16 +203,16 @@ namespace Photooptimizer.Dialogs
                     // Exact duplicates also match here, so they get the "already in list" message.
                     if (IsFolderAlreadyWatched(sFolder))
                     {
-                        string pathCompleteMessage = Lang._("Photooptimizer.EffectFolder.AlreadyInList", "The selected folder is already in the list.");
+                        string sErrorMessage = Lang._("Photooptimizer.EffectFolder.AlreadyInList", "The selected folder is already in the list.");
 
-                        new POMessagebox(Lang._("Photooptimizer.MoveDatabase.Error.Title", "Error"), pathCompleteMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
+                        new POMessagebox(Lang._("Photooptimizer.MoveDatabase.Error.Title", "Error"), sErrorMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
                         return;
                     }
                     else if (IsASubFolderAlreadyWatched(sFolder))
                     {
-                        string pathCompleteMessage = Lang._("Photooptimizer.EffectFolder.SubfolderAlreadyInList", "A Subfolder of the selected folder is already in the list.");
+                        string sErrorMessage = Lang._("Photooptimizer.EffectFolder.SubfolderAlreadyInList", "A Subfolder of the selected folder is already in the list.");
 
-                        new POMessagebox(Lang._("Photooptimizer.MoveDatabase.Error.Title", "Error"), pathCompleteMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
+                        new POMessagebox(Lang._("Photooptimizer.MoveDatabase.Error.Title", "Error"), sErrorMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
                         return;
                     }
                     else
