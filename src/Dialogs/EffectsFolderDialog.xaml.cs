@@ -197,8 +197,7 @@ namespace Photooptimizer.Dialogs
                 sFolder = Globals.CorrectFolderName(sFolder);
 
 
-                var expandPathUri = Pathes.NativePathToUri(sFolder);
-                if (Peru.System.FolderExists(expandPathUri))
+                if (Peru.System.FolderExists(Pathes.NativePathToUri(sFolder)))
                 {
                     // Exact duplicates also match here, so they get the "already in list" message.
                     if (IsFolderAlreadyWatched(sFolder))
