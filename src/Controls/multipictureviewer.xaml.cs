@@ -94,7 +94,7 @@ namespace Photooptimizer.Controls
       m_SingleItemRefreshWorker.WorkerSupportsCancellation = true;
       ThreadSigleInfoStruct tis = new ThreadSigleInfoStruct();
       tis.m_nId = nId;
-      tis.m_Bitmap = (BitmapSource)bitmap.Clone();
+      tis.m_Bitmap = bitmap.Clone();
       tis.m_Uri = uri;
       m_SingleItemRefreshWorker.RunWorkerAsync(tis);
       m_SingleItemRefreshWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.m_MultiListWorkers_RunWorkerCompleted);
@@ -169,7 +169,7 @@ namespace Photooptimizer.Controls
               {
                 return;
               }
-              m_multiPicItems[count].imageObject = (BitmapSource)tis.m_Bitmaps[count];
+              m_multiPicItems[count].imageObject = tis.m_Bitmaps[count];
               m_multiPicItems[count].imageUri=tis.m_Uris[count];
             }));
         count++;
@@ -197,7 +197,7 @@ namespace Photooptimizer.Controls
             {
               return;
             }
-            m_multiPicItems[tis.m_nId].imageObject = (BitmapSource)tis.m_Bitmap;
+            m_multiPicItems[tis.m_nId].imageObject = tis.m_Bitmap;
             m_multiPicItems[tis.m_nId].imageUri = tis.m_Uri;
           }));
     }
