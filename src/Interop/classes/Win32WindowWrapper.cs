@@ -26,8 +26,7 @@ namespace Photooptimizer.Interop.classes
         {
             // The handle is read once here; if the window has no source yet it is IntPtr.Zero and
             // is not refreshed later.
-            WindowInteropHelper helper = new WindowInteropHelper(window);
-            _hwnd = helper.Handle;
+            _hwnd = new WindowInteropHelper(window).Handle;
         }
 
         #endregion
