@@ -29,7 +29,7 @@ namespace Photooptimizer.Controls
             set
             {
                 m_bYellow = value;
-                InitIcon();
+                InitButtonStyle();
             }
         }
         public MainCommands MainCommand {
@@ -54,7 +54,7 @@ namespace Photooptimizer.Controls
                         {
                             this.SetBinding(UserControl.IsEnabledProperty, MainWindow.Instance.getBindingFromCommand(m_MainCommand));
                         }
-                        InitIcon();
+                        InitButtonStyle();
                     }
                     catch (Exception e)
                     {
@@ -70,7 +70,7 @@ namespace Photooptimizer.Controls
             }
         }
 
-        private void InitIcon()
+        private void InitButtonStyle()
         {
 
             // In yellow mode only autooptimize gets a new style; any other command keeps whatever
@@ -109,10 +109,10 @@ namespace Photooptimizer.Controls
         {
 
             InitializeComponent();
-            // InitIcon runs once here, before any command is set, so the button starts out with
-            // the apply style.
+            // InitButtonStyle runs once here, before any command is set, so the button starts out
+            // with the apply style.
             m_bYellow = false;
-            InitIcon();
+            InitButtonStyle();
 
         }
 

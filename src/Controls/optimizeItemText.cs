@@ -25,7 +25,7 @@ namespace Photooptimizer.Controls
             set
             {
                 m_bYellow = value;
-                InitIcon();
+                InitButtonStyle();
             }
         }
         public MainCommands MainCommand {
@@ -50,7 +50,7 @@ namespace Photooptimizer.Controls
                         {
                             this.SetBinding(UserControl.IsEnabledProperty, MainWindow.Instance.getBindingFromCommand(m_MainCommand));
                         }
-                        InitIcon();
+                        InitButtonStyle();
                     }
                     catch (Exception e)
                     {
@@ -66,7 +66,7 @@ namespace Photooptimizer.Controls
             }
         }
 
-        private void InitIcon()
+        private void InitButtonStyle()
         {
 
             // In yellow mode only autooptimize gets a new style; any other command keeps whatever
@@ -105,10 +105,10 @@ namespace Photooptimizer.Controls
         {
 
             InitializeComponent();
-            // InitIcon runs once here, before any command is set, so the button starts out with
-            // the apply style.
+            // InitButtonStyle runs once here, before any command is set, so the button starts out
+            // with the apply style.
             m_bYellow = false;
-            InitIcon();
+            InitButtonStyle();
 
         }
 
