@@ -130,8 +130,8 @@ namespace Photooptimizer.classes
                 case MainCommands.ashwebupload:
                 case MainCommands.print:
                 case MainCommands.email:
-                case MainCommands.rotate_r: // fix CC#32406
-                case MainCommands.rotate_l: // fix CC#32406
+                case MainCommands.rotate_r:
+                case MainCommands.rotate_l:
                 case MainCommands.filter_replicated:
                 case MainCommands.invert:
                 case MainCommands.sepia:
