@@ -325,7 +325,7 @@ namespace Photooptimizer.classes
 
             // The original size is truncated here, so the bitmap can be up to one pixel smaller
             // than the size reported.
-            m_OverlayImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 5, (int)m_fOriginalOverlayWidth, (int)m_fOriginalOverlayHeight);
+            m_OverlayImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdWatermarkOverlay, (int)m_fOriginalOverlayWidth, (int)m_fOriginalOverlayHeight);
             // Forces earlier overlay bitmap sources to be finalised before going on.
             System.GC.Collect();
             System.GC.WaitForPendingFinalizers();

@@ -217,7 +217,7 @@ namespace Photooptimizer.classes
             }
 
             m_OriginalImageBrush.ImageSource = new ImageProcessorBitmapSource(imageProcessor,
-                                        14, (int)m_OriginalImageSize.Width, (int)m_OriginalImageSize.Height);
+                                        Globals.PictureIdModified100Percent, (int)m_OriginalImageSize.Width, (int)m_OriginalImageSize.Height);
             m_OriginalImageBrush.ViewboxUnits = BrushMappingMode.Absolute;
             m_OriginalImageBrush.TileMode = TileMode.None;
             m_OriginalImageBrush.Stretch = Stretch.None;

@@ -231,7 +231,7 @@ namespace Photooptimizer.classes
 
             // Source 0 is the original and source 1 is the processed result. updateModifiedImage
             // also uses 2 when the live image is requested.
-            m_OriginalImageBrush.ImageSource = new ImageProcessorBitmapSource(m_ImageProcessorObject, 0);
+            m_OriginalImageBrush.ImageSource = new ImageProcessorBitmapSource(m_ImageProcessorObject, Globals.PictureIdOriginal);
             m_OriginalImageBrush.ViewboxUnits = BrushMappingMode.Absolute;
             m_OriginalImageBrush.TileMode = TileMode.None;
             m_OriginalImageBrush.Stretch = Stretch.None;
@@ -244,7 +244,7 @@ namespace Photooptimizer.classes
             if (m_DstImageBrush == null)
                 m_DstImageBrush = new ImageBrush();
 
-            m_DstImageBrush.ImageSource = new ImageProcessorBitmapSource(m_ImageProcessorObject, 1);
+            m_DstImageBrush.ImageSource = new ImageProcessorBitmapSource(m_ImageProcessorObject, Globals.PictureIdModified);
             m_DstImageBrush.ViewboxUnits = BrushMappingMode.Absolute;
             m_DstImageBrush.TileMode = TileMode.None;
             m_DstImageBrush.Stretch = Stretch.None;
@@ -325,7 +325,7 @@ namespace Photooptimizer.classes
             // the brush object is reused.
             DisposeDstImageBrush(false);
 
-            ImageProcessorBitmapSource pNew = new ImageProcessorBitmapSource(m_ImageProcessorObject, bUseLiveImage ? 2 : 1);
+            ImageProcessorBitmapSource pNew = new ImageProcessorBitmapSource(m_ImageProcessorObject, bUseLiveImage ? Globals.PictureIdLive : Globals.PictureIdModified);
             m_DstImageBrush.ImageSource = pNew;
 
             if (bUpdateSizeObjects)
