@@ -24,7 +24,7 @@ namespace Photooptimizer.classes
             if (format == ExportFormat.jpg)
             {
                 Parameters.AddString("filename", "tmp.jpg");
-                Parameters.AddInt("jpg_quality", 92);
+                Parameters.AddInt("jpg_quality", Globals.JPEG_DEFAULT_QUALITY);
             }
             else if (format == ExportFormat.png)
             {

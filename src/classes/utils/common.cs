@@ -136,7 +136,7 @@ namespace Photooptimizer.classes.utils
                     image = new TransformedBitmap(frame, new ScaleTransform(fScale, fScale));
                 }
 
-                BitmapEncoder encoder = bConvertToJpeg ? new JpegBitmapEncoder { QualityLevel = 92 } : BitmapEncoder.Create(decoder.CodecInfo.ContainerFormat);
+                BitmapEncoder encoder = bConvertToJpeg ? new JpegBitmapEncoder { QualityLevel = Globals.JPEG_DEFAULT_QUALITY } : BitmapEncoder.Create(decoder.CodecInfo.ContainerFormat);
                 // Metadata is carried over only between the same file formats.
                 BitmapMetadata metadata = null;
                 if (bKeepMetadata && frame.Metadata != null && decoder.CodecInfo.ContainerFormat == encoder.CodecInfo.ContainerFormat)
