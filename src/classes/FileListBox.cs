@@ -136,7 +136,7 @@ namespace Photooptimizer.classes
                             // Only file name and last-write changes are reported. Created events
                             // are not subscribed, so new files arrive through HandleFileCreated or
                             // as a rename.
-                            watcher.NotifyFilter = ((NotifyFilters)(NotifyFilters.FileName | NotifyFilters.LastWrite));
+                            watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite;
                             watcher.Renamed += new RenamedEventHandler(onFileRenamed);
                             watcher.Deleted += new FileSystemEventHandler(onFileDeleted);
                             watcher.Changed += new FileSystemEventHandler(onFileChanged);
@@ -201,7 +201,7 @@ namespace Photooptimizer.classes
                 return;
 
             ListBox listBox = sender as ListBox;
-            ScrollViewer scroller = this.GetDescendantByType(listBox as Visual, typeof(ScrollViewer)) as ScrollViewer;
+            ScrollViewer scroller = this.GetDescendantByType(listBox, typeof(ScrollViewer)) as ScrollViewer;
             if (e.Delta > 0)
                 scroller.LineLeft();
             else

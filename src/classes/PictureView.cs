@@ -365,7 +365,7 @@ namespace Photooptimizer.classes
             if (m_DstImageBrush == null)
                 return null;
 
-            return (ImageSource)m_DstImageBrush.ImageSource;
+            return m_DstImageBrush.ImageSource;
         }
 
         public double getImageWidth()
