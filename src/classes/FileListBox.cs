@@ -184,13 +184,11 @@ namespace Photooptimizer.classes
             {
                 if(nMode == 0)
                 {
-                    Style style = (Style)MainWindow.Instance.loadResource("ListBoxVerticalWrapStyle");
-                    m_ListBox.Style = style;
+                    m_ListBox.Style = (Style)MainWindow.Instance.loadResource("ListBoxVerticalWrapStyle");
                 }
                 else
                 {
-                    Style style = (Style)MainWindow.Instance.loadResource("ListBoxHorizontalWrapStyle");
-                    m_ListBox.Style = style;
+                    m_ListBox.Style = (Style)MainWindow.Instance.loadResource("ListBoxHorizontalWrapStyle");
                 }
             }
          }

@@ -325,8 +325,7 @@ namespace Photooptimizer.classes
             // the brush object is reused.
             DisposeDstImageBrush(false);
 
-            ImageProcessorBitmapSource pNew = new ImageProcessorBitmapSource(m_ImageProcessorObject, bUseLiveImage ? Globals.PictureIdLive : Globals.PictureIdModified);
-            m_DstImageBrush.ImageSource = pNew;
+            m_DstImageBrush.ImageSource = new ImageProcessorBitmapSource(m_ImageProcessorObject, bUseLiveImage ? Globals.PictureIdLive : Globals.PictureIdModified);
 
             if (bUpdateSizeObjects)
             {
