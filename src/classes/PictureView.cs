@@ -521,56 +521,54 @@ namespace Photooptimizer.classes
                             RenderText(dc, backgroundOri, new Point(m_ImageSize.Width - sizeBG.Width, m_ImageSize.Height - sizeBG.Height), sizeBG, textMod);
                         break;
                     case MainCommands.vm_vertical:
-                        // In the vertical split the divider is an x position, even though the
-                        // variable is named totalY. Example: a tile factor of 0.5 on a 3000-wide
-                        // image puts it at 3000 * 0.5 = 1500.
-                        double totalY = m_TileFactor * m_ImageSize.Width;
-                        dc.DrawRectangle(m_OriginalImageBrush, null, new Rect(0.0, 0.0, totalY, m_ImageSize.Height));
-                        dc.DrawRectangle(m_DstImageBrush, null, new Rect(totalY, 0.0, m_ImageSize.Width - totalY, m_ImageSize.Height));
+                        // In the vertical split the divider is an x position. Example: a tile
+                        // factor of 0.5 on a 3000-wide image puts it at 3000 * 0.5 = 1500.
+                        double dividerX = m_TileFactor * m_ImageSize.Width;
+                        dc.DrawRectangle(m_OriginalImageBrush, null, new Rect(0.0, 0.0, dividerX, m_ImageSize.Height));
+                        dc.DrawRectangle(m_DstImageBrush, null, new Rect(dividerX, 0.0, m_ImageSize.Width - dividerX, m_ImageSize.Height));
 
                         if (m_Splitter_Vert != null)
                         {
-                            dc.DrawImage(m_Splitter_Vert.ImageSource, new Rect(totalY + m_Splitter_Vert.Rect.X * getScaleFactor(), 0.0, m_Splitter_Vert.Rect.Width * getScaleFactor(), m_ImageSize.Height));
-                            dc.DrawImage(m_Splitter_Arrow_v1.ImageSource, new Rect(totalY - (4.0 + m_Splitter_Arrow_v1.Rect.Width) * getScaleFactor(), 2.0*getScaleFactor(), m_Splitter_Arrow_v1.Rect.Width* getScaleFactor(), m_Splitter_Arrow_v1.Rect.Height * getScaleFactor()));
-                            dc.DrawImage(m_Splitter_Arrow_v2.ImageSource, new Rect(totalY + 4.0 * getScaleFactor(), 2.0 * getScaleFactor(), m_Splitter_Arrow_v2.Rect.Width * getScaleFactor(), m_Splitter_Arrow_v2.Rect.Height * getScaleFactor()));
+                            dc.DrawImage(m_Splitter_Vert.ImageSource, new Rect(dividerX + m_Splitter_Vert.Rect.X * getScaleFactor(), 0.0, m_Splitter_Vert.Rect.Width * getScaleFactor(), m_ImageSize.Height));
+                            dc.DrawImage(m_Splitter_Arrow_v1.ImageSource, new Rect(dividerX - (4.0 + m_Splitter_Arrow_v1.Rect.Width) * getScaleFactor(), 2.0*getScaleFactor(), m_Splitter_Arrow_v1.Rect.Width* getScaleFactor(), m_Splitter_Arrow_v1.Rect.Height * getScaleFactor()));
+                            dc.DrawImage(m_Splitter_Arrow_v2.ImageSource, new Rect(dividerX + 4.0 * getScaleFactor(), 2.0 * getScaleFactor(), m_Splitter_Arrow_v2.Rect.Width * getScaleFactor(), m_Splitter_Arrow_v2.Rect.Height * getScaleFactor()));
                         }
                         else
                         {
                             Pen pen = new Pen(Brushes.White, 1.0 * getScaleFactor());
-                            dc.DrawLine(pen, new Point(totalY, 0.0), new Point(totalY, m_ImageSize.Height));
+                            dc.DrawLine(pen, new Point(dividerX, 0.0), new Point(dividerX, m_ImageSize.Height));
                         }
 
                         if (textOri != null && sizeBG.Height >= 1.0 && sizeBG.Width >= 1.0)
-                            RenderText(dc, backgroundOri, new Point(totalY - 2.0 * getScaleFactor() - sizeBG.Width, m_ImageSize.Height - sizeBG.Height), sizeBG, textOri);
+                            RenderText(dc, backgroundOri, new Point(dividerX - 2.0 * getScaleFactor() - sizeBG.Width, m_ImageSize.Height - sizeBG.Height), sizeBG, textOri);
 
                         if (textMod != null && sizeBG.Height >= 1.0 && sizeBG.Width >= 1.0)
-                            RenderText(dc, backgroundMod, new Point(totalY + 2.0 * getScaleFactor(), m_ImageSize.Height - sizeBG.Height), sizeBG, textMod);
+                            RenderText(dc, backgroundMod, new Point(dividerX + 2.0 * getScaleFactor(), m_ImageSize.Height - sizeBG.Height), sizeBG, textMod);
                         break;
                     case MainCommands.vm_horizontal:
-                        // In the horizontal split the divider is a y position, even though the
-                        // variable is named totalX. The original fills the part above it and the
-                        // edited image the part below.
-                        double totalX = m_TileFactor * m_ImageSize.Height;
-                        dc.DrawRectangle(m_OriginalImageBrush, null, new Rect(0.0, 0.0, m_ImageSize.Width, totalX));
-                        dc.DrawRectangle(m_DstImageBrush, null, new Rect(0.0, totalX, m_ImageSize.Width, m_ImageSize.Height - totalX));
+                        // In the horizontal split the divider is a y position. The original fills
+                        // the part above it and the edited image the part below.
+                        double dividerY = m_TileFactor * m_ImageSize.Height;
+                        dc.DrawRectangle(m_OriginalImageBrush, null, new Rect(0.0, 0.0, m_ImageSize.Width, dividerY));
+                        dc.DrawRectangle(m_DstImageBrush, null, new Rect(0.0, dividerY, m_ImageSize.Width, m_ImageSize.Height - dividerY));
 
                         if (m_Splitter_Horz != null)
                         {
-                            dc.DrawImage(m_Splitter_Horz.ImageSource, new Rect(0.0, totalX + m_Splitter_Horz.Rect.Y * getScaleFactor(), m_ImageSize.Width, m_Splitter_Horz.Rect.Height * getScaleFactor()));
-                            dc.DrawImage(m_Splitter_Arrow_h1.ImageSource, new Rect(m_ImageSize.Width - (2.0 + m_Splitter_Arrow_h1.Rect.Width) * getScaleFactor(), totalX - (4.0 + m_Splitter_Arrow_h1.Rect.Height) * getScaleFactor(), m_Splitter_Arrow_h1.Rect.Width * getScaleFactor(), m_Splitter_Arrow_h1.Rect.Height * getScaleFactor()));
-                            dc.DrawImage(m_Splitter_Arrow_h2.ImageSource, new Rect(m_ImageSize.Width - (2.0 + m_Splitter_Arrow_h1.Rect.Width) * getScaleFactor(), totalX + 4.0 * getScaleFactor(), m_Splitter_Arrow_h2.Rect.Width * getScaleFactor(), m_Splitter_Arrow_h2.Rect.Height * getScaleFactor()));
+                            dc.DrawImage(m_Splitter_Horz.ImageSource, new Rect(0.0, dividerY + m_Splitter_Horz.Rect.Y * getScaleFactor(), m_ImageSize.Width, m_Splitter_Horz.Rect.Height * getScaleFactor()));
+                            dc.DrawImage(m_Splitter_Arrow_h1.ImageSource, new Rect(m_ImageSize.Width - (2.0 + m_Splitter_Arrow_h1.Rect.Width) * getScaleFactor(), dividerY - (4.0 + m_Splitter_Arrow_h1.Rect.Height) * getScaleFactor(), m_Splitter_Arrow_h1.Rect.Width * getScaleFactor(), m_Splitter_Arrow_h1.Rect.Height * getScaleFactor()));
+                            dc.DrawImage(m_Splitter_Arrow_h2.ImageSource, new Rect(m_ImageSize.Width - (2.0 + m_Splitter_Arrow_h1.Rect.Width) * getScaleFactor(), dividerY + 4.0 * getScaleFactor(), m_Splitter_Arrow_h2.Rect.Width * getScaleFactor(), m_Splitter_Arrow_h2.Rect.Height * getScaleFactor()));
                         }
                         else
                         {
                             Pen pen = new Pen(Brushes.White, 1.0 * getScaleFactor());
-                            dc.DrawLine(pen, new Point(0.0, totalX), new Point(m_ImageSize.Width, totalX));
+                            dc.DrawLine(pen, new Point(0.0, dividerY), new Point(m_ImageSize.Width, dividerY));
                         }
 
                         if (textOri != null && sizeBG.Height >= 1.0 && sizeBG.Width >= 1.0)
-                            RenderText(dc, backgroundMod, new Point(0.0, totalX - 4.0 - sizeBG.Height), sizeBG, textOri);
+                            RenderText(dc, backgroundMod, new Point(0.0, dividerY - 4.0 - sizeBG.Height), sizeBG, textOri);
 
                         if (textMod != null && sizeBG.Height >= 1.0 && sizeBG.Width >= 1.0)
-                            RenderText(dc, backgroundMod2, new Point(0.0, totalX + 2.0), sizeBG, textMod);
+                            RenderText(dc, backgroundMod2, new Point(0.0, dividerY + 2.0), sizeBG, textMod);
                         break;
                 }
             }
