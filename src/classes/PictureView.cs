@@ -654,17 +654,17 @@ namespace Photooptimizer.classes
             double y = m_ParentSizingControl.ViewportHeight / 2.0;
             // The viewport centre is converted to canvas coordinates before zooming, so that after
             // zooming the same image point can be scrolled back to the centre.
-            Point mousePos = m_ParentSizingControl.TranslatePoint(new Point(x, y), this);
+            Point centerPos = m_ParentSizingControl.TranslatePoint(new Point(x, y), this);
 
             HandleSetZoom(fNewZoom);
 
             m_ParentSizingControl.UpdateLayout();
             // Once layout has been updated, the old centre point is mapped back to viewport
             // coordinates. Its shift from the viewport centre is how far to scroll.
-            Point newMousePos = this.TranslatePoint(new Point(mousePos.X, mousePos.Y), m_ParentSizingControl);
+            Point newCenterPos = this.TranslatePoint(new Point(centerPos.X, centerPos.Y), m_ParentSizingControl);
 
-            double deltax = newMousePos.X - x;
-            double deltay = newMousePos.Y - y;
+            double deltax = newCenterPos.X - x;
+            double deltay = newCenterPos.Y - y;
 
             // Shifts of one pixel or less are ignored so that rounding does not cause jitter.
             // Offsets are kept at zero or above.
