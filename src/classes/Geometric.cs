@@ -14,20 +14,20 @@ namespace Photooptimizer.classes
             intersection.X = 0;
             intersection.Y = 0;
             Vector va = a2 - a1;
-            double dx = va.X * vb.Y - va.Y * vb.X;
+            double cross = va.X * vb.Y - va.Y * vb.X;
             // Parallel or nearly parallel lines give no hit, and intersection stays at (0,0).
-            if (Math.Abs(dx) < 0.00001)
+            if (Math.Abs(cross) < 0.00001)
                 return false;
 
             Vector diff = b1 - a1;
-            double t1 = (diff.X * vb.Y - diff.Y * vb.X) / dx;
+            double t1 = (diff.X * vb.Y - diff.Y * vb.X) / cross;
             if (t1 < 0 || t1 > 1)
                 return false;
-            double t2 = (diff.X * va.Y - diff.Y * va.X) / dx;
+            double t2 = (diff.X * va.Y - diff.Y * va.X) / cross;
             if (t2 < 0 || t2 > 1)
                 return false;
 
-            // Example: a1=(0,0), a2=(10,0), b1=(5,-5), vb=(0,10) gives dx=100, t1=0.5, t2=0.5, so
+            // Example: a1=(0,0), a2=(10,0), b1=(5,-5), vb=(0,10) gives cross=100, t1=0.5, t2=0.5, so
             // the intersection is (5,0).
             intersection = a1 + t1 * (va);
             return true;
@@ -85,15 +85,15 @@ namespace Photooptimizer.classes
 
         public static double VectorGetDifferenceAngle(Vector v1, Vector v2)
         {
-            double lenSqr1 = v1.Length;
-            double lenSqr2 = v2.Length;
+            double len1 = v1.Length;
+            double len2 = v2.Length;
 
             // A zero-length direction has no angle, so the maximum is returned.
-            if (lenSqr1 == 0 || lenSqr2 == 0)
+            if (len1 == 0 || len2 == 0)
                 return Math.PI;
 
             // Vector times Vector is the dot product. The result is unsigned, in [0, PI].
-            double cosTerm = ((v1 / lenSqr1) * (v2 / lenSqr2));
+            double cosTerm = ((v1 / len1) * (v2 / len2));
 
             // clamp the cosine to [-1, 1] in case of floating point imprecision
             cosTerm = Math.Max(-1.0f, Math.Min(cosTerm, 1.0f));
