@@ -93,8 +93,8 @@ namespace Photooptimizer.classes
                 rt.CenterX = m_Images[i].Width / 2;
                 rt.CenterY = m_Images[i].Height / 2;
                 rt.Angle = angle;
-                TransformGroup rect = new TransformGroup();
-                rect.Children.Add(rt);
+                TransformGroup group = new TransformGroup();
+                group.Children.Add(rt);
                 dc.PushTransform(rt);
                 // The top-left corner falls within the left 90% of the width and the top 70% of
                 // the height.
