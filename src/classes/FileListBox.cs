@@ -944,14 +944,14 @@ namespace Photooptimizer.classes
 
             for (int i = 0; i < fti.m_Uris.Count(); ++i)
             {
-                int nCury = 0;
+                int nItemCount = 0;
                 lock (m_ListBoxItemsLock)
                 {
-                    nCury = listBoxItems.Count;
+                    nItemCount = listBoxItems.Count;
                 }
                 // The limit is checked against the list's current size before each file, so the
                 // list stops at m_nPicturesMax no matter how many uris were passed.
-                if (nCury >= this.m_nPicturesMax)
+                if (nItemCount >= this.m_nPicturesMax)
                 {
                     this.m_bMaxReached = true;
                     bw.CancelAsync();
@@ -1035,12 +1035,12 @@ namespace Photooptimizer.classes
         /// </summary>
         private void AddFilesFromFolder(BackgroundWorker w, string folderPath, bool allowedAddSubfolder)
         {
-            int nCury = 0;
+            int nItemCount = 0;
             lock (m_ListBoxItemsLock)
             {
-                nCury = listBoxItems.Count;
+                nItemCount = listBoxItems.Count;
             }
-            if (nCury >= this.m_nPicturesMax)
+            if (nItemCount >= this.m_nPicturesMax)
             {
                 this.m_bMaxReached = true;
                 w.CancelAsync();
@@ -1067,9 +1067,9 @@ namespace Photooptimizer.classes
                     {
                         lock (m_ListBoxItemsLock)
                         {
-                            nCury = listBoxItems.Count;
+                            nItemCount = listBoxItems.Count;
                         }
-                        if (nCury >= this.m_nPicturesMax)
+                        if (nItemCount >= this.m_nPicturesMax)
                         {
                             this.m_bMaxReached = true;
                             w.CancelAsync();
