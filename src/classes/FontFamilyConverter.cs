@@ -25,19 +25,19 @@ namespace Photooptimizer.classes
 			if (Ash_Lang2.AshLangManager.CurrentLanguage != null)
 				frmCurLangFullID = Ash_Lang2.AshLangManager.CurrentLanguage.FullID;
 
-			FontFamily familyName = (FontFamily)value;
+			FontFamily fontFamily = (FontFamily)value;
 
 			XmlLanguage cur_lang = XmlLanguage.GetLanguage(frmCurLangFullID);
 			string str_out;
 
-			if (cur_lang != null && familyName.FamilyNames.TryGetValue(cur_lang, out str_out))
+			if (cur_lang != null && fontFamily.FamilyNames.TryGetValue(cur_lang, out str_out))
 			{
 				return str_out;
 			}
 			else
 			{
 				cur_lang = XmlLanguage.GetLanguage("en-us");
-				if (cur_lang != null && familyName.FamilyNames.TryGetValue(cur_lang, out str_out))
+				if (cur_lang != null && fontFamily.FamilyNames.TryGetValue(cur_lang, out str_out))
 				{
 					return str_out;
 				}
@@ -45,9 +45,9 @@ namespace Photooptimizer.classes
 				{
 					// Neither the current language nor English has a name, so take the first
 					// stored name in enumeration order.
-					if (familyName.FamilyNames.Count > 0)
+					if (fontFamily.FamilyNames.Count > 0)
 					{
-						IEnumerator<string> names = familyName.FamilyNames.Values.GetEnumerator();
+						IEnumerator<string> names = fontFamily.FamilyNames.Values.GetEnumerator();
 						if (names.MoveNext())
 							return names.Current;
 						return "";
