@@ -225,11 +225,11 @@ namespace Photooptimizer.classes
         /// <summary>
         /// The match is exact and case-sensitive. An unknown name gives id 2.
         /// </summary>
-        public int PresetValueToRegistryId(string sId)
+        public int PresetValueToRegistryId(string sPreset)
         {
             for(int i=0; i<m_PresetList.Count; i++)
             {
-                if (m_PresetList[i].InfoText.CompareTo(sId) == 0)
+                if (m_PresetList[i].InfoText.CompareTo(sPreset) == 0)
                 {
                     return i;
                 }
