@@ -879,17 +879,17 @@ namespace Photooptimizer.classes
 
             if (m_ViewMode == MainCommands.vm_vertical)
             {
-                Double newpos = m_TileFactor * m_OriginalImageSize.Width;
+                Double linePos = m_TileFactor * m_OriginalImageSize.Width;
                 // The grab tolerance is 5 screen pixels. Multiplying by the inverse zoom converts
                 // this to canvas units.
-                m_bIsNearLine = (Math.Abs((newpos - pos.X)) < 5 * getScaleFactor());
+                m_bIsNearLine = (Math.Abs((linePos - pos.X)) < 5 * getScaleFactor());
 
                 this.Cursor = m_bIsNearLine ? Cursors.SizeWE : Cursors.Arrow;
             }
             else
             {
-                Double newpos = m_TileFactor * m_OriginalImageSize.Height;
-                m_bIsNearLine = (Math.Abs((newpos - pos.Y)) < 5 * getScaleFactor());
+                Double linePos = m_TileFactor * m_OriginalImageSize.Height;
+                m_bIsNearLine = (Math.Abs((linePos - pos.Y)) < 5 * getScaleFactor());
 
 
                 this.Cursor = m_bIsNearLine ? Cursors.SizeNS : Cursors.Arrow;
