@@ -28,14 +28,14 @@ namespace Photooptimizer.classes
             {
                 return false;
             }
-            ImageAgeListBoxItem objAsPart = obj as ImageAgeListBoxItem;
-            if (objAsPart == null)
+            ImageAgeListBoxItem objAsItem = obj as ImageAgeListBoxItem;
+            if (objAsItem == null)
             {
                 return false;
             }
             else
             {
-                return  this.m_nEffectMode == objAsPart.m_nEffectMode && this.m_nColorMode == objAsPart.m_nColorMode;
+                return  this.m_nEffectMode == objAsItem.m_nEffectMode && this.m_nColorMode == objAsItem.m_nColorMode;
             }
         }
         public override int GetHashCode()
