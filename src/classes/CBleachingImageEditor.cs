@@ -37,8 +37,8 @@ namespace Photooptimizer.classes
         {
             m_bDown = false;
             m_BleachingPanel = BleachingPanel;
-            m_PictureView.ImageProcessorObject().CircleTool_Init(0x1000010000001010);
-            m_fScaleFactor = m_PictureView.ImageProcessorObject().CircleTool_GetScaleFactor(0x1000010000001010);
+            m_PictureView.ImageProcessorObject().CircleTool_Init((ulong)MainCommands.bleaching_tooth);
+            m_fScaleFactor = m_PictureView.ImageProcessorObject().CircleTool_GetScaleFactor((ulong)MainCommands.bleaching_tooth);
             // A non-positive factor is only logged; the brush radius multiplied by it would then
             // be zero or negative.
             if (m_fScaleFactor <= 0.0)
@@ -62,7 +62,7 @@ namespace Photooptimizer.classes
                 if (m_PictureView == null)
                     return;
                 if (m_PictureView.ImageProcessorObject() != null)
-                    m_PictureView.ImageProcessorObject().CircleTool_EndInit(0x1000010000001010, !bBreak);
+                    m_PictureView.ImageProcessorObject().CircleTool_EndInit((ulong)MainCommands.bleaching_tooth, !bBreak);
                 else
                     log.Info("m_PictureView.ImageProcessorObject() == null");
             }
@@ -114,8 +114,8 @@ namespace Photooptimizer.classes
             Point ptMouse = e.GetPosition(m_InputElement);
             if (isPointOnPicture(ptMouse))
             {
-                m_PictureView.ImageProcessorObject().CircleTool_DoCircleFunction(0x1000010000001010, 0, m_MousePoint.X, m_MousePoint.Y, (m_fRadius * m_fScaleFactor));
-                m_PictureView.ImageProcessorObject().CircleTool_MarkActualStep(0x1000010000001010);
+                m_PictureView.ImageProcessorObject().CircleTool_DoCircleFunction((ulong)MainCommands.bleaching_tooth, 0, m_MousePoint.X, m_MousePoint.Y, (m_fRadius * m_fScaleFactor));
+                m_PictureView.ImageProcessorObject().CircleTool_MarkActualStep((ulong)MainCommands.bleaching_tooth);
                 HandleUpdateImage(true);
             }
             else
@@ -134,7 +134,7 @@ namespace Photooptimizer.classes
             // button is down, otherwise just the cursor circle is redrawn.
             if (m_bDown)
             {
-                m_PictureView.ImageProcessorObject().CircleTool_DoCircleFunction(0x1000010000001010, 0, m_MousePoint.X, m_MousePoint.Y, (m_fRadius * m_fScaleFactor));
+                m_PictureView.ImageProcessorObject().CircleTool_DoCircleFunction((ulong)MainCommands.bleaching_tooth, 0, m_MousePoint.X, m_MousePoint.Y, (m_fRadius * m_fScaleFactor));
             }
             HandleUpdateImage(m_bDown);
         }
@@ -149,14 +149,14 @@ namespace Photooptimizer.classes
 
         public void Undo()
         {
-            m_PictureView.ImageProcessorObject().CircleTool_UndoLastStep(0x1000010000001010);
+            m_PictureView.ImageProcessorObject().CircleTool_UndoLastStep((ulong)MainCommands.bleaching_tooth);
             HandleUpdateImage(true);
             m_BleachingPanel.UpdateControls();
         }
 
         public int GetUndoCount()
         {
-            return m_PictureView.ImageProcessorObject().CircleTool_GetMarkerCount(0x1000010000001010);
+            return m_PictureView.ImageProcessorObject().CircleTool_GetMarkerCount((ulong)MainCommands.bleaching_tooth);
         }
 
         private void HandleUpdateImage(bool bGetNewImage)

@@ -108,7 +108,7 @@ namespace Photooptimizer.classes
                         {
                             // Coordinates are sent as integers in hundredths of an image unit. For
                             // example, left 12.345 is sent as 1234 because the cast truncates.
-                            return MainWindow.Instance.HandleDoCommand6iEndlessProgress( 0x1000000000000800, (int) MainCommands.editCut, (int)(left * 100.0), (int)(right * 100.0), (int)(top * 100.0), (int)(bottom * 100.0), 0, 0 );
+                            return MainWindow.Instance.HandleDoCommand6iEndlessProgress( (ulong)MainCommands.cut, (int) MainCommands.editCut, (int)(left * 100.0), (int)(right * 100.0), (int)(top * 100.0), (int)(bottom * 100.0), 0, 0 );
                         }
                         catch(Exception ex)
                         {

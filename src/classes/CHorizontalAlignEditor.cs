@@ -107,7 +107,7 @@ namespace Photooptimizer.classes
                         // The angle is sent in degrees scaled by 10000, and the crop edges in
                         // pixels scaled by 100. Both are truncated by the int casts.
                         MainWindow.Instance.HandleDoCommand6iEndlessProgress(
-                            1152921504606847106ul, 5, (int)(fRotationAngleDeg * 10000), (int)(CutAreaX1 * 100),
+                            (ulong)MainCommands.alignhorizont, 5, (int)(fRotationAngleDeg * 10000), (int)(CutAreaX1 * 100),
                             (int)(CutAreaX2 * 100), (int)(CutAreaY1 * 100), (int)(CutAreaY2 * 100), 0);
                     }
                     catch (Exception ex)

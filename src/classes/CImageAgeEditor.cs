@@ -48,7 +48,7 @@ namespace Photooptimizer.classes
 			{
 				try
 				{
-					return MainWindow.Instance.HandleDoCommand6iEndlessProgress(0x1000000000000080UL, 4, m_nBrightness, m_nContrast, m_nColorMode, m_nEffectMode, 0, 0);
+					return MainWindow.Instance.HandleDoCommand6iEndlessProgress((ulong)MainCommands.image_age, 4, m_nBrightness, m_nContrast, m_nColorMode, m_nEffectMode, 0, 0);
 				}
 				catch (Exception ex)
 				{

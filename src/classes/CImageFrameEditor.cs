@@ -43,7 +43,7 @@ namespace Photooptimizer.classes
 			{
 				try
 				{
-					return MainWindow.Instance.HandleDoCommand6iEndlessProgress(0x1000000000001018UL, 1, m_nFrameMode, 0, 0, 0, 0, 0);
+					return MainWindow.Instance.HandleDoCommand6iEndlessProgress((ulong)MainCommands.image_frame, 1, m_nFrameMode, 0, 0, 0, 0, 0);
 				}
 				catch (Exception ex)
 				{

@@ -37,7 +37,7 @@ namespace Photooptimizer.classes
 			{
 				try
 				{
-					return MainWindow.Instance.HandleDoCommand6iEndlessProgress(0x1000000000000112UL, 1, m_nOverlayNumber, 0, 0, 0, 0, 0);
+					return MainWindow.Instance.HandleDoCommand6iEndlessProgress((ulong)MainCommands.image_overlay, 1, m_nOverlayNumber, 0, 0, 0, 0, 0);
 				}
 				catch (Exception ex)
 				{

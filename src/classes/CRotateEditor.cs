@@ -68,7 +68,7 @@ namespace Photooptimizer.classes
                 {
                     // The angle travels as thousandths of a degree, truncated toward zero: 12.3456
                     // degrees becomes 12345.
-                    return MainWindow.Instance.HandleDoCommand6iEndlessProgress(1152921504606848128UL, 5, this.m_nMode, (int)(this.m_fRotationDeg * 1000.0), this.m_Color.R, this.m_Color.G, this.m_Color.B, 0);
+                    return MainWindow.Instance.HandleDoCommand6iEndlessProgress((ulong)MainCommands.rotate, 5, this.m_nMode, (int)(this.m_fRotationDeg * 1000.0), this.m_Color.R, this.m_Color.G, this.m_Color.B, 0);
                 }
                 catch (Exception e)
                 {
