@@ -174,7 +174,7 @@ namespace Photooptimizer.classes
                 // rect is set, so WPF does not read a partly written frame.
                 m_BGImage.Lock();
                 uint nImageSize = (uint)(m_BGImage.BackBufferStride * m_BGImage.PixelHeight);
-                m_PictureView.ImageProcessorObject().PutImageInBuffer(6, m_BGImage.BackBuffer, (int)nImageSize, (int)(m_PictureView.getImageWidth() + 0.5), (int)(m_PictureView.getImageHeight() + 0.5));
+                m_PictureView.ImageProcessorObject().PutImageInBuffer(Globals.PictureIdBleaching, m_BGImage.BackBuffer, (int)nImageSize, (int)(m_PictureView.getImageWidth() + 0.5), (int)(m_PictureView.getImageHeight() + 0.5));
                 m_BGImage.AddDirtyRect(new Int32Rect(0, 0, (int)(m_PictureView.getImageWidth() + 0.5), (int)(m_PictureView.getImageHeight() + 0.5)));
                 m_BGImage.Unlock();
             }

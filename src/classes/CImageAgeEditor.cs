@@ -96,7 +96,7 @@ namespace Photooptimizer.classes
 				// Overlay ids are offset by 1000, so effect mode 2 asks the image processor for
 				// source 1002; the size is rounded to whole pixels, e.g. 639.6 becomes 640.
 				if (nEffectMode >= 0)
-					m_EffectDrawing = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 1000 + nEffectMode,
+					m_EffectDrawing = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdViewImageBackgroundOffset + nEffectMode,
 						(Int32)(m_PictureView.getImageWidth() + 0.5), (Int32)(m_PictureView.getImageHeight() + 0.5));
 				else
 					m_EffectDrawing = null;

@@ -84,7 +84,7 @@ namespace Photooptimizer.classes
 					// size comes from the width and height they fill in.
 					m_PictureView.ImageProcessorObject().ImageAgeGetFrameRect(nFrameMode, ref m_fFrameTop, ref m_fFrameBottom, ref m_fFrameLeft, ref m_fFrameRight, ref m_fFrameWidth, ref m_fFrameHeight);
 					// Frame ids are offset by 3000, so frame mode 4 requests source 3004.
-					m_FrameDrawing = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 3000 + nFrameMode,
+					m_FrameDrawing = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdViewImageFrameOffset + nFrameMode,
 						(Int32)(m_fFrameWidth + 0.5), (Int32)(m_fFrameHeight + 0.5));
 					GC.Collect();
 					GC.WaitForPendingFinalizers();

@@ -71,7 +71,7 @@ namespace Photooptimizer.classes
 			// Overlay ids are offset by 5000, so overlay 3 requests source 5003, sized to the
 			// image rounded to whole pixels.
 			if (m_nOverlayNumber >= 0)
-				m_OverlayDrawing = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 5000 + m_nOverlayNumber,
+				m_OverlayDrawing = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdViewImageOverlayOffset + m_nOverlayNumber,
 					(Int32)(m_PictureView.getImageWidth() + 0.5), (Int32)(m_PictureView.getImageHeight() + 0.5));
 			else
 				m_OverlayDrawing = null;

@@ -82,7 +82,7 @@ namespace Photooptimizer.classes
 
 			// The bitmap is copied before the undo, so the viewer keeps the effected pixels after
 			// the processor is rolled back.
-			BitmapSource transformedImage = utils.common.copyImage(new ImageProcessorBitmapSource(m_FirstImage_ImageProcessor, 1,
+			BitmapSource transformedImage = utils.common.copyImage(new ImageProcessorBitmapSource(m_FirstImage_ImageProcessor, Globals.PictureIdModified,
 				m_FirstImage_ImageProcessor.GetWidth(),
 				m_FirstImage_ImageProcessor.GetHeight()));
 

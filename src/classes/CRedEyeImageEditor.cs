@@ -243,10 +243,10 @@ namespace Photooptimizer.classes
                 // Inclusive bounds, so start 10 and end 29 give a width of 20.
                 int nWidth = m_nEndX - m_nStartX + 1;
                 int nHeight = m_nEndY - m_nStartY + 1;
-                m_BackgroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 3, nWidth, nHeight);
+                m_BackgroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdRedEye, nWidth, nHeight);
             }
             else
-                m_BackgroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 3, (int)(m_PictureView.getImageWidth() + 0.5), (int)(m_PictureView.getImageHeight() + 0.5));
+                m_BackgroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdRedEye, (int)(m_PictureView.getImageWidth() + 0.5), (int)(m_PictureView.getImageHeight() + 0.5));
             // Enforce a run of the collector
             GC.Collect();
             GC.WaitForPendingFinalizers();

@@ -150,7 +150,7 @@ namespace Photooptimizer.classes
                 m_BGImage.Lock();
                 // Stride times height is the full back buffer size that the processor may write.
                 int buffersize = m_BGImage.BackBufferStride * m_BGImage.PixelHeight;
-                m_PictureView.ImageProcessorObject().PutImageInBuffer(8, m_BGImage.BackBuffer, buffersize, (int)(m_PictureView.getImageWidth() + 0.5), (int)(m_PictureView.getImageHeight() + 0.5));
+                m_PictureView.ImageProcessorObject().PutImageInBuffer(Globals.PictureIdRemoveSpot, m_BGImage.BackBuffer, buffersize, (int)(m_PictureView.getImageWidth() + 0.5), (int)(m_PictureView.getImageHeight() + 0.5));
                 m_BGImage.AddDirtyRect(new Int32Rect(0, 0, (int)(m_PictureView.getImageWidth() + 0.5), (int)(m_PictureView.getImageHeight() + 0.5)));
                 // The buffer must be unlocked before WPF can render the dirty region.
                 m_BGImage.Unlock();

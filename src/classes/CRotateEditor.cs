@@ -135,7 +135,7 @@ namespace Photooptimizer.classes
                 // Side of a square that holds the image turned by 45 degrees: cos45*w + sin45*h,
                 // so 800 x 600 gives about 989.95, rounded to 990.
                 double num = Math.Cos(a) * imageSource.Width + Math.Sin(a) * imageSource.Height;
-                this.m_RotatedImage45 = new ImageProcessorBitmapSource(this.m_PictureView.ImageProcessorObject(), 4, (int)(num + 0.5), (int)(num + 0.5));
+                this.m_RotatedImage45 = new ImageProcessorBitmapSource(this.m_PictureView.ImageProcessorObject(), Globals.PictureIdRotetedPreview45, (int)(num + 0.5), (int)(num + 0.5));
                 // Forces a collection right after allocating the helper bitmap, so memory held by
                 // earlier bitmaps is released before drawing continues.
                 GC.Collect();

@@ -376,7 +376,7 @@ namespace Photooptimizer.classes
 
             // The overlay is rebuilt from the sizes the processor wrote back through the ref
             // parameters, which may differ from nW and nH when the aspect ratio is kept.
-            m_OverlayImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 5, (int)m_fOriginalOverlayWidth, (int)m_fOriginalOverlayHeight);
+            m_OverlayImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdWatermarkOverlay, (int)m_fOriginalOverlayWidth, (int)m_fOriginalOverlayHeight);
             // Forces collection of the previous overlay bitmap source right after it is replaced.
             System.GC.Collect();
             System.GC.WaitForPendingFinalizers();
