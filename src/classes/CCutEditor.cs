@@ -65,7 +65,7 @@ namespace Photooptimizer.classes
 
             // X = -1 in the saved positions marks "no snapshot taken". StartAspectRatioChange and
             // EndEditMark rely on this only for entry 0.
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < m_nEditMarkCount; i++)
             {
                 m_aLastMarkPoints[i].X = -1;
             }
