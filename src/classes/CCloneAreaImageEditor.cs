@@ -293,7 +293,7 @@ namespace Photooptimizer.classes
                 m_bNearFirstPoint = Geometric.PointIsNear(m_MouseMovePoint, m_DstPoint, m_fRadius * scaleFactor);
                 m_bNearSecondPoint = Geometric.PointIsNear(m_MouseMovePoint, m_SrcPoint, m_fRadius * scaleFactor);
 
-                ((FrameworkElement)(object)m_PictureView).Cursor = m_bNearFirstPoint || m_bNearSecondPoint ? Cursors.SizeAll : Cursors.Arrow;
+                ((FrameworkElement)m_PictureView).Cursor = m_bNearFirstPoint || m_bNearSecondPoint ? Cursors.SizeAll : Cursors.Arrow;
             }
 
             m_PictureView.doInvalidateVisual();

@@ -321,7 +321,7 @@ namespace Photooptimizer.classes
 
         public override void OnLeftMouseDown(object sender, MouseButtonEventArgs e)
         {
-            m_MouseDownPoint = e.GetPosition((IInputElement)m_InputElement);
+            m_MouseDownPoint = e.GetPosition(m_InputElement);
             m_MouseMovePoint = m_MouseDownPoint;
             // A drag only starts when the press lands on a handle. That is the only way into
             // stCorrectRectangle.
@@ -342,7 +342,7 @@ namespace Photooptimizer.classes
 
         public override void OnMouseMove(object sender, MouseEventArgs e)
         {
-            m_MouseMovePoint = e.GetPosition((IInputElement)m_InputElement);
+            m_MouseMovePoint = e.GetPosition(m_InputElement);
 
             switch (m_ActualState)
             {

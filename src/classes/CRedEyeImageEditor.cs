@@ -150,7 +150,7 @@ namespace Photooptimizer.classes
             for (int i = 1; i <= m_aRedEyes.Count; i++)
             {
                 // Example: 4 circles, nId 3, i 1 gives index 0.
-                nIndex = ((int)(nId + i) % m_aRedEyes.Count);
+                nIndex = ((nId + i) % m_aRedEyes.Count);
                 if (m_aRedEyes[nIndex].m_bIsUsed)
                     break;
                 else
@@ -392,7 +392,7 @@ namespace Photooptimizer.classes
                             // Old results are cleared before a new scan fills the list on the
                             // UI thread.
                             m_aRedEyes.Clear();
-                            m_PictureView.HandleZoomRectangle(new Point((double)m_nStartX, (double)m_nStartY), new Point((double)m_nEndX, (double)m_nEndY), 0.95);
+                            m_PictureView.HandleZoomRectangle(new Point(m_nStartX, m_nStartY), new Point(m_nEndX, m_nEndY), 0.95);
                             // The progress dialog is closed in the completion handler.
                             MainWindow.Instance.ShowDialogProgress(true, true);
                             POBackgroundWorker worker = new POBackgroundWorker(false);

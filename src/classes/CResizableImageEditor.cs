@@ -86,7 +86,7 @@ namespace Photooptimizer.classes
             if (this.m_BackgroundImage != null)
             {
                 // Drawn at the image size of the picture view, not at renderSize.
-                dc.DrawImage(this.m_BackgroundImage, new Rect(0.0, 0.0, (double)this.m_PictureView.getImageWidth(), (double)this.m_PictureView.getImageHeight()));
+                dc.DrawImage(this.m_BackgroundImage, new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
             }
         }
 

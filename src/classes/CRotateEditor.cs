@@ -46,9 +46,9 @@ namespace Photooptimizer.classes
             this.m_PictureView.Image();
             // The marker rests three quarters across and halfway down, e.g. (600, 300) for an 800
             // x 600 image, with the centre at (400, 300).
-            this.m_UnRotatedMarkerPoint = new Point((double)this.m_PictureView.getImageWidth() / 4.0 * 3.0, (double)this.m_PictureView.getImageHeight() / 2.0);
-            this.m_RotatedMarkerPoint = new Point((double)this.m_PictureView.getImageWidth() / 4.0 * 3.0, (double)this.m_PictureView.getImageHeight() / 2.0);
-            this.m_ZeroPointVector = new Vector((double)this.m_PictureView.getImageWidth() / 2.0, (double)this.m_PictureView.getImageHeight() / 2.0);
+            this.m_UnRotatedMarkerPoint = new Point(this.m_PictureView.getImageWidth() / 4.0 * 3.0, this.m_PictureView.getImageHeight() / 2.0);
+            this.m_RotatedMarkerPoint = new Point(this.m_PictureView.getImageWidth() / 4.0 * 3.0, this.m_PictureView.getImageHeight() / 2.0);
+            this.m_ZeroPointVector = new Vector(this.m_PictureView.getImageWidth() / 2.0, this.m_PictureView.getImageHeight() / 2.0);
             this.m_ActualState = editStates.stNone;
             // Mode 2 is the default, which needs no 45-degree helper image.
             this.m_nMode = 2;
@@ -214,7 +214,7 @@ namespace Photooptimizer.classes
             }
             // Hover is only checked while not rotating, so the marker stays highlighted throughout
             // a drag.
-            this.m_bMouseOnMarker = Geometric.PointIsNear(position, this.m_RotatedMarkerPoint, this.m_ConnectRadiusToPoint * (double)this.m_PictureView.getScaleFactor());
+            this.m_bMouseOnMarker = Geometric.PointIsNear(position, this.m_RotatedMarkerPoint, this.m_ConnectRadiusToPoint * this.m_PictureView.getScaleFactor());
             ((FrameworkElement)this.m_PictureView).Cursor = (this.m_bMouseOnMarker ? Cursors.SizeAll : Cursors.Arrow);
             this.m_PictureView.doInvalidateVisual();
         }
@@ -225,9 +225,9 @@ namespace Photooptimizer.classes
         /// </summary>
         private void OnRenderMode0(DrawingContext dc, Size renderSize, ImageSource NormalImage)
         {
-            dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, (double)this.m_PictureView.getImageWidth(), (double)this.m_PictureView.getImageHeight()));
-            double num = (double)this.m_PictureView.getImageWidth();
-            double num2 = (double)this.m_PictureView.getImageHeight();
+            dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
+            double num = this.m_PictureView.getImageWidth();
+            double num2 = this.m_PictureView.getImageHeight();
             // Bounding box of the rotated image: at 30 degrees an 800 x 600 image needs about
             // 992.8 x 919.6.
             double num3 = Math.Abs(Math.Cos(this.m_fRotationRad) * num) + Math.Abs(Math.Sin(this.m_fRotationRad) * num2);
@@ -260,11 +260,11 @@ namespace Photooptimizer.classes
             TranslateTransform translateTransform = new TranslateTransform(num5, num6);
             dc.PushTransform(translateTransform);
             RotateTransform rotateTransform = new RotateTransform();
-            rotateTransform.CenterX = (double)this.m_PictureView.getImageWidth() / 2.0;
-            rotateTransform.CenterY = (double)this.m_PictureView.getImageHeight() / 2.0;
+            rotateTransform.CenterX = this.m_PictureView.getImageWidth() / 2.0;
+            rotateTransform.CenterY = this.m_PictureView.getImageHeight() / 2.0;
             rotateTransform.Angle = this.m_fRotationDeg;
             dc.PushTransform(rotateTransform);
-            dc.DrawImage(NormalImage, new Rect(0.0, 0.0, (double)this.m_PictureView.getImageWidth(), (double)this.m_PictureView.getImageHeight()));
+            dc.DrawImage(NormalImage, new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
             dc.Pop();
             dc.Pop();
             // All three transforms are popped before the marker is drawn, so the marker is not
@@ -275,7 +275,7 @@ namespace Photooptimizer.classes
             // The marker sits at 3/4 of the width, the same point updateRotationAngle rotates, so
             // drawing and hit testing agree.
             Point point2 = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
-            double scaleFactor = (double)this.m_PictureView.getScaleFactor();
+            double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
             dc.DrawLine(pen, point, point2);
@@ -289,9 +289,9 @@ namespace Photooptimizer.classes
         /// </summary>
         private void OnRenderMode1(DrawingContext dc, Size renderSize, ImageSource NormalImage)
         {
-            dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, (double)this.m_PictureView.getImageWidth(), (double)this.m_PictureView.getImageHeight()));
-            double num = (double)this.m_PictureView.getImageWidth();
-            double num2 = (double)this.m_PictureView.getImageHeight();
+            dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
+            double num = this.m_PictureView.getImageWidth();
+            double num2 = this.m_PictureView.getImageHeight();
             double width = this.m_RotatedImage45.Width;
             double height = this.m_RotatedImage45.Height;
             double num3 = (num - width) / 2.0;
@@ -321,8 +321,8 @@ namespace Photooptimizer.classes
             TranslateTransform translateTransform = new TranslateTransform(num7, num8);
             dc.PushTransform(translateTransform);
             RotateTransform rotateTransform = new RotateTransform();
-            rotateTransform.CenterX = (double)this.m_PictureView.getImageWidth() / 2.0;
-            rotateTransform.CenterY = (double)this.m_PictureView.getImageHeight() / 2.0;
+            rotateTransform.CenterX = this.m_PictureView.getImageWidth() / 2.0;
+            rotateTransform.CenterY = this.m_PictureView.getImageHeight() / 2.0;
             // The helper image is already turned by 45 degrees, so the transform subtracts that;
             // the inner 45-degree transform turns the plain image to the full angle.
             rotateTransform.Angle = this.m_fRotationDeg - 45.0;
@@ -353,13 +353,13 @@ namespace Photooptimizer.classes
                 dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(num - num13, 0.0, num13, num2));
             }
             RotateTransform rotateTransform3 = new RotateTransform();
-            rotateTransform3.CenterX = (double)this.m_PictureView.getImageWidth() / 2.0;
-            rotateTransform3.CenterY = (double)this.m_PictureView.getImageHeight() / 2.0;
+            rotateTransform3.CenterX = this.m_PictureView.getImageWidth() / 2.0;
+            rotateTransform3.CenterY = this.m_PictureView.getImageHeight() / 2.0;
             rotateTransform3.Angle = this.m_fRotationDeg;
             dc.PushTransform(rotateTransform3);
             Point point = new Point(rotateTransform3.CenterX, rotateTransform3.CenterY);
             Point point2 = new Point(rotateTransform3.CenterX * 3.0 / 2.0, rotateTransform3.CenterY);
-            double scaleFactor = (double)this.m_PictureView.getScaleFactor();
+            double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
             dc.DrawLine(pen, point, point2);
@@ -373,16 +373,16 @@ namespace Photooptimizer.classes
         /// </summary>
         private void OnRenderMode2(DrawingContext dc, Size renderSize, ImageSource NormalImage)
         {
-            dc.DrawRectangle(this.m_Brush, new Pen(this.m_Brush, 1.0), new Rect(0.0, 0.0, (double)this.m_PictureView.getImageWidth(), (double)this.m_PictureView.getImageHeight()));
+            dc.DrawRectangle(this.m_Brush, new Pen(this.m_Brush, 1.0), new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
             RotateTransform rotateTransform = new RotateTransform();
-            rotateTransform.CenterX = (double)this.m_PictureView.getImageWidth() / 2.0;
-            rotateTransform.CenterY = (double)this.m_PictureView.getImageHeight() / 2.0;
+            rotateTransform.CenterX = this.m_PictureView.getImageWidth() / 2.0;
+            rotateTransform.CenterY = this.m_PictureView.getImageHeight() / 2.0;
             rotateTransform.Angle = this.m_fRotationDeg;
             dc.PushTransform(rotateTransform);
-            dc.DrawImage(NormalImage, new Rect(0.0, 0.0, (double)this.m_PictureView.getImageWidth(), (double)this.m_PictureView.getImageHeight()));
+            dc.DrawImage(NormalImage, new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
             Point point = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
             Point point2 = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
-            double scaleFactor = (double)this.m_PictureView.getScaleFactor();
+            double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
             dc.DrawLine(pen, point, point2);
@@ -416,7 +416,7 @@ namespace Photooptimizer.classes
             dc.DrawImage(NormalImage, new Rect(0.0, 0.0, width, height));
             Point point = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
             Point point2 = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
-            double scaleFactor = (double)this.m_PictureView.getScaleFactor();
+            double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
             dc.DrawLine(pen, point, point2);
@@ -431,7 +431,7 @@ namespace Photooptimizer.classes
         /// </summary>
         private void OnRenderMode4(DrawingContext dc, Size renderSize, ImageSource NormalImage)
         {
-            dc.DrawRectangle(Brushes.Green, new Pen(Brushes.Green, 1.0), new Rect(0.0, 0.0, (double)this.m_PictureView.getImageWidth(), (double)this.m_PictureView.getImageHeight()));
+            dc.DrawRectangle(Brushes.Green, new Pen(Brushes.Green, 1.0), new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
             double width = NormalImage.Width;
             double height = NormalImage.Height;
             double num = 1.0;
@@ -456,18 +456,18 @@ namespace Photooptimizer.classes
             TranslateTransform translateTransform = new TranslateTransform(-num4, -num5);
             dc.PushTransform(translateTransform);
             RotateTransform rotateTransform = new RotateTransform();
-            rotateTransform.CenterX = (double)this.m_PictureView.getImageWidth() / 2.0;
-            rotateTransform.CenterY = (double)this.m_PictureView.getImageHeight() / 2.0;
+            rotateTransform.CenterX = this.m_PictureView.getImageWidth() / 2.0;
+            rotateTransform.CenterY = this.m_PictureView.getImageHeight() / 2.0;
             rotateTransform.Angle = this.m_fRotationDeg;
             dc.PushTransform(rotateTransform);
-            dc.DrawImage(NormalImage, new Rect(0.0, 0.0, (double)this.m_PictureView.getImageWidth(), (double)this.m_PictureView.getImageHeight()));
+            dc.DrawImage(NormalImage, new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
             dc.Pop();
             dc.Pop();
             dc.Pop();
             dc.PushTransform(rotateTransform);
             Point point = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
             Point point2 = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
-            double scaleFactor = (double)this.m_PictureView.getScaleFactor();
+            double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
             dc.DrawLine(pen, point, point2);
