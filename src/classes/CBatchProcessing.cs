@@ -233,8 +233,7 @@ namespace Photooptimizer.classes
                             //add file to list of changed files
                             if (newUri != null && !newUri.Equals(uri))
                             {
-                                RenamedInfo theInfo = new RenamedInfo(uri, newUri);
-                                renamedUris.Add(theInfo);
+                                renamedUris.Add(new RenamedInfo(uri, newUri));
                             }
                             else
                             {

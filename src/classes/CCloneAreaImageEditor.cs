@@ -168,15 +168,13 @@ namespace Photooptimizer.classes
 
                 case Shortcuts.SHRTCT_F1:
                     {
-                        MainWindow mainWnd = MainWindow.Instance;
-                        mainWnd.ShowHelp(Globals.HelpIDCloneArea);
+                        MainWindow.Instance.ShowHelp(Globals.HelpIDCloneArea);
                     }
                     break;
 
                 case Shortcuts.SHRTCT_F5:
                     {
-                        MainWindow mainWnd = MainWindow.Instance;
-                        mainWnd.HandleMainCommands(MainCommands.refresh, false);
+                        MainWindow.Instance.HandleMainCommands(MainCommands.refresh, false);
                     }
                     break;
 

@@ -1049,8 +1049,7 @@ namespace Photooptimizer.classes
 
             if (Math.Abs(pt.X - m_aEditMarks[m_nEditMarkCount - 1].pt.X) < d.X && Math.Abs(pt.Y - m_aEditMarks[m_nEditMarkCount - 1].pt.Y) < d.Y)
             {
-                int nID = m_nEditMarkCount - 1;
-                return nID;
+                return m_nEditMarkCount - 1;
             }
 
             return -1;

@@ -520,9 +520,7 @@ namespace Photooptimizer.classes
 
             if (source != null)
             {
-                double nWidth = m_PictureView.getImageWidth();
-                double nHeight = m_PictureView.getImageHeight();
-                dc.DrawImage(source, new Rect(0, 0, nWidth, nHeight));
+                dc.DrawImage(source, new Rect(0, 0, m_PictureView.getImageWidth(), m_PictureView.getImageHeight()));
 
                 if (m_OverlayImage != null)
                 {
