@@ -110,13 +110,13 @@ namespace Photooptimizer.classes
         {
             // The System.Drawing colour is kept for EndInit, while a fully opaque WPF brush with
             // the same RGB is built for the preview; the incoming alpha is ignored.
-            Color color2 = default(Color);
-            color2.B = color.B;
-            color2.R = color.R;
-            color2.G = color.G;
-            color2.A = byte.MaxValue;
+            Color brushColor = default(Color);
+            brushColor.B = color.B;
+            brushColor.R = color.R;
+            brushColor.G = color.G;
+            brushColor.A = byte.MaxValue;
             this.m_Color = color;
-            this.m_Brush = new SolidColorBrush(color2);
+            this.m_Brush = new SolidColorBrush(brushColor);
             this.m_PictureView.doInvalidateVisual();
         }
 
@@ -131,11 +131,11 @@ namespace Photooptimizer.classes
             // clears it.
             if ((nNewMode == 1 || nNewMode == 3) && this.m_RotatedImage45 == null)
             {
-                double a = 0.78539816339744828;
+                double angle45Rad = 0.78539816339744828;
                 // Side of a square that holds the image turned by 45 degrees: cos45*w + sin45*h,
                 // so 800 x 600 gives about 989.95, rounded to 990.
-                double num = Math.Cos(a) * imageSource.Width + Math.Sin(a) * imageSource.Height;
-                this.m_RotatedImage45 = new ImageProcessorBitmapSource(this.m_PictureView.ImageProcessorObject(), Globals.PictureIdRotetedPreview45, (int)(num + 0.5), (int)(num + 0.5));
+                double squareSide = Math.Cos(angle45Rad) * imageSource.Width + Math.Sin(angle45Rad) * imageSource.Height;
+                this.m_RotatedImage45 = new ImageProcessorBitmapSource(this.m_PictureView.ImageProcessorObject(), Globals.PictureIdRotetedPreview45, (int)(squareSide + 0.5), (int)(squareSide + 0.5));
                 // Forces a collection right after allocating the helper bitmap, so memory held by
                 // earlier bitmaps is released before drawing continues.
                 GC.Collect();
@@ -207,8 +207,8 @@ namespace Photooptimizer.classes
             // gives -180 to 180 degrees, with 0 pointing right, where the marker rests unrotated.
             if (this.m_ActualState == editStates.stRotating)
             {
-                double num = Math.Atan2(position.Y - this.m_ZeroPointVector.Y, position.X - this.m_ZeroPointVector.X);
-                this.updateRotationAngle(num / 3.1415926535897931 * 180.0);
+                double angleRad = Math.Atan2(position.Y - this.m_ZeroPointVector.Y, position.X - this.m_ZeroPointVector.X);
+                this.updateRotationAngle(angleRad / 3.1415926535897931 * 180.0);
                 this.m_RotationActionHandler.HandleUpdateRotationAngle(this.m_fRotationDeg);
                 return;
             }
@@ -226,38 +226,38 @@ namespace Photooptimizer.classes
         private void OnRenderMode0(DrawingContext dc, Size renderSize, ImageSource NormalImage)
         {
             dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
-            double num = this.m_PictureView.getImageWidth();
-            double num2 = this.m_PictureView.getImageHeight();
+            double imageWidth = this.m_PictureView.getImageWidth();
+            double imageHeight = this.m_PictureView.getImageHeight();
             // Bounding box of the rotated image: at 30 degrees an 800 x 600 image needs about
             // 992.8 x 919.6.
-            double num3 = Math.Abs(Math.Cos(this.m_fRotationRad) * num) + Math.Abs(Math.Sin(this.m_fRotationRad) * num2);
-            double num4 = Math.Abs(Math.Sin(this.m_fRotationRad) * num) + Math.Abs(Math.Cos(this.m_fRotationRad) * num2);
-            double num5 = (num3 - num) / 2.0;
-            double num6 = (num4 - num2) / 2.0;
-            double num7 = num / num3;
-            double num8 = num2 / num4;
+            double boxWidth = Math.Abs(Math.Cos(this.m_fRotationRad) * imageWidth) + Math.Abs(Math.Sin(this.m_fRotationRad) * imageHeight);
+            double boxHeight = Math.Abs(Math.Sin(this.m_fRotationRad) * imageWidth) + Math.Abs(Math.Cos(this.m_fRotationRad) * imageHeight);
+            double offsetX = (boxWidth - imageWidth) / 2.0;
+            double offsetY = (boxHeight - imageHeight) / 2.0;
+            double scaleX = imageWidth / boxWidth;
+            double scaleY = imageHeight / boxHeight;
             // The smaller ratio keeps both box sides inside the frame.
-            double num9 = Math.Min(num7, num8);
-            double num10 = num4 / num3;
+            double scale = Math.Min(scaleX, scaleY);
+            double boxHeightPerWidth = boxHeight / boxWidth;
             // The fill rectangle keeps the bounding box's aspect and is centred along the image's
             // longer side; the same offset, divided by the scale, moves the drawn image.
-            if (num2 > num)
+            if (imageHeight > imageWidth)
             {
-                double num11 = Math.Max(0.0, (num2 - num * num10) / 2.0);
-                dc.DrawRectangle(this.m_Brush, new Pen(this.m_Brush, 1.0), new Rect(0.0, num11, num, num * num10));
-                num6 += num11 / num9;
+                double fillTop = Math.Max(0.0, (imageHeight - imageWidth * boxHeightPerWidth) / 2.0);
+                dc.DrawRectangle(this.m_Brush, new Pen(this.m_Brush, 1.0), new Rect(0.0, fillTop, imageWidth, imageWidth * boxHeightPerWidth));
+                offsetY += fillTop / scale;
             }
             else
             {
-                double num12 = Math.Max(0.0, (num - num2 / num10) / 2.0);
-                dc.DrawRectangle(this.m_Brush, new Pen(this.m_Brush, 1.0), new Rect(num12, 0.0, num2 / num10, num2));
-                num5 += num12 / num9;
+                double fillLeft = Math.Max(0.0, (imageWidth - imageHeight / boxHeightPerWidth) / 2.0);
+                dc.DrawRectangle(this.m_Brush, new Pen(this.m_Brush, 1.0), new Rect(fillLeft, 0.0, imageHeight / boxHeightPerWidth, imageHeight));
+                offsetX += fillLeft / scale;
             }
-            ScaleTransform scaleTransform = new ScaleTransform(num9, num9);
+            ScaleTransform scaleTransform = new ScaleTransform(scale, scale);
             // Transforms apply innermost first: rotate about the centre, shift by half the growth,
             // then scale down.
             dc.PushTransform(scaleTransform);
-            TranslateTransform translateTransform = new TranslateTransform(num5, num6);
+            TranslateTransform translateTransform = new TranslateTransform(offsetX, offsetY);
             dc.PushTransform(translateTransform);
             RotateTransform rotateTransform = new RotateTransform();
             rotateTransform.CenterX = this.m_PictureView.getImageWidth() / 2.0;
@@ -271,15 +271,15 @@ namespace Photooptimizer.classes
             // scaled.
             dc.Pop();
             dc.PushTransform(rotateTransform);
-            Point point = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
+            Point center = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
             // The marker sits at 3/4 of the width, the same point updateRotationAngle rotates, so
             // drawing and hit testing agree.
-            Point point2 = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
+            Point markerPoint = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
             double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
-            dc.DrawLine(pen, point, point2);
-            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(point2.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, point2.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
+            dc.DrawLine(pen, center, markerPoint);
+            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(markerPoint.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, markerPoint.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
             dc.Pop();
         }
 
@@ -290,35 +290,35 @@ namespace Photooptimizer.classes
         private void OnRenderMode1(DrawingContext dc, Size renderSize, ImageSource NormalImage)
         {
             dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
-            double num = this.m_PictureView.getImageWidth();
-            double num2 = this.m_PictureView.getImageHeight();
-            double width = this.m_RotatedImage45.Width;
-            double height = this.m_RotatedImage45.Height;
-            double num3 = (num - width) / 2.0;
-            double num4 = (num2 - height) / 2.0;
-            double num5 = Math.Abs(Math.Cos(this.m_fRotationRad) * num) + Math.Abs(Math.Sin(this.m_fRotationRad) * num2);
-            double num6 = Math.Abs(Math.Sin(this.m_fRotationRad) * num) + Math.Abs(Math.Cos(this.m_fRotationRad) * num2);
-            double num7 = (num5 - num) / 2.0;
-            double num8 = (num6 - num2) / 2.0;
-            double num9 = num / num5;
-            double num10 = num2 / num6;
-            double num11 = Math.Min(num9, num10);
-            double num12 = num6 / num5;
-            double num13 = 0.0;
-            double num14 = 0.0;
-            if (num2 > num)
+            double imageWidth = this.m_PictureView.getImageWidth();
+            double imageHeight = this.m_PictureView.getImageHeight();
+            double helperWidth = this.m_RotatedImage45.Width;
+            double helperHeight = this.m_RotatedImage45.Height;
+            double helperOffsetX = (imageWidth - helperWidth) / 2.0;
+            double helperOffsetY = (imageHeight - helperHeight) / 2.0;
+            double boxWidth = Math.Abs(Math.Cos(this.m_fRotationRad) * imageWidth) + Math.Abs(Math.Sin(this.m_fRotationRad) * imageHeight);
+            double boxHeight = Math.Abs(Math.Sin(this.m_fRotationRad) * imageWidth) + Math.Abs(Math.Cos(this.m_fRotationRad) * imageHeight);
+            double offsetX = (boxWidth - imageWidth) / 2.0;
+            double offsetY = (boxHeight - imageHeight) / 2.0;
+            double scaleX = imageWidth / boxWidth;
+            double scaleY = imageHeight / boxHeight;
+            double scale = Math.Min(scaleX, scaleY);
+            double boxHeightPerWidth = boxHeight / boxWidth;
+            double barWidth = 0.0;
+            double barHeight = 0.0;
+            if (imageHeight > imageWidth)
             {
-                num14 = Math.Max(0.0, (num2 - num * num12) / 2.0);
-                num8 += num14 / num11;
+                barHeight = Math.Max(0.0, (imageHeight - imageWidth * boxHeightPerWidth) / 2.0);
+                offsetY += barHeight / scale;
             }
             else
             {
-                num13 = Math.Max(0.0, (num - num2 / num12) / 2.0);
-                num7 += num13 / num11;
+                barWidth = Math.Max(0.0, (imageWidth - imageHeight / boxHeightPerWidth) / 2.0);
+                offsetX += barWidth / scale;
             }
-            ScaleTransform scaleTransform = new ScaleTransform(num11, num11);
+            ScaleTransform scaleTransform = new ScaleTransform(scale, scale);
             dc.PushTransform(scaleTransform);
-            TranslateTransform translateTransform = new TranslateTransform(num7, num8);
+            TranslateTransform translateTransform = new TranslateTransform(offsetX, offsetY);
             dc.PushTransform(translateTransform);
             RotateTransform rotateTransform = new RotateTransform();
             rotateTransform.CenterX = this.m_PictureView.getImageWidth() / 2.0;
@@ -327,43 +327,43 @@ namespace Photooptimizer.classes
             // the inner 45-degree transform turns the plain image to the full angle.
             rotateTransform.Angle = this.m_fRotationDeg - 45.0;
             dc.PushTransform(rotateTransform);
-            double num15 = width / 2.0;
-            double num16 = height / 2.0;
-            dc.DrawImage(this.m_RotatedImage45, new Rect(num3 - num15, num4 - num16, width * 2.0, height * 2.0));
+            double halfHelperWidth = helperWidth / 2.0;
+            double halfHelperHeight = helperHeight / 2.0;
+            dc.DrawImage(this.m_RotatedImage45, new Rect(helperOffsetX - halfHelperWidth, helperOffsetY - halfHelperHeight, helperWidth * 2.0, helperHeight * 2.0));
             RotateTransform rotateTransform2 = new RotateTransform();
-            rotateTransform2.CenterX = num / 2.0;
-            rotateTransform2.CenterY = num2 / 2.0;
+            rotateTransform2.CenterX = imageWidth / 2.0;
+            rotateTransform2.CenterY = imageHeight / 2.0;
             rotateTransform2.Angle = 45.0;
             dc.PushTransform(rotateTransform2);
-            dc.DrawImage(NormalImage, new Rect(0.0, 0.0, num, num2));
+            dc.DrawImage(NormalImage, new Rect(0.0, 0.0, imageWidth, imageHeight));
             dc.Pop();
             dc.Pop();
             dc.Pop();
             dc.Pop();
             // Black bars cover helper pixels that spill past the bounding box along the longer
             // side.
-            if (num2 > num)
+            if (imageHeight > imageWidth)
             {
-                dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, num, num14));
-                dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, num2 - num14, num, num14));
+                dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, imageWidth, barHeight));
+                dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, imageHeight - barHeight, imageWidth, barHeight));
             }
             else
             {
-                dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, num13, num2));
-                dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(num - num13, 0.0, num13, num2));
+                dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(0.0, 0.0, barWidth, imageHeight));
+                dc.DrawRectangle(Brushes.Black, new Pen(Brushes.Black, 1.0), new Rect(imageWidth - barWidth, 0.0, barWidth, imageHeight));
             }
             RotateTransform rotateTransform3 = new RotateTransform();
             rotateTransform3.CenterX = this.m_PictureView.getImageWidth() / 2.0;
             rotateTransform3.CenterY = this.m_PictureView.getImageHeight() / 2.0;
             rotateTransform3.Angle = this.m_fRotationDeg;
             dc.PushTransform(rotateTransform3);
-            Point point = new Point(rotateTransform3.CenterX, rotateTransform3.CenterY);
-            Point point2 = new Point(rotateTransform3.CenterX * 3.0 / 2.0, rotateTransform3.CenterY);
+            Point center = new Point(rotateTransform3.CenterX, rotateTransform3.CenterY);
+            Point markerPoint = new Point(rotateTransform3.CenterX * 3.0 / 2.0, rotateTransform3.CenterY);
             double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
-            dc.DrawLine(pen, point, point2);
-            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(point2.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, point2.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
+            dc.DrawLine(pen, center, markerPoint);
+            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(markerPoint.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, markerPoint.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
             dc.Pop();
         }
 
@@ -380,13 +380,13 @@ namespace Photooptimizer.classes
             rotateTransform.Angle = this.m_fRotationDeg;
             dc.PushTransform(rotateTransform);
             dc.DrawImage(NormalImage, new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
-            Point point = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
-            Point point2 = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
+            Point center = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
+            Point markerPoint = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
             double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
-            dc.DrawLine(pen, point, point2);
-            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(point2.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, point2.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
+            dc.DrawLine(pen, center, markerPoint);
+            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(markerPoint.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, markerPoint.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
             dc.Pop();
         }
 
@@ -398,29 +398,29 @@ namespace Photooptimizer.classes
         {
             double width = NormalImage.Width;
             double height = NormalImage.Height;
-            double width2 = this.m_RotatedImage45.Width;
-            double height2 = this.m_RotatedImage45.Height;
-            double num = (width - width2) / 2.0;
-            double num2 = (height - height2) / 2.0;
+            double helperWidth = this.m_RotatedImage45.Width;
+            double helperHeight = this.m_RotatedImage45.Height;
+            double helperLeft = (width - helperWidth) / 2.0;
+            double helperTop = (height - helperHeight) / 2.0;
             RotateTransform rotateTransform = new RotateTransform();
             rotateTransform.CenterX = width / 2.0;
             rotateTransform.CenterY = height / 2.0;
             rotateTransform.Angle = this.m_fRotationDeg - 45.0;
             dc.PushTransform(rotateTransform);
-            dc.DrawImage(this.m_RotatedImage45, new Rect(num, num2, width2, height2));
+            dc.DrawImage(this.m_RotatedImage45, new Rect(helperLeft, helperTop, helperWidth, helperHeight));
             RotateTransform rotateTransform2 = new RotateTransform();
             rotateTransform2.CenterX = width / 2.0;
             rotateTransform2.CenterY = height / 2.0;
             rotateTransform2.Angle = 45.0;
             dc.PushTransform(rotateTransform2);
             dc.DrawImage(NormalImage, new Rect(0.0, 0.0, width, height));
-            Point point = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
-            Point point2 = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
+            Point center = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
+            Point markerPoint = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
             double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
-            dc.DrawLine(pen, point, point2);
-            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(point2.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, point2.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
+            dc.DrawLine(pen, center, markerPoint);
+            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(markerPoint.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, markerPoint.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
             dc.Pop();
             dc.Pop();
         }
@@ -434,26 +434,26 @@ namespace Photooptimizer.classes
             dc.DrawRectangle(Brushes.Green, new Pen(Brushes.Green, 1.0), new Rect(0.0, 0.0, this.m_PictureView.getImageWidth(), this.m_PictureView.getImageHeight()));
             double width = NormalImage.Width;
             double height = NormalImage.Height;
-            double num = 1.0;
+            double zoom = 1.0;
             // Zoom for the shorter side: at 0 degrees it is 1, and an 800 x 600 image at 30
             // degrees needs (400 + 519.6) / 600, about 1.53.
             if (width > height)
             {
-                num = (width * Math.Abs(Math.Sin(this.m_fRotationRad)) + height * Math.Abs(Math.Cos(this.m_fRotationRad))) / height;
+                zoom = (width * Math.Abs(Math.Sin(this.m_fRotationRad)) + height * Math.Abs(Math.Cos(this.m_fRotationRad))) / height;
             }
             else
             {
-                num = (height * Math.Abs(Math.Sin(this.m_fRotationRad)) + width * Math.Abs(Math.Cos(this.m_fRotationRad))) / width;
+                zoom = (height * Math.Abs(Math.Sin(this.m_fRotationRad)) + width * Math.Abs(Math.Cos(this.m_fRotationRad))) / width;
             }
-            double num2 = width / num;
-            double num3 = height / num;
-            double num4 = (width - num2) / 2.0;
-            double num5 = (height - num3) / 2.0;
-            ScaleTransform scaleTransform = new ScaleTransform(num, num);
+            double visibleWidth = width / zoom;
+            double visibleHeight = height / zoom;
+            double offsetX = (width - visibleWidth) / 2.0;
+            double offsetY = (height - visibleHeight) / 2.0;
+            ScaleTransform scaleTransform = new ScaleTransform(zoom, zoom);
             dc.PushTransform(scaleTransform);
             // The shift uses the size after dividing by the zoom, keeping the image centred once
             // scaled.
-            TranslateTransform translateTransform = new TranslateTransform(-num4, -num5);
+            TranslateTransform translateTransform = new TranslateTransform(-offsetX, -offsetY);
             dc.PushTransform(translateTransform);
             RotateTransform rotateTransform = new RotateTransform();
             rotateTransform.CenterX = this.m_PictureView.getImageWidth() / 2.0;
@@ -465,13 +465,13 @@ namespace Photooptimizer.classes
             dc.Pop();
             dc.Pop();
             dc.PushTransform(rotateTransform);
-            Point point = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
-            Point point2 = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
+            Point center = new Point(rotateTransform.CenterX, rotateTransform.CenterY);
+            Point markerPoint = new Point(rotateTransform.CenterX * 3.0 / 2.0, rotateTransform.CenterY);
             double scaleFactor = this.m_PictureView.getScaleFactor();
             Pen pen = new Pen(Brushes.White, 1.0 * scaleFactor);
             int index = (this.m_bMouseOnMarker ? 1 : 0);
-            dc.DrawLine(pen, point, point2);
-            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(point2.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, point2.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
+            dc.DrawLine(pen, center, markerPoint);
+            dc.DrawImage(this.m_MouseMarkers[index].ImageSource, new Rect(markerPoint.X + this.m_MouseMarkers[index].Rect.X * scaleFactor, markerPoint.Y + this.m_MouseMarkers[index].Rect.Y * scaleFactor, this.m_MouseMarkers[index].Rect.Width * scaleFactor, this.m_MouseMarkers[index].Rect.Height * scaleFactor));
             dc.Pop();
         }
 
