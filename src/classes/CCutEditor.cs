@@ -498,21 +498,21 @@ namespace Photooptimizer.classes
             a1 = p2.X - p1.X;
             a2 = p3.X - p4.X;
 
-            double fL, fR;
+            double fRight, fLeft;
             if (a1 < 0 ) {
-                fR = p2.X;
-                fL = p1.X;
+                fLeft = p2.X;
+                fRight = p1.X;
             } else {
-                fL = p2.X;
-                fR = p1.X;
+                fRight = p2.X;
+                fLeft = p1.X;
             }
 
             if (a2 > 0 ) {
-                if (fL < p4.X || p3.X < fR) {
+                if (fRight < p4.X || p3.X < fLeft) {
                     return false;
                 }
             } else {
-                if (fL < p3.X || p4.X < fR) {
+                if (fRight < p3.X || p4.X < fLeft) {
                     return false;
                 }
             }
@@ -868,20 +868,20 @@ namespace Photooptimizer.classes
         /// </summary>
         private void CorrectPoints(ref Point pt1, ref Point pt2)
         {
-            double fw;
+            double fSwap;
 
             if (pt1.X > pt2.X)
             {
-                fw = pt1.X;
+                fSwap = pt1.X;
                 pt1.X = pt2.X;
-                pt2.X = fw;
+                pt2.X = fSwap;
             }
 
             if (pt1.Y > pt2.Y)
             {
-                fw = pt1.Y;
+                fSwap = pt1.Y;
                 pt1.Y = pt2.Y;
-                pt2.Y = fw;
+                pt2.Y = fSwap;
             }
         }
 
