@@ -161,7 +161,7 @@ namespace Photooptimizer.classes
 
 		public void OnRender(DrawingContext dc, Size renderSize)
 		{
-			Rect imgrect, drawrect, srcRect;
+			Rect imgrect, drawrect, innerFrameRect;
 			ImageSource ip = m_PictureView.Image();
 			Rect rect1 = new System.Windows.Rect(0, 0, m_PictureView.getImageWidth(), m_PictureView.getImageHeight());
 
@@ -172,8 +172,8 @@ namespace Photooptimizer.classes
 				Double scale = 1;
 
 				drawrect = CalcFrameRect(m_PictureView.getImageWidth(), m_PictureView.getImageHeight(), m_fFrameWidth, m_fFrameHeight, ref scale);
-				srcRect = CalcTransparentRect(drawrect, scale, m_fFrameLeft, m_fFrameRight, m_fFrameTop, m_fFrameBottom, m_fFrameWidth, m_fFrameHeight);
-				imgrect = CalcImageInFrameRect(srcRect, m_PictureView.getImageWidth(), m_PictureView.getImageHeight());
+				innerFrameRect = CalcTransparentRect(drawrect, scale, m_fFrameLeft, m_fFrameRight, m_fFrameTop, m_fFrameBottom, m_fFrameWidth, m_fFrameHeight);
+				imgrect = CalcImageInFrameRect(innerFrameRect, m_PictureView.getImageWidth(), m_PictureView.getImageHeight());
 
 				// Fills the whole image area with black so the bars around a frame with a
 				// different aspect ratio are black.
