@@ -273,9 +273,9 @@ namespace Photooptimizer.classes
             if (item == null || e.OriginalSource != item)
                 return;
 
-            MainCommands name = (MainCommands)item.Tag;
+            MainCommands command = (MainCommands)item.Tag;
 
-            MainWindow.Instance.HandleMainCommands(name, false);
+            MainWindow.Instance.HandleMainCommands(command, false);
         }
     }
 }
