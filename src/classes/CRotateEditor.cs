@@ -131,7 +131,7 @@ namespace Photooptimizer.classes
             // clears it.
             if ((nNewMode == 1 || nNewMode == 3) && this.m_RotatedImage45 == null)
             {
-                double angle45Rad = 0.78539816339744828;
+                double angle45Rad = Math.PI / 4.0;
                 // Side of a square that holds the image turned by 45 degrees: cos45*w + sin45*h,
                 // so 800 x 600 gives about 989.95, rounded to 990.
                 double squareSide = Math.Cos(angle45Rad) * imageSource.Width + Math.Sin(angle45Rad) * imageSource.Height;
@@ -187,7 +187,7 @@ namespace Photooptimizer.classes
             this.m_fRotationDeg = fAngleDegrees;
             // The radians value is kept alongside degrees because render code uses it for sin and
             // cos.
-            this.m_fRotationRad = this.m_fRotationDeg / 180.0 * 3.1415926535897931;
+            this.m_fRotationRad = this.m_fRotationDeg / 180.0 * Math.PI;
             // The marker is rotated about the image centre: shifted to the origin, turned by the
             // standard rotation matrix, then shifted back.
             this.m_RotatedMarkerPoint = new Point(this.m_UnRotatedMarkerPoint.X - this.m_ZeroPointVector.X, this.m_UnRotatedMarkerPoint.Y - this.m_ZeroPointVector.Y);
@@ -208,7 +208,7 @@ namespace Photooptimizer.classes
             if (this.m_ActualState == editStates.stRotating)
             {
                 double angleRad = Math.Atan2(position.Y - this.m_ZeroPointVector.Y, position.X - this.m_ZeroPointVector.X);
-                this.updateRotationAngle(angleRad / 3.1415926535897931 * 180.0);
+                this.updateRotationAngle(angleRad / Math.PI * 180.0);
                 this.m_RotationActionHandler.HandleUpdateRotationAngle(this.m_fRotationDeg);
                 return;
             }
