@@ -144,21 +144,21 @@ namespace Photooptimizer.ToolMenuPanels
                             double nOverlayHeight = nOriginalHeight;
                             if (bAccepted == false)
                             {
-                                double nFrameOffsetX = 0;
-                                double nFrameOffsetY = 0;
-                                double nFrameSizeWidth = 0;
-                                double nFrameSizeHeight = 0;
-                                ParentImageProcessor.ImageAgeGetFrameRect(myitem.EffectMode, ref nFrameOffsetX, ref nFrameOffsetY, ref nFrameSizeWidth, ref nFrameSizeHeight, ref nOverlayWidth, ref nOverlayHeight);
-                                double nOverMax = (nOverlayWidth - nFrameSizeWidth - nFrameSizeHeight);
-                                double nOverMay = (nOverlayHeight - nFrameOffsetX - nFrameOffsetY);
+                                double nFrameTop = 0;
+                                double nFrameBottom = 0;
+                                double nFrameLeft = 0;
+                                double nFrameRight = 0;
+                                ParentImageProcessor.ImageAgeGetFrameRect(myitem.EffectMode, ref nFrameTop, ref nFrameBottom, ref nFrameLeft, ref nFrameRight, ref nOverlayWidth, ref nOverlayHeight);
+                                double nInnerWidth = (nOverlayWidth - nFrameLeft - nFrameRight);
+                                double nInnerHeight = (nOverlayHeight - nFrameTop - nFrameBottom);
 
-                                if (Math.Abs((1.0d - nOverMax / nOverMay)) < 0.1)
+                                if (Math.Abs((1.0d - nInnerWidth / nInnerHeight)) < 0.1)
                                 {
                                     bAccepted = true;
                                 }
                                 else
                                 {
-                                    bAccepted = ((nOverMax > nOverMay) == MainImageIsHorizontal);
+                                    bAccepted = ((nInnerWidth > nInnerHeight) == MainImageIsHorizontal);
                                 }
                             }
                             if (bAccepted)
