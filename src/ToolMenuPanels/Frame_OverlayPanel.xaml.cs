@@ -169,17 +169,17 @@ namespace Photooptimizer.ToolMenuPanels
                                     {
                                         ulong nCommandid = 1152921504606851096;
                                         FrameOverlayImageProcessor.DoCommand_6i(nCommandid, 1, myitem.EffectMode, 0, 0, 0, 0, 0);
-                                        BitmapSource aEffectImage = common.copyImage(new ImageProcessorBitmapSource(FrameOverlayImageProcessor, 1, FrameOverlayImageProcessor.GetWidth(), FrameOverlayImageProcessor.GetHeight()));
+                                        BitmapSource aEffectImage = common.copyImage(new ImageProcessorBitmapSource(FrameOverlayImageProcessor, Globals.PictureIdModified, FrameOverlayImageProcessor.GetWidth(), FrameOverlayImageProcessor.GetHeight()));
                                         myitem.EffectImage = aEffectImage;
                                     }
                                 }
                                 if (input.MyMainCommand == MainCommands.image_overlay)
                                 {
-                                    BitmapSource aEffectImage = common.copyImage(new ImageProcessorBitmapSource(ParentImageProcessor, 5000 + myitem.EffectMode, ParentImageProcessor.GetWidth(), ParentImageProcessor.GetHeight()));
+                                    BitmapSource aEffectImage = common.copyImage(new ImageProcessorBitmapSource(ParentImageProcessor, Globals.PictureIdViewImageOverlayOffset + myitem.EffectMode, ParentImageProcessor.GetWidth(), ParentImageProcessor.GetHeight()));
                                     myitem.EffectImage = aEffectImage;
                                 }                                
 
-                                myitem.PreviewImage = common.copyImage(new ImageProcessorBitmapSource(ParentImageProcessor, 0, ParentImageProcessor.GetWidth(), ParentImageProcessor.GetHeight()));
+                                myitem.PreviewImage = common.copyImage(new ImageProcessorBitmapSource(ParentImageProcessor, Globals.PictureIdOriginal, ParentImageProcessor.GetWidth(), ParentImageProcessor.GetHeight()));
 
                                 if ((input.MyMainCommand == MainCommands.image_frame) && (nOverlayWidth >= 1) && (nOverlayHeight >= 1))
                                 {

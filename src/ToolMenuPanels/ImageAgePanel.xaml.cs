@@ -115,14 +115,14 @@ namespace Photooptimizer.ToolMenuPanels
                 {
                     BitmapSource previewImage = null;
                     if (preview != null)
-                        previewImage = common.copyImage(new ImageProcessorBitmapSource(preview, 0, preview.GetWidth(), preview.GetHeight()));
+                        previewImage = common.copyImage(new ImageProcessorBitmapSource(preview, Globals.PictureIdOriginal, preview.GetWidth(), preview.GetHeight()));
                     for (int v = m_nEffectMin; v <= m_nEffectMax; v++)
                     {
                         ImageAgeListBoxItem item = new ImageAgeListBoxItem();
                         item.EffectMode = v;
                         item.PreviewImage = previewImage;
                         if (preview != null && v >= 0)
-                            item.EffectImage = common.copyImage(new ImageProcessorBitmapSource(preview, 1000 + v, preview.GetWidth(), preview.GetHeight()));
+                            item.EffectImage = common.copyImage(new ImageProcessorBitmapSource(preview, Globals.PictureIdViewImageBackgroundOffset + v, preview.GetWidth(), preview.GetHeight()));
                         m_aItems.Add(item);
                         if (v == m_nEffectMode)
                             effectListBox.SelectedItem = item;

@@ -496,7 +496,7 @@ namespace Photooptimizer.ToolMenuPanels
 					}
 
 					// Preview image 
-					BitmapSource originalImage = common.copyImage(new ImageProcessorBitmapSource(imageProcessor, 1, imageProcessor.GetWidth(), imageProcessor.GetHeight()));
+					BitmapSource originalImage = common.copyImage(new ImageProcessorBitmapSource(imageProcessor, Globals.PictureIdModified, imageProcessor.GetWidth(), imageProcessor.GetHeight()));
 					effectItem.PreviewImage = originalImage;
 					// The item is added on the UI thread under the lock, rechecking the limit
 					// there, since other items may have arrived meanwhile.
