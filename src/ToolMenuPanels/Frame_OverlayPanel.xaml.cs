@@ -167,7 +167,7 @@ namespace Photooptimizer.ToolMenuPanels
                                 {
                                     using (var FrameOverlayImageProcessor = ParentImageProcessor.CreateImageProcessorPreview(-1))
                                     {
-                                        ulong nCommandid = 1152921504606851096;
+                                        ulong nCommandid = (ulong)MainCommands.image_frame;
                                         FrameOverlayImageProcessor.DoCommand_6i(nCommandid, 1, myitem.EffectMode, 0, 0, 0, 0, 0);
                                         BitmapSource aEffectImage = common.copyImage(new ImageProcessorBitmapSource(FrameOverlayImageProcessor, Globals.PictureIdModified, FrameOverlayImageProcessor.GetWidth(), FrameOverlayImageProcessor.GetHeight()));
                                         myitem.EffectImage = aEffectImage;
