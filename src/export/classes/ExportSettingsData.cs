@@ -23,7 +23,7 @@ namespace Photooptimizer.export.classes
 
             //init JPG Export
             m_jpgSettings.init();
-            m_jpgQualityValue = 92;
+            m_jpgQualityValue = Globals.JPEG_DEFAULT_QUALITY;
             // The combo list is filled before the default is selected, so the default value has a
             // matching entry when the dialog binds.
             m_jpgSettings.FillDisplayComboList(m_ChromaComboList);
@@ -315,14 +315,14 @@ namespace Photooptimizer.export.classes
         private bool m_removeMetaDataChecked;
 
         // JPG
-        private int  m_jpgQualityValue = 92;
+        private int  m_jpgQualityValue = Globals.JPEG_DEFAULT_QUALITY;
         private string m_SelectedChromaComboValue;
         private List<string> m_ChromaComboList = new List<string>();
 
         // PNG
         private int m_ImageColorTypeCode;
         private bool m_PngRemoveAlphaChecked;
-        private int m_CompressionLevelSliderValue = 7;
+        private int m_CompressionLevelSliderValue = Globals.REG_EXPORT_PNG_DEFAULTCOMPRESSIONLEVEL;
         private bool m_ImageHasAlphaChannel = true;
         private string m_pngSelectedPresetComboValue;
         private List<string> m_pngPresetComboList = new List<string>();
@@ -332,7 +332,7 @@ namespace Photooptimizer.export.classes
         // Webp
         private string m_SelectedPresetComboValue;
         private bool m_WebPLosslessChecked;
-        private int m_WEBPCompressionLevelSliderValue = 75;
+        private int m_WEBPCompressionLevelSliderValue = Globals.REG_EXPORT_WEBP_DEFAULT_QUALITY;
         private List<string> m_PresetComboList = new List<string>();
         private bool m_webpQualityEnabled = true;
 
