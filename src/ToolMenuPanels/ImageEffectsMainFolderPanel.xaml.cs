@@ -168,8 +168,8 @@ namespace Photooptimizer.ToolMenuPanels
 
             m_aRootFolders.Add(sFolderPath);
             // Segment count of the root path, e.g. "C:\Luts\Mine" gives 3.
-            var dummy = sFolderPath.Split(Path.DirectorySeparatorChar);
-            m_aActualFolderDepths.Add(dummy.Length);
+            var aPathSegments = sFolderPath.Split(Path.DirectorySeparatorChar);
+            m_aActualFolderDepths.Add(aPathSegments.Length);
         }
 
         public Boolean InitParams(MainCommands command, PO_CommandParamInfoObject ParamInfo, Int32 nUserValue)
@@ -375,7 +375,7 @@ namespace Photooptimizer.ToolMenuPanels
 
         public Boolean CheckFolderDepth(String sFullpath)
         {
-            var dummy = sFullpath.Split(Path.DirectorySeparatorChar);
+            var aPathSegments = sFullpath.Split(Path.DirectorySeparatorChar);
             Int32 nRootDepth = 0;
             // When several roots are prefixes of the path, the last match in the list sets the
             // depth.
@@ -391,7 +391,7 @@ namespace Photooptimizer.ToolMenuPanels
             // tree are ignored. Example: root "C:\Luts" is stored with depth 2;
             // "C:\Luts\a\b\c\d\e" splits into 7 segments, 7 - 2 = 5 passes, one more level fails.
             // A path under no root keeps depth 0 and is measured from the drive.
-            return ((dummy.Length - nRootDepth) < 6);
+            return ((aPathSegments.Length - nRootDepth) < 6);
         }
 
         //------FILE events
