@@ -90,11 +90,11 @@ namespace Photooptimizer.printing.classes
 
                 if(async)
                 {
-                    int angle = 0;
+                    int nErrorCode = 0;
                     // Async loading uses a fixed 384 pixel thumbnail, and the image is assigned on
                     // the control's dispatcher because WPF elements may only be touched on their
                     // own thread.
-                    BitmapSource thumb = PoApp.Instance.LoadThumbnail(Uris[nImages], 384, ref angle);
+                    BitmapSource thumb = PoApp.Instance.LoadThumbnail(Uris[nImages], 384, ref nErrorCode);
                     visual.Dispatcher.BeginInvoke(new Action(() =>
                        {
                            // A picture whose orientation differs from the cell orientation is
@@ -113,8 +113,8 @@ namespace Photooptimizer.printing.classes
                     // 550. PicturesPerColumn must not be 0, and neither may PicturesPerPage /
                     // PicturesPerColumn.
                     int maxDim = (int)Math.Max(m_pageSize.Width / m_PicturesPerColumn, m_pageSize.Height / (m_picturesPerPage / m_PicturesPerColumn));
-                    int angle = -1;
-                    BitmapSource thumb = PoApp.Instance.LoadThumbnail(Uris[nImages], maxDim, ref angle);
+                    int nErrorCode = -1;
+                    BitmapSource thumb = PoApp.Instance.LoadThumbnail(Uris[nImages], maxDim, ref nErrorCode);
 
                     if (((thumb.Width < thumb.Height) && !portrait) || ((thumb.Width > thumb.Height) && portrait))
                         image.LayoutTransform = new RotateTransform(90);
@@ -295,11 +295,11 @@ namespace Photooptimizer.printing.classes
                 if (fieldInfo == null)
                     break;
 
-                ContentControl image = (ContentControl)fieldInfo.GetValue(visual);
+                ContentControl spacer = (ContentControl)fieldInfo.GetValue(visual);
                 if(horizontal)
-                    image.Height = hSpacingFactor * pageSize.Height;
+                    spacer.Height = hSpacingFactor * pageSize.Height;
                 else
-                    image.Width = vSpacingFactor * pageSize.Width;
+                    spacer.Width = vSpacingFactor * pageSize.Width;
                 nSpacers++;
             }
         }
