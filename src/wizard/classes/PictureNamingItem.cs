@@ -44,13 +44,13 @@ namespace Photooptimizer.wizard.classes
             PhotoURI = uri;
 
             var nativePath = Pathes.UriToNativePath(uri);
-            int nProductPos = nativePath.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+            int nFileNamePos = nativePath.LastIndexOf(Path.DirectorySeparatorChar) + 1;
             string strFileName = "";
 
             // A path ending in a separator leaves the file name empty.
-            if (nProductPos < nativePath.Length)
+            if (nFileNamePos < nativePath.Length)
             {
-                strFileName = nativePath.Substring(nProductPos);
+                strFileName = nativePath.Substring(nFileNamePos);
             }
 
             int nExtensionPos = strFileName.LastIndexOf('.');
