@@ -103,10 +103,10 @@ namespace Photooptimizer.wizard.classes
                 if (this.CancellationPending) break;
 
                 //before uploading anything we need to resize the image as specified
-                int xcode = 0;
-                var resizedUri = common.convertAndResizePicture(item.PhotoURI, data, ref xcode);
+                int nErrorCode = 0;
+                var resizedUri = common.convertAndResizePicture(item.PhotoURI, data, ref nErrorCode);
                 // Any of a null result, an empty URI or a non-OK status counts as a failed resize.
-                if (null == resizedUri || resizedUri.IsEmpty || PhotoOptimizerException.STATUS_OK != xcode)
+                if (null == resizedUri || resizedUri.IsEmpty || PhotoOptimizerException.STATUS_OK != nErrorCode)
                 {
                     log.Error("could not resize image: " + item.PhotoURI);
 
