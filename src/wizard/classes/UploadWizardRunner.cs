@@ -50,12 +50,12 @@ namespace Photooptimizer.wizard.classes
 
             if (window.ShowDialog().GetValueOrDefault())
             {
-                int options = settingsDialog.GetMode();
+                int nMode = settingsDialog.GetMode();
                 // A negative mode means nothing was chosen, so no wallpaper is set even after the
                 // dialog was confirmed.
-                if (options >= 0)
+                if (nMode >= 0)
                 {
-                    mainWindow.ExportImageAsWallpaper(options);
+                    mainWindow.ExportImageAsWallpaper(nMode);
                 }
             }
         }
