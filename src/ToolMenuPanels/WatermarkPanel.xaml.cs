@@ -241,19 +241,19 @@ namespace Photooptimizer.ToolMenuPanels
             {
                 if (m_data.UserUri == null)
                 {
-                    string pathCompleteMessage = Lang._("Photooptimizer.Mainwindow.WatermarkNoImage.Message", "Please select an image to continue.");
+                    string sMessage = Lang._("Photooptimizer.Mainwindow.WatermarkNoImage.Message", "Please select an image to continue.");
                     string title = Lang._("Photooptimizer.Mainwindow.WatermarkNoImage.Caption", "Error");
 
-                    new POMessagebox(title, pathCompleteMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
+                    new POMessagebox(title, sMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
                     return false;
                 }
 
                 if (PoApp.Instance.FileExists(m_data.UserUri) == false)
                 {
-                    string pathCompleteMessage = Lang._("Photooptimizer.Mainwindow.WatermarkInvalidImage.Message", "The selected image no longer exists.");
+                    string sMessage = Lang._("Photooptimizer.Mainwindow.WatermarkInvalidImage.Message", "The selected image no longer exists.");
                     string title = Lang._("Photooptimizer.Mainwindow.WatermarkInvalidImage.Caption", "Error");
 
-                    new POMessagebox(title, pathCompleteMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
+                    new POMessagebox(title, sMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
                     return false;
                 }
             }
@@ -261,10 +261,10 @@ namespace Photooptimizer.ToolMenuPanels
             {
                 if (m_data.UserText.Length == 0)
                 {
-                    string pathCompleteMessage = Lang._("Photooptimizer.Mainwindow.WatermarkTextMissing.Message", "Please enter some text.");
+                    string sMessage = Lang._("Photooptimizer.Mainwindow.WatermarkTextMissing.Message", "Please enter some text.");
                     string title = Lang._("Photooptimizer.Mainwindow.WatermarkTextMissing.Caption", "Error");
 
-                    new POMessagebox(title, pathCompleteMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
+                    new POMessagebox(title, sMessage, POMessagebox.MessageImage.Error, POMessagebox.MessageButton.OK, "").HandleShowModal();
                     return false;
                 }
             }
