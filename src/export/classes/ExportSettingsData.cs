@@ -186,12 +186,12 @@ namespace Photooptimizer.export.classes
 
         /// <summary>
         /// Called once the image is known; refreshes the remove-alpha checkbox visibility, which
-        /// depends on nAlphaChannel.
+        /// depends on bHasAlphaChannel.
         /// </summary>
-        public void initColorDataValues(int nColorTypeCode, bool nAlphaChannel)
+        public void initColorDataValues(int nColorTypeCode, bool bHasAlphaChannel)
         {
             m_ImageColorTypeCode = nColorTypeCode;
-            m_ImageHasAlphaChannel = nAlphaChannel;
+            m_ImageHasAlphaChannel = bHasAlphaChannel;
             notifyPropertyChanged("RemoveAlphaCheckboxVisibility");
         }
 
