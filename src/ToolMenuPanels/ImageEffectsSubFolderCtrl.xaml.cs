@@ -62,7 +62,7 @@ namespace Photooptimizer.ToolMenuPanels
 		private object m_ListsLock = new object();
 
 		private bool m_bWatchSubDirs;
-		private bool m_bIsSubolder;
+		private bool m_bIsSubFolder;
 
 		private Peru.Uri m_ActualPictureUri;
 
@@ -80,7 +80,7 @@ namespace Photooptimizer.ToolMenuPanels
 
 			m_sFullPath = Globals.CorrectFolderName(sRootFolder);
 			m_bWatchSubDirs = bWatchSubDirs;
-			m_bIsSubolder = bIsSubFolder;
+			m_bIsSubFolder = bIsSubFolder;
 			m_sDirName = new DirectoryInfo(sRootFolder).Name;
 
 			Title.Content = m_sDirName;

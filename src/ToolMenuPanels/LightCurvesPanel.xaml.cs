@@ -43,7 +43,7 @@ namespace Photooptimizer.ToolMenuPanels
 		{
 		}
 
-		public bool InitParams(MainCommands command, PO_CommandParamInfoObject ParamInfo, int nUserValu)
+		public bool InitParams(MainCommands command, PO_CommandParamInfoObject ParamInfo, int nUserValue)
 		{
 			// Init value
 			Value1Slider.Value = 0;

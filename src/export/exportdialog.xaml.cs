@@ -483,9 +483,9 @@ namespace Photooptimizer.export
                         // format.
                         if (m_ActualMetaDataSizes[nFormat] < 0)
                         {
-                            using (PO_CommandParametersObject metadataCalclatingSettings = CreateExportSettings(true, false, null))
+                            using (PO_CommandParametersObject metadataCalculatingSettings = CreateExportSettings(true, false, null))
                             {
-                                nResultMetaSize = m_ImageProcessorObject.exporttool_tryGuessExifDataSize(metadataCalclatingSettings);
+                                nResultMetaSize = m_ImageProcessorObject.exporttool_tryGuessExifDataSize(metadataCalculatingSettings);
                             }
                         }
                     }

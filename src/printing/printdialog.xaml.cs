@@ -295,7 +295,7 @@ namespace Photooptimizer.printing
             m_data.LeftMargin = PrintingPageData.DefaultMargin;
         }
 
-        private void ButtonRIghtReset_Click(Object sender, EventArgs e)
+        private void ButtonRightReset_Click(Object sender, EventArgs e)
         {
             m_data.RightMargin = PrintingPageData.DefaultMargin;
         }

@@ -68,16 +68,16 @@ namespace Photooptimizer.wizard
                     return false;
                 }
             }
-            ReceipientTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+            RecipientTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
             SubjectTextBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
             // Recipient and subject share one message, and focus always goes to the recipient box
             // even if only the subject failed.
-            if (!ReceipientTextBox.GetBindingExpression(TextBox.TextProperty).ValidateWithoutUpdate() || !SubjectTextBox.GetBindingExpression(TextBox.TextProperty).ValidateWithoutUpdate())
+            if (!RecipientTextBox.GetBindingExpression(TextBox.TextProperty).ValidateWithoutUpdate() || !SubjectTextBox.GetBindingExpression(TextBox.TextProperty).ValidateWithoutUpdate())
             {
                 string msgText = Lang._("Photooptimizer.wizard.MainSettingsPage.EmptyField.Message", "Please enter a valid e-mail address and subject for the mail.");
                 POMessagebox msg = new POMessagebox(Lang._("Photooptimizer.wizard.MainSettingsPage.EmptyField.Caption", "E-mail address or subject missing"), msgText, POMessagebox.MessageImage.Information, POMessagebox.MessageButton.OK);
                 msg.HandleShowModal();
-                ReceipientTextBox.Focus();
+                RecipientTextBox.Focus();
                 return false;
             }
             return true;
