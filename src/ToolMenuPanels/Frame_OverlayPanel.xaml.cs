@@ -167,16 +167,13 @@ namespace Photooptimizer.ToolMenuPanels
                                 {
                                     using (var FrameOverlayImageProcessor = ParentImageProcessor.CreateImageProcessorPreview(-1))
                                     {
-                                        ulong nCommandid = (ulong)MainCommands.image_frame;
-                                        FrameOverlayImageProcessor.DoCommand_6i(nCommandid, 1, myitem.EffectMode, 0, 0, 0, 0, 0);
-                                        BitmapSource aEffectImage = common.copyImage(new ImageProcessorBitmapSource(FrameOverlayImageProcessor, Globals.PictureIdModified, FrameOverlayImageProcessor.GetWidth(), FrameOverlayImageProcessor.GetHeight()));
-                                        myitem.EffectImage = aEffectImage;
+                                        FrameOverlayImageProcessor.DoCommand_6i((ulong)MainCommands.image_frame, 1, myitem.EffectMode, 0, 0, 0, 0, 0);
+                                        myitem.EffectImage = common.copyImage(new ImageProcessorBitmapSource(FrameOverlayImageProcessor, Globals.PictureIdModified, FrameOverlayImageProcessor.GetWidth(), FrameOverlayImageProcessor.GetHeight()));
                                     }
                                 }
                                 if (input.MyMainCommand == MainCommands.image_overlay)
                                 {
-                                    BitmapSource aEffectImage = common.copyImage(new ImageProcessorBitmapSource(ParentImageProcessor, Globals.PictureIdViewImageOverlayOffset + myitem.EffectMode, ParentImageProcessor.GetWidth(), ParentImageProcessor.GetHeight()));
-                                    myitem.EffectImage = aEffectImage;
+                                    myitem.EffectImage = common.copyImage(new ImageProcessorBitmapSource(ParentImageProcessor, Globals.PictureIdViewImageOverlayOffset + myitem.EffectMode, ParentImageProcessor.GetWidth(), ParentImageProcessor.GetHeight()));
                                 }                                
 
                                 myitem.PreviewImage = common.copyImage(new ImageProcessorBitmapSource(ParentImageProcessor, Globals.PictureIdOriginal, ParentImageProcessor.GetWidth(), ParentImageProcessor.GetHeight()));

@@ -496,8 +496,7 @@ namespace Photooptimizer.ToolMenuPanels
 					}
 
 					// Preview image 
-					BitmapSource originalImage = common.copyImage(new ImageProcessorBitmapSource(imageProcessor, Globals.PictureIdModified, imageProcessor.GetWidth(), imageProcessor.GetHeight()));
-					effectItem.PreviewImage = originalImage;
+					effectItem.PreviewImage = common.copyImage(new ImageProcessorBitmapSource(imageProcessor, Globals.PictureIdModified, imageProcessor.GetWidth(), imageProcessor.GetHeight()));
 					// The item is added on the UI thread under the lock, rechecking the limit
 					// there, since other items may have arrived meanwhile.
 					Application.Current.Dispatcher.Invoke(new Action(delegate
