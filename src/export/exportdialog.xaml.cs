@@ -514,8 +514,7 @@ namespace Photooptimizer.export
             // with show indicator
 
             WorkerThread.Start();
-            Storyboard showIndicatorStoryboard = (Storyboard)Resources["ShowProgressIndicator"];
-            BeginStoryboard(showIndicatorStoryboard);
+            BeginStoryboard((Storyboard)Resources["ShowProgressIndicator"]);
             
             // The UI thread waits in 50 ms steps and pumps pending messages in between, so the
             // progress indicator can appear and the window keeps repainting while the worker runs.
@@ -526,8 +525,7 @@ namespace Photooptimizer.export
                     ((Common.AshApplication)Application.Current).DoEvents();
             }
             m_bPreviewRunning = false;
-            Storyboard hideIndicatorStoryboard = (Storyboard)Resources["HideProgressIndicator"];
-            BeginStoryboard(hideIndicatorStoryboard);
+            BeginStoryboard((Storyboard)Resources["HideProgressIndicator"]);
 
             // A negative value from either call means the conversion failed. The label is cleared,
             // the preview is left unchanged, and the negative value is shown as the error code.
@@ -715,8 +713,7 @@ namespace Photooptimizer.export
             // with show indicator
 
             SaveThread.Start();
-            Storyboard showIndicatorStoryboard = (Storyboard)Resources["ShowProgressIndicator"];
-            BeginStoryboard(showIndicatorStoryboard);
+            BeginStoryboard((Storyboard)Resources["ShowProgressIndicator"]);
 
             // As with the preview, messages are pumped while the save thread runs.
             while ((SaveThread.Join(50) == false) && (SaveThread.IsAlive))
@@ -724,8 +721,7 @@ namespace Photooptimizer.export
                 if (Application.Current != null)
                     ((Common.AshApplication)Application.Current).DoEvents();
             }
-            Storyboard hideIndicatorStoryboard = (Storyboard)Resources["HideProgressIndicator"];
-            BeginStoryboard(hideIndicatorStoryboard);
+            BeginStoryboard((Storyboard)Resources["HideProgressIndicator"]);
 
             if (nErrorCode < 0)
             {
