@@ -737,7 +737,7 @@ namespace Photooptimizer
         }
 
         /// <summary>
-        /// Window procedure hook. Only messages 1892 and 1942 are marked handled. Everything else,
+        /// Window procedure hook. Only WM_USER_TEST_HANDLE and WM_USER_PROGRESS are marked handled. Everything else,
         /// and anything that throws, returns IntPtr.Zero with handled left unchanged, so WPF
         /// processes it normally.
         /// </summary>
@@ -748,14 +748,14 @@ namespace Photooptimizer
                 switch (msg)
                 {
                     // Request from other instances of this exe => Bring this process  to top
-                    case 1892:
+                    case Globals.WM_USER_TEST_HANDLE:
                         // The fixed return value is the reply another instance gets for its
-                        // message 1892. Changing it would break the exchange between instances.
+                        // WM_USER_TEST_HANDLE message. Changing it would break the exchange between instances.
                         handled = true;
-                        return new IntPtr(874188716);
+                        return new IntPtr(Globals.SECURITY_VALUE);
 
                     // Intercept Progress event messages out from Photooptimizer.Interop
-                    case 1942:
+                    case Globals.WM_USER_PROGRESS:
                         // lParam carries the progress value and wParam the image-changes flag.
                         // Both are truncated to 32 bits.
                         Int32 nParam1 = (Int32)lParam;
