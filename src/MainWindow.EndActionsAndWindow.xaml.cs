@@ -1115,8 +1115,8 @@ namespace Photooptimizer
 							// if none had been optimized, just return -1 and show an info
 							e.Result = m_ActualImageProcessor.DoAICOptimization();
 
-							m_ActualImageProcessor.DoCommand(72075186223974529);
-							m_ActualImageProcessor.DoCommand(72075186223974401);
+							m_ActualImageProcessor.DoCommand((ulong)MainCommands.autocontrast);
+							m_ActualImageProcessor.DoCommand((ulong)MainCommands.autonormalize);
 						}
                     }
                     catch (Exception e1)
