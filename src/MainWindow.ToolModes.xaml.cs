@@ -587,7 +587,7 @@ namespace Photooptimizer
 
         #region Animation Handler
 
-        private void ninePatchImage1_MouseDown(object sender, MouseButtonEventArgs e)
+        private void progressAbortIndicator_MouseDown(object sender, MouseButtonEventArgs e)
 {
    
   // Clicking the progress overlay over the main picture aborts batch processing.
