@@ -143,7 +143,7 @@ namespace Photooptimizer
                                 string sConfirmationText = Lang._("Photooptimizer.Mainwindow.WatermarkDone.Message",
                                     "The watermark effect has already been applied to the current image. \n\nContinue anyway?");
 
-                                POMessagebox overlayConfirm = new POMessagebox(
+                                POMessagebox watermarkConfirm = new POMessagebox(
 
                                     Lang._("Photooptimizer.Mainwindow.WatermarkDone.Caption", "Warning"),
 
@@ -157,7 +157,7 @@ namespace Photooptimizer
                                 );
 
                                 // A false result means the user chose No.
-                                if (!overlayConfirm.HandleShowModalDarkenParent())
+                                if (!watermarkConfirm.HandleShowModalDarkenParent())
                                 {
                                     bReturn = false;
                                     // The user has clicked NO, so cancel the settings
@@ -232,7 +232,7 @@ namespace Photooptimizer
                         "already been applied to the current image.\n\nContinue anyway?");
                                   
 
-                                POMessagebox overlayConfirm = new POMessagebox(
+                                POMessagebox imageAgeConfirm = new POMessagebox(
                                     
                                     Lang._("Photooptimizer.Mainwindow.ImageAgeDone.Caption", "Warning"),
                                     
@@ -245,7 +245,7 @@ namespace Photooptimizer
                                     String.Empty
                                 );
 
-                                if (!overlayConfirm.HandleShowModalDarkenParent())
+                                if (!imageAgeConfirm.HandleShowModalDarkenParent())
                                 {
                                     bReturn = false;
                                     // The user has clicked NO, so cancel the settings
@@ -274,7 +274,7 @@ namespace Photooptimizer
                                 string sConfirmationText = Lang._("Photooptimizer.Mainwindow.ImageFrameDone.Message"
                                   , "The frame effect has already been applied to the current image.\n\nContinue anyway?");
                                    
-                                POMessagebox overlayConfirm = new POMessagebox(
+                                POMessagebox imageFrameConfirm = new POMessagebox(
                                     
                                     Lang._("Photooptimizer.Mainwindow.ImageFrameDone.Caption"
                                       , "Warning"),
@@ -288,7 +288,7 @@ namespace Photooptimizer
                                     String.Empty
                                 );
 
-                                if (!overlayConfirm.HandleShowModalDarkenParent())
+                                if (!imageFrameConfirm.HandleShowModalDarkenParent())
                                 {
                                     bReturn = false;
                                     // The user has clicked NO, so cancel the settings
@@ -884,7 +884,7 @@ public int HandleDoCommand6iEndlessProgress(ulong nCommand, int nParamCount,
     return -1;
   }
   int nResult = 0;
-  Thread cloneIntoSelectionThread = new Thread(delegate()
+  Thread handleCommandThread = new Thread(delegate()
     {
       try
       {
@@ -895,14 +895,14 @@ public int HandleDoCommand6iEndlessProgress(ulong nCommand, int nParamCount,
         log.Exception(ex);
       }
     });
-  cloneIntoSelectionThread.SetApartmentState(ApartmentState.STA);
-  cloneIntoSelectionThread.Priority = ThreadPriority.Normal;
-  cloneIntoSelectionThread.Start();
+  handleCommandThread.SetApartmentState(ApartmentState.STA);
+  handleCommandThread.Priority = ThreadPriority.Normal;
+  handleCommandThread.Start();
 
   ShowMainProgress(true, ProgressBarMode.none, true);
   // Polls every 50 ms and pumps UI events, so the interface stays responsive until the command
   // finishes.
-  while (!cloneIntoSelectionThread.Join(50) && cloneIntoSelectionThread.IsAlive)
+  while (!handleCommandThread.Join(50) && handleCommandThread.IsAlive)
   {
     if (Application.Current != null)
     {
