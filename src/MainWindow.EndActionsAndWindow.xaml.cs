@@ -758,16 +758,16 @@ namespace Photooptimizer
                     case Globals.WM_USER_PROGRESS:
                         // lParam carries the progress value and wParam the image-changes flag.
                         // Both are truncated to 32 bits.
-                        Int32 nParam1 = (Int32)lParam;
-                        Int32 nParam2 = (Int32)wParam;
+                        Int32 nProgress = (Int32)lParam;
+                        Int32 nImageChanges = (Int32)wParam;
                         // Any value of 99 or more counts as finished. For example, 99 or 100 hides
                         // the progress and refreshes images, while 50 only shows the endless
                         // progress.
-                        if (nParam1 >= 99)
+                        if (nProgress >= 99)
                         {
                             // The first argument is always 1 here, so a finished progress always
                             // refreshes the cached transition image and plays the fast transition.
-                            HandleProgress100(1, nParam2);
+                            HandleProgress100(1, nImageChanges);
                         }
                         else
                         {
@@ -795,7 +795,7 @@ namespace Photooptimizer
         /// mainView's dispatcher. Failures are logged and reported as error -100. The return value
         /// is always 0.
         /// </summary>
-        private Int32 HandleProgress100(Int32 nParam1, Int32 nImageChanges)
+        private Int32 HandleProgress100(Int32 nUseTransition, Int32 nImageChanges)
         {
             ShowMainProgress(false, ProgressBarMode.none, false);
             this.UpdateLayout();
@@ -805,7 +805,7 @@ namespace Photooptimizer
                 {
                     try
                     {
-                        if (nParam1 == 1)
+                        if (nUseTransition == 1)
                         {
                             updateCachedImageForTransition();
                         }
@@ -828,7 +828,7 @@ namespace Photooptimizer
                             updateImages(true, true, true);
                         }
 
-                        if (nParam1 == 1)
+                        if (nUseTransition == 1)
                         {
                             BeginStoryboard((Storyboard)Resources["ImageChangedTransitionFast"]);
                             mainView.doInvalidateVisual();
