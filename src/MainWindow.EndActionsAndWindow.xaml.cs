@@ -427,7 +427,7 @@ namespace Photooptimizer
         public int handleResizableLiveActionEndActionEndlessProgress(bool bBreak)
         {
             int nResult = 0;
-            Thread simulateThread = new Thread(() =>
+            Thread endLiveActionThread = new Thread(() =>
             {
                 try
                 {
@@ -441,15 +441,15 @@ namespace Photooptimizer
                 }
             });
 
-            simulateThread.SetApartmentState(ApartmentState.STA);
-            simulateThread.Priority = ThreadPriority.Normal;
+            endLiveActionThread.SetApartmentState(ApartmentState.STA);
+            endLiveActionThread.Priority = ThreadPriority.Normal;
 
-            simulateThread.Start();
+            endLiveActionThread.Start();
 
             ShowMainProgress(true, ProgressBarMode.none, true);
             // Join(50) returns false while the thread runs. IsAlive is also checked so the loop
             // stops as soon as the thread is gone.
-            while (simulateThread.Join(50) == false && simulateThread.IsAlive)
+            while (endLiveActionThread.Join(50) == false && endLiveActionThread.IsAlive)
             {
                 // Application.Current can be null during shutdown. In that case this only waits,
                 // without pumping messages.
@@ -961,11 +961,11 @@ namespace Photooptimizer
                  "The program has created backups from all modified files." +
                  "\n\nDo you want these backup files to be deleted? If they are deleted then you cannot undo the changes made to your files anymore.\n\nDelete these backup files?");
 
-            POMessagebox poDoubleImagemessagebox = new POMessagebox(Lang._("Photooptimizer.Mainwindow.deleteSessionBackups.Caption", "Delete backups?"),
+            POMessagebox poDeleteBackupsMessagebox = new POMessagebox(Lang._("Photooptimizer.Mainwindow.deleteSessionBackups.Caption", "Delete backups?"),
                 szQuestion,
                 POMessagebox.MessageImage.Question, POMessagebox.MessageButton.YesNo, "");
 
-            bool bdeleteSessionBackup = poDoubleImagemessagebox.HandleShowModalDarkenParent();
+            bool bdeleteSessionBackup = poDeleteBackupsMessagebox.HandleShowModalDarkenParent();
             if (bdeleteSessionBackup)
             {
                 PoApp.Instance.DeleteSessionBackups();
@@ -1105,8 +1105,8 @@ namespace Photooptimizer
             {
 
 
-                POBackgroundWorker simulateWorker = new POBackgroundWorker(false);
-                simulateWorker.DoWork += delegate (object s, DoWorkEventArgs e)
+                POBackgroundWorker optimizeWorker = new POBackgroundWorker(false);
+                optimizeWorker.DoWork += delegate (object s, DoWorkEventArgs e)
                 {
                     try
                     {
@@ -1125,7 +1125,7 @@ namespace Photooptimizer
                     }
                 };
 
-                simulateWorker.RunWorkerCompleted += delegate (object s, RunWorkerCompletedEventArgs e)
+                optimizeWorker.RunWorkerCompleted += delegate (object s, RunWorkerCompletedEventArgs e)
                 {
                     // e.Result stays null if the processor became null or the work threw. No
                     // feedback is shown then.
@@ -1157,7 +1157,7 @@ namespace Photooptimizer
 
 
                 ShowMainProgress(true, ProgressBarMode.none, true);
-                simulateWorker.RunWorkerAsync();
+                optimizeWorker.RunWorkerAsync();
 			
             }
         }
