@@ -1050,17 +1050,17 @@ namespace Photooptimizer
 
 
                 m_LastFirstColumnLength = FirstColumn.Width;
-                double fFirstWidth = FirstRow.Height.Value;
-                double fSecondWidth = SecondRow.Height.Value;
-                double fCompleteWidth = fFirstWidth + fSecondWidth;
+                double fFirstSize = FirstRow.Height.Value;
+                double fSecondSize = SecondRow.Height.Value;
+                double fCompleteSize = fFirstSize + fSecondSize;
                 // Splitter positions are stored as whole percentages. For example, star heights 1
                 // and 3 give round(1/4*100) = 25.
-                PoApp.Instance.StoreInt(Globals.REG_FIRSTROWHEIGHT, common.roundToInt(fFirstWidth / fCompleteWidth * 100.0));
+                PoApp.Instance.StoreInt(Globals.REG_FIRSTROWHEIGHT, common.roundToInt(fFirstSize / fCompleteSize * 100.0));
 
-                fFirstWidth = FirstColumn.Width.Value;
-                fSecondWidth = SecondColumn.Width.Value;
-                fCompleteWidth = fFirstWidth + fSecondWidth;
-                PoApp.Instance.StoreInt(Globals.REG_FIRSTCOLUMNWIDTH, common.roundToInt(fFirstWidth / fCompleteWidth * 100.0));
+                fFirstSize = FirstColumn.Width.Value;
+                fSecondSize = SecondColumn.Width.Value;
+                fCompleteSize = fFirstSize + fSecondSize;
+                PoApp.Instance.StoreInt(Globals.REG_FIRSTCOLUMNWIDTH, common.roundToInt(fFirstSize / fCompleteSize * 100.0));
 
                 PoApp.Instance.StoreInt(Globals.REG_WINDOW_RECT_X, (int)Left);
                 PoApp.Instance.StoreInt(Globals.REG_WINDOW_RECT_Y, (int)Top);
