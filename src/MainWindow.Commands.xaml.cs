@@ -584,7 +584,7 @@ namespace Photooptimizer
 
         public void HandleMainCommands(classes.MainCommands command, bool isToolbarAction = false)
         {
-            var swoufCommand = classes.MainCommands.none;
+            var previousActionCommand = classes.MainCommands.none;
 
             // A direct command that is not toolbar-allowed, or any toolbar action, closes the open
             // tool menus. A toolbar-allowed direct command that differs from the last action
@@ -597,7 +597,7 @@ namespace Photooptimizer
                 if (bDirectCommand && bToolbarAllowed && m_lastActionCommand != command)
                 {
                     // in this case this is a reexcution of a last toolmenu command, so it should keep open and also catch the undo-command if available
-                    swoufCommand = m_lastActionCommand;
+                    previousActionCommand = m_lastActionCommand;
                 }
                 // handle tabmenu items
                 mainToolMenu.closeAllActions(false);
@@ -672,19 +672,19 @@ namespace Photooptimizer
                 else
                 {
                     // command could be an undo, so handle the undocommand
-                    if (swoufCommand!= classes.MainCommands.none)
+                    if (previousActionCommand!= classes.MainCommands.none)
                     {
                         doCommand(command);
-                        var SWOUFmmCommand = mainToolMenu.getMainTabMenuFromCommand(swoufCommand);
+                        var previousActionTabCommand = mainToolMenu.getMainTabMenuFromCommand(previousActionCommand);
                         // Unless the tab command carries stayopenUndoPrefix, the undo runs and the
                         // tab menu stays closed.
-                        if (((ulong)SWOUFmmCommand & classes.Globals.stayopenUndoPrefix) != classes.Globals.stayopenUndoPrefix)
+                        if (((ulong)previousActionTabCommand & classes.Globals.stayopenUndoPrefix) != classes.Globals.stayopenUndoPrefix)
                         {
                             // ums so not possible. Sometims the action should only be executed or sometimes the tabwindow should stay open
                             return;
                         }
-                        HandleCheckMode(SWOUFmmCommand);
-                        var mainmenu2 = mainToolMenu.getItem(SWOUFmmCommand);
+                        HandleCheckMode(previousActionTabCommand);
+                        var mainmenu2 = mainToolMenu.getItem(previousActionTabCommand);
                         if (mainmenu2 != null)
                         {
                             if (!mainmenu2.getState())
