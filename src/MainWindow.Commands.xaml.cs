@@ -863,8 +863,8 @@ namespace Photooptimizer
 
             // The setting defaults to 1, so the system print dialog is used unless it has been
             // explicitly set to 0.
-            var sUseSystemPrintDialog = Instance.LoadInt(classes.Globals.REG_USESYSTEMPRINTDIALOG, 1);
-            var bUseSystemDialog = sUseSystemPrintDialog != 0;
+            var nUseSystemPrintDialog = Instance.LoadInt(classes.Globals.REG_USESYSTEMPRINTDIALOG, 1);
+            var bUseSystemDialog = nUseSystemPrintDialog != 0;
 
             
             
