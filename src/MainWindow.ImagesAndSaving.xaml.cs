@@ -790,14 +790,14 @@ namespace Photooptimizer
             myFileDialogSave.FilterIndex = 0;
 
             String sInitialDir = sDefaultFolder;
-            // Despite its name this holds the last save-as path; it is used as the start folder
+            // This holds the last save-as path; it is used as the start folder
             // only if it exists as a folder.
-            string sReturnExtension = LoadString(Globals.REG_LAST_SAVEAS_DIRECTORY, string.Empty);
-            if (!string.IsNullOrEmpty(sReturnExtension))
+            string sLastSaveAsPath = LoadString(Globals.REG_LAST_SAVEAS_DIRECTORY, string.Empty);
+            if (!string.IsNullOrEmpty(sLastSaveAsPath))
             {
                 //only update folder, if it exists
-                if (Peru.System.FolderExists(new Uri(sReturnExtension)))
-                    sInitialDir = sReturnExtension;
+                if (Peru.System.FolderExists(new Uri(sLastSaveAsPath)))
+                    sInitialDir = sLastSaveAsPath;
             }
 
             myFileDialogSave.InitialDirectory = sInitialDir;
@@ -885,14 +885,14 @@ namespace Photooptimizer
             if (Pathes.HasParentFolder(initialPath))
                 initialPath = Pathes.GetParentFolderUri(initialPath);
 
-            string sReturnExtension = LoadString(Globals.REG_LAST_SAVEAS_DIRECTORY, string.Empty);
-            if (!string.IsNullOrEmpty(sReturnExtension))
+            string sLastSaveAsPath = LoadString(Globals.REG_LAST_SAVEAS_DIRECTORY, string.Empty);
+            if (!string.IsNullOrEmpty(sLastSaveAsPath))
             {
-                Uri uriReturn = new Uri(sReturnExtension);
+                Uri uriLastSaveAsPath = new Uri(sLastSaveAsPath);
 
                 //only update folder, if it exists
-                if (Peru.System.FolderExists(uriReturn))
-                    initialPath = uriReturn;
+                if (Peru.System.FolderExists(uriLastSaveAsPath))
+                    initialPath = uriLastSaveAsPath;
             }
 
             myFileDialogSave.InitialDirectory = Pathes.UriToNativePath(initialPath);
