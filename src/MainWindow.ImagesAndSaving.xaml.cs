@@ -979,11 +979,11 @@ namespace Photooptimizer
                         else
                         {
                             //we use exact the given Filename because it should not differ in the name
-                            String filenameInNewBmp = System.IO.Path.GetFullPath(myFileDialogSave.FileName);
+                            String savedFilePath = System.IO.Path.GetFullPath(myFileDialogSave.FileName);
 
                             //we asume the new bmp is in the same folder 
-                            Uri newFolderUri = Pathes.NativePathToUri(filenameInNewBmp);
-                            setCurrentFolderUri(newFolderUri);
+                            Uri savedFileUri = Pathes.NativePathToUri(savedFilePath);
+                            setCurrentFolderUri(savedFileUri);
                         }
 
                         HandleUpdateEnable();
