@@ -47,11 +47,11 @@ namespace Photooptimizer
             // what they had.
             if (m_MainCommand != 0)
             {
-                string s1 = Assembly.GetExecutingAssembly().FullName;
+                string sAsmName = Assembly.GetExecutingAssembly().FullName;
                 // The pack URI names the executing assembly so the overlays resolve even when this
                 // control is hosted from another assembly.
-                hoveroverlay.ImageSource = new BitmapImage(new Uri("pack://application:,,,/" + s1 + ";component/Resources/view_modes_hover.png"));
-                clickoverlay.ImageSource = new BitmapImage(new Uri("pack://application:,,,/" + s1 + ";component/Resources/view_modes_click.png"));
+                hoveroverlay.ImageSource = new BitmapImage(new Uri("pack://application:,,,/" + sAsmName + ";component/Resources/view_modes_hover.png"));
+                clickoverlay.ImageSource = new BitmapImage(new Uri("pack://application:,,,/" + sAsmName + ";component/Resources/view_modes_click.png"));
                 hoveroverlay.ScaleSizes = new Thickness(7);
                 clickoverlay.ScaleSizes = new Thickness(7);
 
