@@ -673,7 +673,7 @@ namespace Photooptimizer
             try
             {
                 toolbarEditor edit = new toolbarEditor();
-                edit.CenterOnParent(this as Window);
+                edit.CenterOnParent(this);
                 edit.HandleShowModal();
 
                 updateUserToolControl();
@@ -733,7 +733,7 @@ namespace Photooptimizer
             try
             {
                 LanguageDialog dlg = new LanguageDialog("PhotooptimizerCS", "", "");
-                dlg.CenterOnParent(this as Window);
+                dlg.CenterOnParent(this);
                 dlg.Header = new HeaderUserControl();
                 dlg.HandleShowModal();
             }
@@ -760,7 +760,7 @@ namespace Photooptimizer
             // 980x630.
             dlg.Width = w * 0.7;
             dlg.Height = h * 0.7;
-            dlg.CenterOnParent(this as Window);
+            dlg.CenterOnParent(this);
             bool bRet = false;
 
 

@@ -702,8 +702,8 @@ void handleProgressStoryboards(bool bProgressVisible, ProgressBarMode mode)
           // Prepare circleProgressBar
           m_nBatchProcessingOptimizingLevel = -1;
           circleProgressBar.setSelectedImageCount(m_fileListBox.GetSelectedCount());
-          circleProgressBar.setNewProgress((double)0);
-          circleProgressBar.Percentage = (double)0;
+          circleProgressBar.setNewProgress(0);
+          circleProgressBar.Percentage = 0;
           // User feedback on the circle is allowed only while the batch command is autooptimize.
           circleProgressBar.FeedbackAllowed(m_BatchCommand == MainCommands.autooptimize);
           circleProgressBar.Visibility = Visibility.Visible;
