@@ -880,8 +880,7 @@ namespace Photooptimizer
                        ((AshApplication)Application.Current).LogFolderOverridePath = AshInetManager.GetLogPath();
                        ((AshApplication)Application.Current).InitializeLogManager();
 
-                       App app = (App)Application.Current;
-                       app.initLogs();
+                       ((App)Application.Current).initLogs();
 
 
                        InitMainMenu();

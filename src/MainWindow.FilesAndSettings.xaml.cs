@@ -216,8 +216,7 @@ namespace Photooptimizer
         /// </summary>
         private void AddShortCut(KeyGesture Gesture, string sName)
         {
-            CommandBinding r = new CommandBinding(new RoutedCommand(sName, typeof(MainWindow)) { InputGestures = { Gesture } }, ShortCutsExecuted);
-            CommandBindings.Add(r);
+            CommandBindings.Add(new CommandBinding(new RoutedCommand(sName, typeof(MainWindow)) { InputGestures = { Gesture } }, ShortCutsExecuted));
         }
 
 
@@ -917,8 +916,7 @@ namespace Photooptimizer
                         {
                             foreach (string s in asFileNames)
                             {
-                                Peru.Uri f = Peru.Pathes.NativePathToUri(s);
-                                aFiles.Add(f);
+                                aFiles.Add(Peru.Pathes.NativePathToUri(s));
                             }
                         }));
 

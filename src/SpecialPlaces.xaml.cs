@@ -97,8 +97,7 @@ namespace Photooptimizer
         }
         public int AddEntry(Peru.Uri itemUri, PO_ImageObject Icon, string sText)
         {
-            SpecialPlacesData logicalDriveItem = createData(itemUri, Icon, sText);
-            Grid.Items.Add(logicalDriveItem);
+            Grid.Items.Add(createData(itemUri, Icon, sText));
             return 0;
         }
         public int SelectEntry(Peru.Uri uri)
