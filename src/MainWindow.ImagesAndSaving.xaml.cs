@@ -104,7 +104,7 @@ namespace Photooptimizer
 
                 if (bSizeChanged)
                 {
-                    mainView.updateImagesAndSize(0, 1);
+                    mainView.updateImagesAndSize(Globals.PictureIdOriginal, Globals.PictureIdModified);
                 }
                 else
                 {
