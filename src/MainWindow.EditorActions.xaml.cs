@@ -952,7 +952,7 @@ namespace Photooptimizer
       if (m_ActualImageProcessor.InitLiveAction((ulong)command, (uint)Process.GetCurrentProcess().Id, 0) >= 0)
       {
         if (m_ResizableImageEditor == null)
-          m_ResizableImageEditor = new CResizableImageEditor(mainView, mainView, Photooptimizer.classes.Globals.HelpIDSwirl, 2, viemodedarkenrect);
+          m_ResizableImageEditor = new CResizableImageEditor(mainView, mainView, Photooptimizer.classes.Globals.HelpIDSwirl, Photooptimizer.classes.Globals.PictureIdLive, viemodedarkenrect);
 
         m_ResizableImageEditor.Init();
         mainScrollViewer.inputEventListener = m_ResizableImageEditor;
@@ -979,7 +979,7 @@ namespace Photooptimizer
       if (m_ActualImageProcessor.InitLiveAction((ulong)command, (uint)Process.GetCurrentProcess().Id, 0) >= 0)
       {
         if (m_ResizableImageEditor == null)
-          m_ResizableImageEditor = new CResizableImageEditor(mainView, mainView, Photooptimizer.classes.Globals.HelpIDImplode, 2, viemodedarkenrect);
+          m_ResizableImageEditor = new CResizableImageEditor(mainView, mainView, Photooptimizer.classes.Globals.HelpIDImplode, Photooptimizer.classes.Globals.PictureIdLive, viemodedarkenrect);
 
         m_ResizableImageEditor.Init();
         mainScrollViewer.inputEventListener = m_ResizableImageEditor;
@@ -1008,7 +1008,7 @@ namespace Photooptimizer
       m_ActualImageProcessor.InitLiveAction((ulong)command, (uint)Process.GetCurrentProcess().Id, 0);
 
       if (m_ResizableImageEditor == null)
-        m_ResizableImageEditor = new CResizableImageEditor(mainView, mainView, Photooptimizer.classes.Globals.HelpIDWave, 2, viemodedarkenrect);
+        m_ResizableImageEditor = new CResizableImageEditor(mainView, mainView, Photooptimizer.classes.Globals.HelpIDWave, Photooptimizer.classes.Globals.PictureIdLive, viemodedarkenrect);
 
       m_ResizableImageEditor.Init();
       mainScrollViewer.inputEventListener = m_ResizableImageEditor;

@@ -53,7 +53,7 @@ namespace Photooptimizer
 
             if (m_ResizableImageEditor == null)
             {
-                m_ResizableImageEditor = new CResizableImageEditor(mainView, mainView, Globals.HelpIDShear, 2, viemodedarkenrect);
+                m_ResizableImageEditor = new CResizableImageEditor(mainView, mainView, Globals.HelpIDShear, Globals.PictureIdLive, viemodedarkenrect);
             }
             m_ResizableImageEditor.Init();
             // The editor takes over both mouse input and overlay drawing until
