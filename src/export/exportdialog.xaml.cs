@@ -137,7 +137,7 @@ namespace Photooptimizer.export
         /// </summary>
         public static ExportFormat RegValueToExportFormat(int nValue)
         {
-            if ((nValue <= 0) || (nValue >= 4))
+            if ((nValue <= (int)ExportFormat.None) || (nValue >= (int)ExportFormat.max_value))
             {
                 return ExportFormat.jpg;
             }
