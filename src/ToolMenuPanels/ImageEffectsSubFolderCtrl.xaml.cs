@@ -213,23 +213,23 @@ namespace Photooptimizer.ToolMenuPanels
 			if (IsActualFolder(sOldFolder) == false)
 				return false;
 
-			lock (m_ListsLock)
+			// ObservableCollection bound to the ListBox must change on the UI thread; the lock is
+			// taken there, so this thread never holds it while it waits for the UI thread.
+			Application.Current.Dispatcher.Invoke(new Action(delegate
 			{
-				for (int nIndex = 0; nIndex < m_aItems.Count; nIndex++)
+				lock (m_ListsLock)
 				{
-					if (m_aItems[nIndex].FullPath.CompareTo(sFile) == 0)
+					for (int nIndex = 0; nIndex < m_aItems.Count; nIndex++)
 					{
-						// ObservableCollection bound to the ListBox must change on the UI thread;
-						// Invoke blocks, so nIndex is still valid when the delegate runs.
-						Application.Current.Dispatcher.Invoke(new Action(delegate
+						if (m_aItems[nIndex].FullPath.CompareTo(sFile) == 0)
 						{
 							m_aItems.RemoveAt(nIndex);
 							m_ParentPanel?.RefreshLayout();
-						}), null);
-						break;
+							break;
+						}
 					}
 				}
-			}
+			}), null);
 			return true;
 		}
 
@@ -329,30 +329,31 @@ namespace Photooptimizer.ToolMenuPanels
 			if (IsActualFolder(sFolder) == false)
 				return false;
 
-			lock (m_ListsLock)
+			// The lock is taken on the UI thread, where the items change, as in HandleDeleteFile.
+			Application.Current.Dispatcher.Invoke(new Action(delegate
 			{
-				// Folders might be deleted. So check all stored files for containing this path.
-				bool bFilesfound = true;
-				// Removes one match per pass and restarts the scan, since RemoveAt shifts the
-				// indices; stops when a full pass finds no match.
-				while (m_aItems.Count > 0 && bFilesfound)
+				lock (m_ListsLock)
 				{
-					bFilesfound = false;
-					for (int nIndex = 0; nIndex < m_aItems.Count; nIndex++)
+					// Folders might be deleted. So check all stored files for containing this path.
+					bool bFilesfound = true;
+					// Removes one match per pass and restarts the scan, since RemoveAt shifts the
+					// indices; stops when a full pass finds no match.
+					while (m_aItems.Count > 0 && bFilesfound)
 					{
-						if (m_aItems[nIndex].FullPath.StartsWith(sFolder))
+						bFilesfound = false;
+						for (int nIndex = 0; nIndex < m_aItems.Count; nIndex++)
 						{
-							bFilesfound = true;
-							Application.Current.Dispatcher.Invoke(new Action(delegate
+							if (m_aItems[nIndex].FullPath.StartsWith(sFolder))
 							{
+								bFilesfound = true;
 								m_aItems.RemoveAt(nIndex);
 								m_ParentPanel?.RefreshLayout();
-							}), null);
-							break;
+								break;
+							}
 						}
 					}
 				}
-			}
+			}), null);
 			return true;
 		}
 		#endregion Events Handling
@@ -514,23 +515,23 @@ namespace Photooptimizer.ToolMenuPanels
 				}
 
 				// After all thumbnails exist, the requested effect path, if present, becomes the
-				// selected item.
+				// selected item; the lock is taken on the UI thread, as when the items are added.
 				if (input.PreselectedItem != null && input.PreselectedItem.Length > 0)
 				{
-					lock (m_ListsLock)
+					Application.Current.Dispatcher.Invoke(new Action(delegate
 					{
-						for (int nIndex = 0; nIndex < m_aItems.Count; nIndex++)
+						lock (m_ListsLock)
 						{
-							if (m_aItems[nIndex].FullPath == input.PreselectedItem)
+							for (int nIndex = 0; nIndex < m_aItems.Count; nIndex++)
 							{
-								Application.Current.Dispatcher.Invoke(new Action(delegate
+								if (m_aItems[nIndex].FullPath == input.PreselectedItem)
 								{
 									EffectItemsListBox.SelectedItem = m_aItems[nIndex];
-								}), null);
-								break;
+									break;
+								}
 							}
 						}
-					}
+					}), null);
 				}
 				return;
 			}
