@@ -98,9 +98,10 @@ namespace Photooptimizer.classes
                 right  = Math.Max(m_aEditMarks[0].pt.X, m_aEditMarks[7].pt.X);
                 bottom = Math.Max(m_aEditMarks[0].pt.Y, m_aEditMarks[7].pt.Y);
 
-                // Only a rectangle that differs from the full image is sent.
+                // Only a rectangle that differs from the full image is sent; its far corner lies at
+                // width-1 and height-1 (BeShurePointInPictureRect).
                 if (Math.Abs(left - 0.0) > 1e-5 || Math.Abs(top - 0.0) > 1e-5 ||
-                    Math.Abs(right - m_PictureView.getImageWidth()) > 1e-5 || Math.Abs(bottom - m_PictureView.getImageHeight()) > 1e-5) {
+                    Math.Abs(right - (m_PictureView.getImageWidth() - 1)) > 1e-5 || Math.Abs(bottom - (m_PictureView.getImageHeight() - 1)) > 1e-5) {
 
                     if(Math.Abs(left - right) > 5.0 && Math.Abs(top - bottom) > 5.0)
                     {
@@ -133,6 +134,8 @@ namespace Photooptimizer.classes
             }
             double fRelativeSize = 1.0 - fBorder;
             UpdateEditMarks(new Point(m_PictureView.getImageWidth() * fBorder, m_PictureView.getImageHeight() * fBorder), new Point(m_PictureView.getImageWidth() * fRelativeSize, m_PictureView.getImageHeight() * fRelativeSize), false);
+            // The new rectangle is the base for later aspect changes, not the one saved before.
+            m_aLastMarkPoints[0].X = -1;
             // The current mode is passed in, so OnChangeAspectRatioMode returns right away. The
             // ratio has already been applied inside UpdateEditMarks.
             OnChangeAspectRatioMode(m_nAspectRatioMode);
@@ -152,6 +155,8 @@ namespace Photooptimizer.classes
             }
             double fRelativeSize = 1.0 - fBorder;
             UpdateEditMarks(new Point(m_PictureView.getImageWidth() * fBorder, m_PictureView.getImageHeight() * fBorder), new Point(m_PictureView.getImageWidth() * fRelativeSize, m_PictureView.getImageHeight() * fRelativeSize), false);
+            // The new rectangle is the base for later aspect changes, not the one saved before.
+            m_aLastMarkPoints[0].X = -1;
             OnChangeAspectRatioMode((aspectRatio)nAspectRatioMode);
             UpdateState(editStates.stRectangleReady);
             UpdateOverlayShape();
