@@ -41,6 +41,7 @@ namespace Photooptimizer.classes
                 Parameters.AddInt("webp_lossless", 1);
 
                 ExportSettingsWEBP webp = new ExportSettingsWEBP();
+                webp.init();
                 // Preset values are added only for a name matching an entry's InfoText in this
                 // instance's list.
                 webp.AddPresetValuesToCommandParameters(Parameters, webp.DefaultPreset);

@@ -67,7 +67,7 @@ namespace Photooptimizer.Tests
         }
 
         [Fact]
-        public void PrintOfAnEditedPicture_ExportsItToATemporaryPng()
+        public void PrintOfAnEditedPicture_ExportsItToATemporaryFileOfItsFormat()
         {
             using (var p = ExportSettingsTempFile.CreateExportSettings(new Peru.Uri("file:///pics/a.jpg"), ExportFormat.png))
             {
@@ -76,6 +76,12 @@ namespace Photooptimizer.Tests
                 Assert.Equal("tmp.png", p.GetString("filename", null));
                 Assert.Equal(Globals.REG_EXPORT_PNG_DEFAULTCOMPRESSIONLEVEL, p.GetInt("png_cmpressionlevel", -1));
                 Assert.Equal("file:///pics/a.jpg", p.GetString("metasourceuri", null));
+            }
+            // a WebP one is lossless with the default preset's values
+            using (var p = ExportSettingsTempFile.CreateExportSettings(new Peru.Uri("file:///pics/a.jpg"), ExportFormat.webp))
+            {
+                Assert.Equal(1, p.GetInt("webp_lossless", 0));
+                Assert.Equal("30", p.GetString("webp_preset_filter-strength", null));
             }
         }
     }
